@@ -1,0 +1,23 @@
+namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
+{
+    using Common;
+    using Components.Atmosphere;
+    using Configuration.Resources;
+    using Data;
+    using Data.Atmosphere;
+    using Data.Resources;
+    using Data.Systems.Atmosphere;
+    using DOTS;
+    using DOTS.MonoBehaviours;
+    using Unity.Burst;
+    using Unity.Collections;
+    using Unity.Entities;
+    using Unity.Mathematics;
+    using UnityEngine;
+    using UnityEngine.Pool;
+
+    [CreateAssetMenu(menuName = "Systems/Atmosphere/AtmospherePressurizationSystem", fileName = nameof(AtmospherePressurizationSystem))]
+    public sealed class AtmospherePressurizationSystemReference: ISystemTypeReference<AtmospherePressurizationSystem>
+    {
+    }
+}

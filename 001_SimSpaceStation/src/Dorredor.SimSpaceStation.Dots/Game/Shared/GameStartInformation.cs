@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace Dorredor.SimSpaceStation.Common {
+    [DisallowMultipleComponent]
+    public class GameStartInformation : MonoBehaviour {
+        private string _fileToLoad = "";
+
+        public string FileToLoad => _fileToLoad;
+
+        public static GameStartInformation Create(string fileToLoad)
+        {
+            GameObject go = new GameObject(nameof(GameStartInformation));
+            GameStartInformation sel = go.AddComponent<GameStartInformation>();
+            sel._fileToLoad = fileToLoad;
+            DontDestroyOnLoad(go);
+            return sel;
+        }
+
+        public static GameStartInformation Find()
+        {
+            return FindAnyObjectByType<GameStartInformation>();
+        }
+
+        public static void Destroy(GameStartInformation gameStartInformation)
+        {
+            Destroy(gameStartInformation.gameObject);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
+{
+    using UnityEngine;
+
+    public class MixedResourceFractionBar : MonoBehaviour
+    {
+    }
+}

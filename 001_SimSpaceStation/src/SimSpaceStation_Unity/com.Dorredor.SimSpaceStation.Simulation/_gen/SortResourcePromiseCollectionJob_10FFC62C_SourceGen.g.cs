@@ -1,0 +1,3 @@
+namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
+{
+}

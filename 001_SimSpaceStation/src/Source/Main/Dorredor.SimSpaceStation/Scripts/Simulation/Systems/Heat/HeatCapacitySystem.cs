@@ -1,0 +1,44 @@
+using Dorredor.DOTS.MonoBehaviours;
+using Dorredor.SimSpaceStation.Simulation.Data;
+using Dorredor.SimSpaceStation.Simulation.Data.Heat;
+using Dorredor.SimSpaceStation.Simulation.Data.Modules;
+using Dorredor.SimSpaceStation.Simulation.Data.Orbital;
+using Unity.Burst;
+using Unity.Collections;
+using Unity.Entities;
+using UnityEngine;
+
+namespace Dorredor.SimSpaceStation.Simulation.Systems.Heat
+{
+[CreateAssetMenu(menuName = "Systems/Heat/HeatCapacitySystem", fileName = "HeatCapacitySystem")]
+public sealed class HeatCapacitySystemReference : ISystemTypeReference<HeatCapacitySystem>
+{
+}
+
+[BurstCompile]
+public partial struct HeatCapacitySystem : ISystem
+{
+    public void OnUpdate(ref SystemState state)
+    {
+        var archetypeLookup = state.GetComponentLookup<ModuleArchetypeData>(true);
+        state.Dependency = new HeatCapacityJob()
+        {
+            ArchetypeLookup = archetypeLookup,
+        }.ScheduleParallel(state.Dependency);
+    }
+}
+
+[BurstCompile][WithAll(typeof(StationModuleData))][WithNone(typeof(StationModuleConstructionData))]
+public partial struct HeatCapacityJob : IJobEntity
+{
+    [ReadOnly] public ComponentLookup<ModuleArchetypeData> ArchetypeLookup;
+
+    void Execute(ref HeatCapacityData heatCapacityData,
+                 in ModuleArchetypeReference moduleArchetype)
+    {
+        var archetypeData = ArchetypeLookup[moduleArchetype.Archetype];
+        heatCapacityData.Value = archetypeData.HeatCapacity;
+    }
+}
+    
+} // Dorredor.SimSpaceStation.Simulation.Systems.Heat

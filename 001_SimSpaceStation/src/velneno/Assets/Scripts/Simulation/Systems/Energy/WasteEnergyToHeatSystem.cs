@@ -1,0 +1,27 @@
+using Dorredor.DOTS.Components;
+using Dorredor.DOTS.MonoBehaviours;
+using Dorredor.DOTS.Simulation.Systems.Behaviors.GameObjectConfig;
+using Dorredor.DOTS.Utils;
+using Dorredor.SimSpaceStation.Common;
+using Dorredor.SimSpaceStation.Simulation.Data;
+using Dorredor.SimSpaceStation.Simulation.Data.Heat;
+using Dorredor.SimSpaceStation.Simulation.Data.Resources;
+using Dorredor.SimSpaceStation.Simulation.Data.State;
+using Dorredor.SimSpaceStation.Simulation.Systems.Utils;
+using Unity.Burst;
+using Unity.Entities;
+using UnityEngine;
+
+namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
+{
+    [CreateAssetMenu(menuName = "Systems/Energy/WasteEnergyToHeatSystem", fileName = "WasteEnergyToHeatSystem")]
+    public sealed class WasteEnergyToHeatSystemReference : ISystemTypeReference<WasteEnergyToHeatSystem>
+    {
+        [SerializeField, Min(0)] private float _heatGeneratedPerWasteEnergy = 0.1f;
+
+        public override void SetConfig(EntityManager entityManager, SystemHandle systemHandle)
+        {
+            entityManager.AddComponentData(systemHandle, new WasteEnergyToHeatConfig() { HeatGeneratedPerWasteEnergy = _heatGeneratedPerWasteEnergy });
+        }
+    }
+}
