@@ -52,7 +52,7 @@ namespace Dorredor.SimSpaceStation.Common {
             }
         }
 
-        public static void PartialShuffle<T>(ref NativeList<T> list, ref Unity.Mathematics.Random r, int startIndex, int endIndex)
+        public static void PartialShuffle<T>(this ref NativeList<T> list, ref Unity.Mathematics.Random r, int startIndex, int endIndex)
                 where T : unmanaged
         {
             for (int i = endIndex; i >= startIndex + 1; i--)

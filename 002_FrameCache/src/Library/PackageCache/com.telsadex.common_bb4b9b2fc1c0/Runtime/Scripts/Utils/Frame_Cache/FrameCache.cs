@@ -27,6 +27,8 @@ namespace Dorredor.Utils
             }
         }
 
+        public T GetValue() => Value;
+
         public FrameCache(Func<T> generatorFunction)
         {
             _generatorFunction = generatorFunction;
