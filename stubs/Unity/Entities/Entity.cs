@@ -44,3 +44,12 @@ namespace Unity.Entities
         public InternalBufferCapacityAttribute(int capacity) => Capacity = capacity;
     }
 }
+
+namespace Unity.Entities.LowLevel.Unsafe
+{
+    // Stand-in for Unity's UnsafeUntypedBufferAccessor (the namespace is imported, nothing in it used).
+    public struct UnsafeUntypedBufferAccessor
+    {
+        public int Length => 0;
+    }
+}
