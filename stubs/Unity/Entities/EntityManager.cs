@@ -32,10 +32,6 @@ namespace Unity.Entities
             AccessModeType = accessModeType;
         }
 
-        public bool IsBuffer => typeof(IBufferElementData).IsAssignableFrom(Type);
-        public bool IsSharedComponent => typeof(ISharedComponentData).IsAssignableFrom(Type);
-        public bool IsZeroSized => Type.IsValueType && Type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Length == 0;
-
         public static ComponentType ReadWrite<T>() => new ComponentType(typeof(T));
         public static ComponentType ReadWrite(Type type) => new ComponentType(type);
         public static ComponentType ReadOnly<T>() => new ComponentType(typeof(T), AccessMode.ReadOnly);
@@ -58,11 +54,6 @@ namespace Unity.Entities
     public struct EntityArchetype : IEquatable<EntityArchetype>
     {
         internal ComponentType[] Types;
-
-        public bool Valid => Types != null;
-
-        public NativeArray<ComponentType> GetComponentTypes(AllocatorManager.AllocatorHandle allocator = default) =>
-            new NativeArray<ComponentType>(Types ?? Array.Empty<ComponentType>(), Allocator.Temp);
 
         public bool Equals(EntityArchetype other) => (Types ?? Array.Empty<ComponentType>()).SequenceEqual(other.Types ?? Array.Empty<ComponentType>());
         public override bool Equals(object obj) => obj is EntityArchetype other && Equals(other);

@@ -82,8 +82,6 @@ namespace Unity.Entities
             _store.Destroy(record.Handle.Entity);
         }
 
-        public void DestroySystemManaged(ComponentSystemBase system) => DestroySystem(system.SystemHandle);
-
         public void Update()
         {
             GetExistingSystemManaged<InitializationSystemGroup>()?.Update();
