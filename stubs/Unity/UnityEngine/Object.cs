@@ -1,0 +1,59 @@
+// Stand-in for Unity's UnityEngine.Object: identity, name, and Unity's null semantics after Destroy.
+using System;
+
+namespace UnityEngine
+{
+    public partial class Object
+    {
+        private static int _nextInstanceId;
+        private readonly int _instanceId = --_nextInstanceId;
+        private string _name = "";
+        internal bool _destroyed;
+
+        public string name
+        {
+            get => GetName();
+            set => SetName(value);
+        }
+
+        public HideFlags hideFlags { get; set; }
+
+        internal virtual string GetName() => _name;
+        internal virtual void SetName(string value) => _name = value ?? "";
+
+        public int GetInstanceID() => _instanceId;
+
+        private static bool IsAlive(Object o) => !ReferenceEquals(o, null) && !o._destroyed;
+
+        public static implicit operator bool(Object exists) => IsAlive(exists);
+
+        public static bool operator ==(Object x, Object y)
+        {
+            if (ReferenceEquals(x, y))
+            {
+                return true;
+            }
+            return !IsAlive(x) && !IsAlive(y);
+        }
+
+        public static bool operator !=(Object x, Object y) => !(x == y);
+
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && !IsAlive(this);
+        public override int GetHashCode() => _instanceId;
+        public override string ToString() => IsAlive(this) ? $"{name} ({GetType().FullName})" : "null";
+    }
+
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61,
+    }
+}
