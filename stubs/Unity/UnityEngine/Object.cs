@@ -6,9 +6,9 @@ namespace UnityEngine
     public partial class Object
     {
         private static int _nextInstanceId;
-        private readonly int _instanceId = --_nextInstanceId;
-        private string _name = "";
-        internal bool _destroyed;
+        [NonSerialized] private readonly int _instanceId = --_nextInstanceId;
+        [NonSerialized] private string _name = "";
+        [NonSerialized] internal bool _destroyed;
 
         public string name
         {
