@@ -28,13 +28,13 @@ namespace UnityEngine.StandIn
             }
         }
 
-        /// <summary>Sets the serialized fields of target named in data; "$ref" paths resolve from the scene's root objects.</summary>
+        /// <summary>Sets the serialized fields of target named in data; "$ref" paths resolve from the scene's root objects ("Root/Child").</summary>
         public static void Fill(object target, JsonElement data) => Fill(target, data, null);
 
         /// <summary>Reads one serialized value of the given type.</summary>
         public static object Read(JsonElement value, Type type) => Read(value, type, null);
 
-        /// <summary>Creates a GameObject hierarchy in the scene from prefab-shaped JSON (Awake/OnEnable run on it).</summary>
+        /// <summary>Creates a GameObject hierarchy in the scene from prefab-shaped JSON (Awake/OnEnable run on it); "$ref": "/Root/Child" reaches the scene.</summary>
         public static GameObject CreateGameObject(JsonElement data, Transform parent = null)
         {
             var context = new Context();
@@ -116,7 +116,8 @@ namespace UnityEngine.StandIn
             {
                 foreach (var entry in components.EnumerateArray())
                 {
-                    if (entry.TryGetProperty("$type", out var t) && t.GetString() == nameof(RectTransform))
+                    var t = entry.TryGetProperty("$type", out var name) ? FindType(name.GetString(), typeof(Component)) : null;
+                    if (t == typeof(RectTransform) || typeof(EventSystems.UIBehaviour).IsAssignableFrom(t) || t == typeof(Canvas))
                     {
                         transformType = typeof(RectTransform);
                     }
@@ -203,6 +204,10 @@ namespace UnityEngine.StandIn
                 if (setter != null && setter.GetSetMethod(true) != null && setter.GetIndexParameters().Length == 0)
                 {
                     setter.SetValue(target, Read(property.Value, setter.PropertyType, context));
+                }
+                else if (setter != null && !setter.PropertyType.IsValueType && property.Value.ValueKind == JsonValueKind.Object && setter.GetValue(target) is { } existing)
+                {
+                    Fill(existing, property.Value, context);
                 }
                 else if (property.Name != "name")
                 {
@@ -413,11 +418,11 @@ namespace UnityEngine.StandIn
 
         private static GameObject FindPath(string path, Context context)
         {
-            if (context?.Root != null)
+            if (context?.Root != null && !path.StartsWith("/"))
             {
                 return path.Length == 0 ? context.Root : context.Root.transform.Find(path)?.gameObject;
             }
-            var parts = path.Split('/', 2);
+            var parts = path.TrimStart('/').Split('/', 2);
             foreach (var root in Engine.RootObjects())
             {
                 if (root.name == parts[0])

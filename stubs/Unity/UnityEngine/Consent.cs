@@ -1,0 +1,31 @@
+// Stand-in for Unity's UnityEngine.UnityConsent: keeps the consent state it is given.
+namespace UnityEngine.UnityConsent
+{
+    public enum ConsentStatus
+    {
+        Unknown = 0,
+        Granted = 1,
+        Denied = 2,
+    }
+
+    public struct ConsentState
+    {
+        public ConsentState()
+        {
+            AdsIntent = ConsentStatus.Unknown;
+            AnalyticsIntent = ConsentStatus.Unknown;
+        }
+
+        public ConsentStatus AdsIntent { get; set; }
+        public ConsentStatus AnalyticsIntent { get; set; }
+    }
+
+    public static class EndUserConsent
+    {
+        private static ConsentState _state = new ConsentState();
+
+        public static ConsentState GetConsentState() => _state;
+
+        public static void SetConsentState(ConsentState consentState) => _state = consentState;
+    }
+}
