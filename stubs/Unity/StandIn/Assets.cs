@@ -85,6 +85,10 @@ namespace UnityEngine.StandIn
             }
             var context = new Serialized.Context();
             var root = Serialized.BuildGameObject(data, context, null);
+            if (!data.TryGetProperty("name", out _))
+            {
+                root.name = name;
+            }
             _cache[key] = root;
             context.FillAll();
             return root;

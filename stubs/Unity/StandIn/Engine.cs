@@ -20,6 +20,9 @@ namespace UnityEngine.StandIn
 
         public static bool HasQuit { get; private set; }
 
+        /// <summary>Every exception logged (Debug.LogException, and those thrown by Unity messages, which are logged as Unity does).</summary>
+        public static List<Exception> Exceptions { get; } = new List<Exception>();
+
         public static void RegisterScene(string name, Action build) => SceneManager.Builders[name] = build;
 
         public static void Frame()
@@ -166,6 +169,7 @@ namespace UnityEngine.StandIn
             Application.ClearQuitting();
             Physics.simulationMode = SimulationMode.FixedUpdate;
             HasQuit = false;
+            Exceptions.Clear();
             ResetInput();
         }
     }

@@ -22,8 +22,13 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogError(object message, Object context) => Write("Error: ", message);
         public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
-        public static void LogException(Exception exception) => Write("Exception: ", exception);
-        public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
+        public static void LogException(Exception exception) => LogException(exception, null);
+
+        public static void LogException(Exception exception, Object context)
+        {
+            StandIn.Engine.Exceptions.Add(exception);
+            Write("Exception: ", exception);
+        }
 
         public static void Assert(bool condition)
         {

@@ -203,7 +203,7 @@ namespace UnityEngine
             }
         }
 
-        public int GetSiblingIndex() => _parent == null ? Registry.Objects.IndexOf(gameObject) : _parent.Children.IndexOf(this);
+        public int GetSiblingIndex() => _parent == null ? Array.IndexOf(Engine.RootObjects(), gameObject) : _parent.Children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {
