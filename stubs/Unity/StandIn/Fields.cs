@@ -21,7 +21,7 @@ namespace UnityEngine.StandIn
             var list = new List<FieldInfo>();
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
             {
-                bool standIn = t.Assembly == typeof(Object).Assembly;
+                bool standIn = t.Assembly == typeof(Object).Assembly && (t.Namespace?.StartsWith("UnityEngine") == true || t.Namespace == "TMPro" || t.Namespace == "Unity.VectorGraphics");
                 bool odin = typeof(Sirenix.OdinInspector.SerializedScriptableObject).IsAssignableFrom(t);
                 foreach (var f in t.GetFields(Flags))
                 {
@@ -59,7 +59,7 @@ namespace UnityEngine.StandIn
             {
                 return false;
             }
-            return t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Namespace?.StartsWith("Unity") == true);
+            return t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Namespace == "Unity.Mathematics");
         }
 
         public static bool IsPlainValue(Type t)
