@@ -1,0 +1,8 @@
+using Unity.Entities;
+
+namespace Dorredor.SimSpaceStation.Presentation.Data
+{
+    public struct ModuleConstructionTimeShouldBeEvaluatedData : IComponentData
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dorredor.SimSpaceStation.Common
+{
+    public enum ProblemSeverities
+    {
+        Hidden,
+        Info,
+        Warning,
+        Danger,
+    }
+}

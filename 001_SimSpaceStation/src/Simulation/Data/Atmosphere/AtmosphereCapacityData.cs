@@ -1,0 +1,9 @@
+using Unity.Entities;
+
+namespace Dorredor.SimSpaceStation.Simulation.Data.Atmosphere
+{
+    public struct AtmosphereCapacityData : IComponentData
+    {
+        public float Value;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorredor.SimSpaceStation.Simulation.Data.Resources
+{
+    public enum ResourceDeliveryPromiseIdType : byte
+    {
+        None,
+        ManualRefill,
+        AutoRefill,
+    }
+}

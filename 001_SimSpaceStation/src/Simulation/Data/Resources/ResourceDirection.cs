@@ -1,0 +1,9 @@
+namespace Dorredor.SimSpaceStation.Simulation.Data.Resources
+{
+    public enum ResourceDirection : byte
+    {
+        In,
+        Out,
+        Bidirectional,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dorredor.SimSpaceStation.Simulation.Data
+{
+    public enum StationMode
+    {
+        Build,
+        Play,
+    }
+}
