@@ -1,0 +1,47 @@
+// Unity's mouse messages, passed on only while the pointer is not over the UI.
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Dorredor.Components
+{
+    public abstract class MouseOverBehaviour : MonoBehaviour
+    {
+        private static bool PointerOverUi => EventSystem.current && EventSystem.current.IsPointerOverGameObject();
+
+        private void OnMouseEnter()
+        {
+            if (!PointerOverUi)
+            {
+                OnMouseEnterWithoutUi();
+            }
+        }
+
+        private void OnMouseExit()
+        {
+            if (!PointerOverUi)
+            {
+                OnMouseExitWithoutUi();
+            }
+        }
+
+        private void OnMouseDown()
+        {
+            if (!PointerOverUi)
+            {
+                OnMouseDownWithoutUi();
+            }
+        }
+
+        protected virtual void OnMouseEnterWithoutUi()
+        {
+        }
+
+        protected virtual void OnMouseExitWithoutUi()
+        {
+        }
+
+        protected virtual void OnMouseDownWithoutUi()
+        {
+        }
+    }
+}

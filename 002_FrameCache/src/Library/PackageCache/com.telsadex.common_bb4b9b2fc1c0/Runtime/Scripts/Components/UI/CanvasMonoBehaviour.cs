@@ -1,0 +1,12 @@
+// A UI controller working on the Canvas that holds it (on its own object or above).
+using UnityEngine;
+
+namespace Dorredor.Components.UI
+{
+    public abstract class CanvasMonoBehaviour : MonoBehaviour
+    {
+        private Canvas _canvas;
+
+        protected Canvas Canvas => _canvas ? _canvas : _canvas = GetComponentInParent<Canvas>(true);
+    }
+}

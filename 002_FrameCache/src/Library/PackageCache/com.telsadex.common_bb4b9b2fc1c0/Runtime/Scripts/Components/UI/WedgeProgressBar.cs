@@ -1,0 +1,16 @@
+// A radial progress bar: a filled image showing the fraction done.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Dorredor.Components.UI
+{
+    public sealed class WedgeProgressBar : MonoBehaviour
+    {
+        [SerializeField] private Image _wedge;
+
+        public float Fraction
+        {
+            set => _wedge.fillAmount = Mathf.Clamp01(value);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// A managed system created by WorldBehaviour from its SystemTypeReference asset.
+using Unity.Entities;
+using UnityEngine.Scripting;
+
+namespace Dorredor.DOTS.MonoBehaviours
+{
+    public abstract class ReferenceCreatedSystemBase<TReference> : SystemBase where TReference : SystemTypeReference
+    {
+        [Preserve]
+        protected ReferenceCreatedSystemBase()
+        {
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Assets naming the systems a WorldBehaviour creates, in the order of its list.
+using System;
+using Unity.Entities;
+using UnityEngine;
+
+namespace Dorredor.DOTS.MonoBehaviours
+{
+    public abstract class SystemTypeReference : ScriptableObject
+    {
+        internal abstract Action CreateSystem(World world);
+    }
+
+    public abstract class ISystemTypeReference<TSystem> : SystemTypeReference where TSystem : unmanaged, ISystem
+    {
+        public virtual void SetConfig(EntityManager entityManager, SystemHandle systemHandle)
+        {
+        }
+
+        internal override Action CreateSystem(World world)
+        {
+            var systemHandle = world.CreateSystem<TSystem>();
+            SetConfig(world.EntityManager, systemHandle);
+            return () => systemHandle.Update(world.Unmanaged);
+        }
+    }
+
+    public abstract class SystemTypeReference<TSystem> : SystemTypeReference where TSystem : SystemBase
+    {
+        internal override Action CreateSystem(World world) => world.CreateSystemManaged(typeof(TSystem)).Update;
+    }
+}

@@ -1,0 +1,40 @@
+// The GameObject side of an entity created by a WorldBehaviour, clickable in the scene.
+using Dorredor.Components;
+using Dorredor.DOTS.Utils;
+using Unity.Entities;
+
+namespace Dorredor.DOTS.Presentation
+{
+    public abstract class InteractiveEntityBehaviour : MouseOverBehaviour
+    {
+        private WorldBehaviour _worldBehaviour;
+
+        public Entity Entity { get; internal set; }
+
+        public WorldBehaviour WorldBehaviour
+        {
+            get => _worldBehaviour ? _worldBehaviour : _worldBehaviour = FindAnyObjectByType<WorldBehaviour>();
+            internal set => _worldBehaviour = value;
+        }
+
+        public EntityManager EntityManager => WorldBehaviour.EntityManager;
+
+        protected virtual void Awake()
+        {
+        }
+
+        public virtual void OnPostInstantiate()
+        {
+        }
+
+        private void Update() => OnUpdate();
+
+        protected virtual void OnUpdate()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+    }
+}

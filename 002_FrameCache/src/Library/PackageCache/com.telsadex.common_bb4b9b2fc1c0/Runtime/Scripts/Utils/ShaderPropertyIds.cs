@@ -1,0 +1,10 @@
+// Shader property ids shared by the maker's materials code.
+using UnityEngine;
+
+namespace Dorredor.Utils
+{
+    public static class ShaderPropertyIds
+    {
+        public static readonly int EmissionColor = Shader.PropertyToID("_EmissionColor");
+    }
+}
