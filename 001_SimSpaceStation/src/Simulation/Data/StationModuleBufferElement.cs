@@ -1,9 +1,8 @@
-using System;
 using Unity.Entities;
 
 namespace Dorredor.SimSpaceStation.Simulation.Data
 {
-    public struct StationModuleBufferElement : IBufferElementData, IEquatable<StationModuleBufferElement>
+    public struct StationModuleBufferElement : IBufferElementData
     {
         public Entity Value;
 
@@ -11,9 +10,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Data
 
         public static implicit operator StationModuleBufferElement(Entity entity) => new StationModuleBufferElement { Value = entity };
 
-        public bool Equals(StationModuleBufferElement other) => Value == other.Value;
-
-        public override bool Equals(object obj) => obj is StationModuleBufferElement other && Equals(other);
+        public override bool Equals(object obj) => obj is StationModuleBufferElement other && Value == other.Value;
 
         public override int GetHashCode() => Value.GetHashCode();
     }
