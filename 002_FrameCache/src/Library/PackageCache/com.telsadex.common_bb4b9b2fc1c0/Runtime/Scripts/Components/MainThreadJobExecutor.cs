@@ -93,10 +93,7 @@ namespace Dorredor.Components
 
         private void OnDestroy()
         {
-            if (_queue == SceneQueue)
-            {
-                SceneQueue.Clear();
-            }
+            _queue.Clear();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Dorredor.DOTS.MonoBehaviours
         internal abstract Action CreateSystem(World world);
     }
 
-    public abstract class ISystemTypeReference<TSystem> : SystemTypeReference where TSystem : unmanaged, ISystem
+    public abstract class ISystemTypeReference<TSystem> : SystemTypeReference where TSystem : struct, ISystem
     {
         public virtual void SetConfig(EntityManager entityManager, SystemHandle systemHandle)
         {
@@ -18,7 +18,7 @@ namespace Dorredor.DOTS.MonoBehaviours
 
         internal override Action CreateSystem(World world)
         {
-            var systemHandle = world.CreateSystem<TSystem>();
+            var systemHandle = world.CreateSystem(typeof(TSystem));
             SetConfig(world.EntityManager, systemHandle);
             return () => systemHandle.Update(world.Unmanaged);
         }
