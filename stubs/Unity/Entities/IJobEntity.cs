@@ -60,8 +60,8 @@ namespace Unity.Entities
         public static JobHandle Schedule<T>(this T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
         public static void ScheduleParallel<T>(this T jobData) where T : struct, IJobEntity => Chain(ref jobData);
         public static JobHandle ScheduleParallel<T>(this T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
-        public static void ScheduleByRef<T>(this ref T jobData) where T : struct, IJobEntity => Chain(ref jobData);
-        public static JobHandle ScheduleByRef<T>(this ref T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
+        public static void ScheduleByRef<T>(this T jobData) where T : struct, IJobEntity => Chain(ref jobData);
+        public static JobHandle ScheduleByRef<T>(this T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
         public static void ScheduleParallelByRef<T>(this ref T jobData) where T : struct, IJobEntity => Chain(ref jobData);
         public static JobHandle ScheduleParallelByRef<T>(this ref T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
         public static void Run<T>(this T jobData) where T : struct, IJobEntity => RunNow(jobData, default);

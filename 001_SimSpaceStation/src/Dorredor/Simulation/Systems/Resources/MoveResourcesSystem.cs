@@ -148,34 +148,4 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
         }
     }
     
-    [BurstCompile(OptimizeFor = OptimizeFor.Performance)]
-    [WithNone(typeof(StationModuleConstructionData))]
-    [WithAll(typeof(StationModuleData))]
-    public partial struct GetModulesWithResourceOutputJob : IJobEntity
-    {
-        public NativeList<OutgoingResourceReceptacleWithEntity> OutgoingReceptaclesWithContents;
-        
-        void Execute(in Entity e, in DynamicBuffer<ResourceReceptacleElement> resourcesBuffer)
-        {
-            var outgoingNeeds = OutgoingReceptaclesWithContents;
-            
-            for (var i = 0; i < resourcesBuffer.Length; i++)
-            {
-                var resource = resourcesBuffer[i];
-                
-                if (!resource.IsOutput) continue;
-                if (resource.Amount == 0) continue;
-
-                var outgoing = new OutgoingResourceReceptacleWithEntity
-                {
-                    Entity = e,
-                    Index = i,
-                    Resource = ResourceTypes.ToNumber(resource.Resource),
-                    EmptyOrder = resource.Order
-                };
-                
-                outgoingNeeds.Add(ref outgoing);
-            }
-        }
-    }
 }

@@ -1,4 +1,5 @@
 using System;
+using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

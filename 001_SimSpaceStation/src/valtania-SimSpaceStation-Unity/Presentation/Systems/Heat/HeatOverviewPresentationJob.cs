@@ -1,4 +1,5 @@
 using Dorredor.DOTS.Data;
+using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using Unity.Entities;

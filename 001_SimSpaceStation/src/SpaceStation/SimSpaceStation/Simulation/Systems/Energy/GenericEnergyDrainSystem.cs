@@ -1,7 +1,6 @@
 using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.DOTS.Systems;
 using Dorredor.DOTS.Utils;
-using Dorredor.SimSpaceStation.Common.Extensions;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data;
 using Unity.Burst;

@@ -7,6 +7,7 @@ using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;
+using Unity.Jobs;
 
 namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 {

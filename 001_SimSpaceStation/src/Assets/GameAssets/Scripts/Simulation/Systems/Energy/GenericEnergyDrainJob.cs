@@ -7,6 +7,7 @@ using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;
+using ProblemTypes = Dorredor.SimSpaceStation.Simulation.Data.Recipes.ProblemTypes;
 
 namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
 {

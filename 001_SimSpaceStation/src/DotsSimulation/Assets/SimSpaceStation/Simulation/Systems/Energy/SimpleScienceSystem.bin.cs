@@ -1,8 +1,6 @@
 using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Common;
-using Dorredor.SimSpaceStation.Science;
-using Dorredor.SimSpaceStation.Science.Data;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;

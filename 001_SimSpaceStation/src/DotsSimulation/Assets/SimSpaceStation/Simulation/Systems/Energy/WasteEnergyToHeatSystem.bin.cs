@@ -1,4 +1,3 @@
-using Dorredor.DOTS.Extensions;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;

@@ -1,7 +1,6 @@
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data.Modules;
-using Dorredor.SimSpaceStation.Simulation.Data.Requests;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

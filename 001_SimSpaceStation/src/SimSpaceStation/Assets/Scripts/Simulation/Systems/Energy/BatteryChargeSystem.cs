@@ -1,14 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using Dorredor.DOTS.MonoBehaviours;
-using Dorredor.DOTS.MonoBehaviours.Systems;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
-using Dorredor.SimSpaceStation.Simulation.Data.Alert;
-using Dorredor.SimSpaceStation.Simulation.Data.Crew.Data.Statistics;
-using Dorredor.SimSpaceStation.Simulation.Data.Energy.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data;
-using Dorredor.SimSpaceStation.Simulation.Factories;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;
 using Unity.Collections;

@@ -1,4 +1,3 @@
-using Dorredor.DOTS.MonoBehaviours.Systems;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Atmosphere;

@@ -1,4 +1,3 @@
-using Dorredor.DOTS.Simulation.Systems.Behaviors.GameObjectConfig;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;

@@ -1,13 +1,9 @@
-using Dorredor.DOTS.Components;
 using Dorredor.DOTS.MonoBehaviours;
-using Dorredor.DOTS.Simulation.Systems.Behaviors.GameObjectConfig;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
-using Dorredor.SimSpaceStation.Simulation.Data.State;
-using Dorredor.SimSpaceStation.Simulation.Systems.Utils;
 using Unity.Burst;
 using Unity.Entities;
 using UnityEngine;

@@ -1,6 +1,7 @@
 namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 {
     using Common;
+    using Data;
     using Data.Atmosphere;
     using Data.Resources;
     using Unity.Burst;

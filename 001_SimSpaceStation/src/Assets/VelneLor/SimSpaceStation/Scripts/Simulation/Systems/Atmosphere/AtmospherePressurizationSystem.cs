@@ -1,12 +1,9 @@
 namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 {
     using Common;
-    using Components.Atmosphere;
-    using Configuration.Resources;
     using Data;
     using Data.Atmosphere;
     using Data.Resources;
-    using Data.Systems.Atmosphere;
     using DOTS;
     using DOTS.MonoBehaviours;
     using Unity.Burst;

@@ -1,6 +1,5 @@
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
-using Dorredor.SimSpaceStation.Simulation.Data.Power;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

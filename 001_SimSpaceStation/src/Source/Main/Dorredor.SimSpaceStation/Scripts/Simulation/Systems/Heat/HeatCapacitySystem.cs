@@ -2,7 +2,6 @@ using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data.Modules;
-using Dorredor.SimSpaceStation.Simulation.Data.Orbital;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;
@@ -28,17 +27,5 @@ public partial struct HeatCapacitySystem : ISystem
     }
 }
 
-[BurstCompile][WithAll(typeof(StationModuleData))][WithNone(typeof(StationModuleConstructionData))]
-public partial struct HeatCapacityJob : IJobEntity
-{
-    [ReadOnly] public ComponentLookup<ModuleArchetypeData> ArchetypeLookup;
-
-    void Execute(ref HeatCapacityData heatCapacityData,
-                 in ModuleArchetypeReference moduleArchetype)
-    {
-        var archetypeData = ArchetypeLookup[moduleArchetype.Archetype];
-        heatCapacityData.Value = archetypeData.HeatCapacity;
-    }
-}
     
 } // Dorredor.SimSpaceStation.Simulation.Systems.Heat
