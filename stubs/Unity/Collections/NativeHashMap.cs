@@ -41,7 +41,7 @@ namespace Unity.Collections
         public TValue this[TKey key]
         {
             get => _map[key];
-            set => _map[key] = value;
+            readonly set => _map[key] = value;
         }
 
         public void Add(TKey key, TValue item) => _map.Add(key, item);

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Dorredor.DOTS.HybridSimulation;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Presentation.Systems.Energy;
 using Dorredor.SimSpaceStation.Presentation.Systems.Heat;
 using Dorredor.SimSpaceStation.Presentation.UI.Elements;
-using Dorredor.SimSpaceStation.Presentation.UI.Utils;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using TMPro;
 using Unity.Collections;

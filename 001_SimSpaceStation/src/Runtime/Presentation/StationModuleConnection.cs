@@ -1,10 +1,9 @@
 using System;
 using Dorredor.Components;
 using UnityEngine;
-using Serialization = UnityEngine.Serialization;
 
 namespace Dorredor.SimSpaceStation.Presentation {
-
+    using Serialization = UnityEngine.Serialization;
     [RequireComponent(typeof(MeshRenderer))]
     public class StationModuleConnection : MouseOverBehaviour {
 

@@ -3,7 +3,6 @@ using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Dorredor.DOTS.Components;
 using Dorredor.DOTS.Presentation;
 using Dorredor.DOTS.Presentation.Components.Rendering;
 using Dorredor.DOTS.Systems.EntityCommandBufferSystems;

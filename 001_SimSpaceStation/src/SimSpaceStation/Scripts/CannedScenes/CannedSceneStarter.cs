@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Atmosphere;

@@ -37,7 +37,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Cameras {
             float lockMultiplier = CameraLocks.Count > 0 ? 0f : 1f;
             if (camera.RotateEnable.IsPressed())
             {
-                float rotSensitivity = SettingsController.CameraRotationSensitivity;
+                float rotSensitivity = global::Dorredor.SimSpaceStation.Common.SettingsController.CameraRotationSensitivity;
                 Vector2 rotateValue = camera.Rotate.ReadValue<Vector2>();
                 Angles.x += rotSensitivity * RotationSensitivity.y * rotateValue.x * lockMultiplier;
                 Angles.y += rotSensitivity * RotationSensitivity.x *

@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.Scripting;
 using Dorredor.DOTS.Utils;
 using Dorredor.Serialization.Json;
+using Debug = UnityEngine.Debug;
 
 namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization {
     /// <summary>

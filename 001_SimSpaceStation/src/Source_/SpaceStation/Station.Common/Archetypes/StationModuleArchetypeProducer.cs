@@ -224,7 +224,7 @@ namespace Dorredor.SimSpaceStation.Common
                     }
 
                     if (_recipe.Ports.Any(p =>
-                        p.Direction is ResourceDirection.Input or ResourceDirection.Bidirectional &&
+                        p.Direction is ResourceDirection.In or ResourceDirection.Bidirectional &&
                         ResourceTypes.ReplenishableResources.ContainsKey(p.Resource)))
                         ecb.AddBuffer<ResourceDeliveryPromiseElement>(e);
                 }

@@ -19,7 +19,7 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
     public class PlayContextMenuController : CanvasMonoBehaviour
     {
         private static readonly Resource[] ResourceOrder =
-            { Resource.Energy, Resource.LiquidWater, Resource.WaterIce, Resource.LiquidO2, Resource.LiquidN2 };
+            { Resource.Energy, Resource.LiquidWater, Resource.WaterIce, Resource.O2Liquid, Resource.NitrogenLiquid };
 
         [SerializeField]
         private RectTransform _menuPanel;
