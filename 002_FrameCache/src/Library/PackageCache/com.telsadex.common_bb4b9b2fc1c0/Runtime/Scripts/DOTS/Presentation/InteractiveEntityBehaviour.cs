@@ -11,6 +11,8 @@ namespace Dorredor.DOTS.Presentation
 
         public Entity Entity { get; internal set; }
 
+        internal bool AwaitingEntity { get; set; }
+
         public WorldBehaviour WorldBehaviour
         {
             get => _worldBehaviour ? _worldBehaviour : _worldBehaviour = FindAnyObjectByType<WorldBehaviour>();
@@ -27,7 +29,13 @@ namespace Dorredor.DOTS.Presentation
         {
         }
 
-        private void Update() => OnUpdate();
+        private void Update()
+        {
+            if (!AwaitingEntity)
+            {
+                OnUpdate();
+            }
+        }
 
         protected virtual void OnUpdate()
         {

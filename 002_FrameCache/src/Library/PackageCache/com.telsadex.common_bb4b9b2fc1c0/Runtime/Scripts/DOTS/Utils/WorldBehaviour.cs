@@ -90,6 +90,7 @@ namespace Dorredor.DOTS.Utils
             buffer.AddComponent(entity, new InteractiveEntityData { BehaviourId = ++_lastBehaviourId });
             var behaviour = Instantiate(producer.Prefab);
             behaviour.WorldBehaviour = this;
+            behaviour.AwaitingEntity = true;
             _pendingBehaviours[_lastBehaviourId] = behaviour;
             return (entity, buffer);
         }
@@ -115,6 +116,7 @@ namespace Dorredor.DOTS.Utils
                     if (_pendingBehaviours.Remove(id, out var behaviour))
                     {
                         behaviour.Entity = entity;
+                        behaviour.AwaitingEntity = false;
                         _behaviours[entity] = behaviour;
                         linked.Add(behaviour);
                     }
