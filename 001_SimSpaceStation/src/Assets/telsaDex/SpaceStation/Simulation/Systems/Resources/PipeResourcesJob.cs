@@ -66,6 +66,13 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
                 while (currentOutgoingReceptacleIndex < outgoingReceptacleEndIndex)
                 {
+                    if (currentIncomingReceptacleWithEntity.Entity == currentOutgoingReceptacleWithEntity.Entity
+                        && currentIncomingReceptacleWithEntity.Index == currentOutgoingReceptacleWithEntity.Index)
+                    {
+                        currentOutgoingReceptacle = currentIncomingReceptacle;
+                        break;
+                    }
+
                     if (outgoingBudget <= incomingBudget)
                     {
                         currentIncomingReceptacle.Amount += outgoingBudget;
