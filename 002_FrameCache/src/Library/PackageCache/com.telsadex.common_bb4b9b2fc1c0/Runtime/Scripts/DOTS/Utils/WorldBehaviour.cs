@@ -1,4 +1,5 @@
-// Owns an ECS World: creates the referenced systems, steps them at a fixed rate and links created entities to their behaviours.
+// Owns an ECS World: creates the referenced systems, steps the simulation ones at a fixed rate and the presentation ones
+// once a frame, and links created entities to their behaviours.
 using System;
 using System.Collections.Generic;
 using Dorredor.DOTS.Archetypes;
@@ -20,8 +21,10 @@ namespace Dorredor.DOTS.Utils
         }
 
         [SerializeField] private SystemTypeReference[] _systemReferences = Array.Empty<SystemTypeReference>();
+        [SerializeField] private SystemTypeReference[] _presentationSystemReferences = Array.Empty<SystemTypeReference>();
 
         private readonly List<Action> _systemUpdates = new List<Action>();
+        private readonly List<Action> _presentationSystemUpdates = new List<Action>();
         private readonly Dictionary<ArchetypeProducer, EntityArchetype> _archetypes = new Dictionary<ArchetypeProducer, EntityArchetype>();
         private readonly Dictionary<int, InteractiveEntityBehaviour> _pendingBehaviours = new Dictionary<int, InteractiveEntityBehaviour>();
         private readonly Dictionary<Entity, InteractiveEntityBehaviour> _behaviours = new Dictionary<Entity, InteractiveEntityBehaviour>();
@@ -45,6 +48,11 @@ namespace Dorredor.DOTS.Utils
             {
                 _systemUpdates.Add(systemReference.CreateSystem(World));
             }
+
+            foreach (var systemReference in _presentationSystemReferences)
+            {
+                _presentationSystemUpdates.Add(systemReference.CreateSystem(World));
+            }
         }
 
         private void Update()
@@ -55,6 +63,9 @@ namespace Dorredor.DOTS.Utils
                 _systemUpdates.ForEach(update => update());
                 _postPresentationBufferSystem.Update();
             }
+
+            _presentationSystemUpdates.ForEach(update => update());
+            _postPresentationBufferSystem.Update();
         }
 
         private void LateUpdate()
