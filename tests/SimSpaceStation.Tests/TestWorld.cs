@@ -208,8 +208,8 @@ namespace SimSpaceStation.Tests
             return asset;
         }
 
-        public static RecipePort RecipePort(Resource resource, ResourceDirection direction, float capacity, float rate = 600f) =>
-            new RecipePort { Resource = resource, Direction = direction, Capacity = capacity, MaxRate = rate };
+        public static RecipePort RecipePort(Resource resource, ResourceDirection direction, float capacity, float rate = 600f, sbyte order = 0) =>
+            new RecipePort { Resource = resource, Direction = direction, Capacity = capacity, MaxRate = rate, Order = order };
 
         public static T Recipe<T>(RecipePort[] ports, params (string Field, object Value)[] fields) where T : RecipeDefinition
         {
