@@ -97,7 +97,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 				var atmoStorage = atmosphereData.Value;
 
 				//Produce O2 based on the operating fraction.
-				atmoStorage.O2 += operatingFraction * recipe.MaxO2ProducedPerSecond;
+				atmoStorage.O2 += operatingFraction * Dt * recipe.MaxO2ProducedPerSecond;
 
 				atmosphereData = new ContainedAtmosphereData
 				{
