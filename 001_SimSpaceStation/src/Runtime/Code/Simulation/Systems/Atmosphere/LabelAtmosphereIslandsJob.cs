@@ -101,6 +101,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 			while (unvisited.Length > 0)
 			{
 				var next = unvisited.Pop();
+				if (atmosphereIslandDataForEachEntity[next].Id == islandId) continue;
 				++i;
 				entitiesList.Add(next);
 				var islandData = atmosphereIslandDataForEachEntity[next];
