@@ -1,0 +1,160 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Dorredor.DOTS.Utils;
+using Dorredor.SimSpaceStation.Common;
+using Dorredor.SimSpaceStation.Presentation.Data;
+using Dorredor.SimSpaceStation.Presentation.Systems;
+using Dorredor.SimSpaceStation.Presentation.Systems.Construction;
+using Dorredor.SimSpaceStation.Presentation.Systems.Energy;
+using Dorredor.SimSpaceStation.Presentation.Systems.Heat;
+using Dorredor.SimSpaceStation.Simulation.Data;
+using Dorredor.SimSpaceStation.Simulation.Data.Heat;
+using Dorredor.SimSpaceStation.Simulation.Data.Resources;
+using Unity.Collections;
+using Unity.Entities;
+using Xunit;
+using static SimSpaceStation.Tests.TestWorld;
+
+namespace SimSpaceStation.Tests
+{
+    public class PresentationSystemTests
+    {
+        private static List<T> Entries<T>(INativeList<T> list) where T : unmanaged => Enumerable.Range(0, list.Length).Select(i => list[i]).ToList();
+
+        private static bool Shows(TestWorld w, Entity module, ProblemTypes type) =>
+            w.Buffer<PresentationProblemElement>(module).Any(p => p.ProblemType == type);
+
+        // A module placed in build mode as ConstructionState places it: connecting entries per slot, not yet started.
+        private static Entity Place(TestWorld w, float duration, params (int Slot, Entity Other, int OtherSlot)[] links)
+        {
+            var module = w.Module(ModuleType(constructionDuration: duration));
+            var connecting = w.Em.AddBuffer<StationModuleConnectingBufferElement>(module);
+            for (var slot = 0; slot < 4; slot++)
+            {
+                var link = links.FirstOrDefault(l => l.Slot == slot);
+                connecting.Add(new StationModuleConnectingBufferElement { Value = new StationModuleConnectingData { Other = link.Other, OtherIndex = link.OtherSlot } });
+            }
+
+            w.Em.AddComponentData(module, new StationModuleConstructionData { ConstructionStartTime = float.PositiveInfinity, ConstructionDuration = duration });
+            w.Em.AddComponent<ModuleConstructionTimeShouldBeEvaluatedData>(module);
+            return module;
+        }
+
+        private static bool Building(TestWorld w, Entity module) => w.Em.HasComponent<StationModuleConstructionData>(module);
+
+        [Fact]
+        public void ProblemsStayPresentedForTheirMinimumTimeAfterTheyEnd()
+        {
+            var reference = Asset<ProblemPresentationSystemReference>();
+            var times = (IDictionary)reference.GetType().GetField("_minimumProblemPresentationTimes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(reference);
+            times.Add(ProblemTypes.ModuleTooHot, 1f);
+            using var w = new TestWorld(reference);
+            var hot = w.Module(ModuleType());
+            var room = w.Module(ModuleType(atmosphereCapacity: 10f));
+            w.SetData(hot, new ContainedHeatData(90f));
+
+            w.Tick();
+
+            Assert.True(Shows(w, hot, ProblemTypes.ModuleTooHot));
+            Assert.True(Shows(w, room, ProblemTypes.Sealed));
+            Assert.Empty(w.Buffer<SimProblemElement>(hot));
+
+            w.SetData(hot, new ContainedHeatData(0f));
+            w.SetData(room, new Dorredor.SimSpaceStation.Simulation.Data.Atmosphere.ModuleSealedData(false));
+            w.Tick(18);
+
+            Assert.True(Shows(w, hot, ProblemTypes.ModuleTooHot));
+            Assert.False(Shows(w, room, ProblemTypes.Sealed));
+
+            w.Tick(48);
+
+            Assert.Empty(w.Buffer<PresentationProblemElement>(hot));
+        }
+
+        [Fact]
+        public void EnergyAndHeatOverviewsListEachModulesRatesPerSecond()
+        {
+            using var w = new TestWorld();
+            var solar = w.Module(EnergyTests.Solar(60f, 10f));
+            var drain = w.Module(EnergyTests.Drain(60f, 30f));
+
+            w.Tick(2);
+
+            var energy = Entries(EnergyOverviewPresentationSystem.Instance.EnergyOverviewEntries);
+            Assert.Contains(energy, e => e.ModuleEntity == solar && e.Reason == ResourceChangeCause.GeneratedSolar && System.Math.Abs(e.Amount - 60f) < 0.01f);
+            Assert.Equal(2, energy.Count(e => e.ModuleEntity == drain && e.Reason == ResourceChangeCause.Operating && System.Math.Abs(e.Amount + 60f) < 0.01f));
+            var heat = Entries(HeatOverviewPresentationSystem.Instance.HeatOverviewEntries);
+            Assert.Contains(heat, e => e.ModuleEntity == drain && e.Reason == ResourceChangeCause.Operating && System.Math.Abs(e.Amount - 30f) < 0.01f);
+            Assert.DoesNotContain(heat, e => e.ModuleEntity == solar);
+        }
+
+        [Fact]
+        public void PlacedModulesAreLinkedAndBuiltOneAfterAnother()
+        {
+            using var w = new TestWorld();
+            var station = w.Module(ModuleType());
+            w.Mode(StationMode.Build);
+            var first = Place(w, 2f, (0, station, 1));
+            w.Tick();
+            var second = Place(w, 1f, (0, first, 1));
+
+            w.Tick();
+
+            Assert.Equal(first, w.Buffer<StationModuleBufferElement>(station)[1].Value);
+            Assert.Equal(new[] { station, second }, w.Buffer<StationModuleBufferElement>(first).Select(n => n.Value).Take(2));
+            Assert.Equal(first, w.Buffer<StationModuleBufferElement>(second)[0].Value);
+            Assert.False(w.Em.HasBuffer<StationModuleConnectingBufferElement>(second));
+            Assert.False(w.Em.HasComponent<ModuleConstructionTimeShouldBeEvaluatedData>(second));
+            var firstEnd = w.Data<StationModuleConstructionData>(first).ConstructionEndTime;
+            Assert.Equal(1f / 60f + 2.001f, firstEnd, 3);
+            Assert.Equal(firstEnd + 0.501f, w.Data<StationModuleConstructionData>(second).ConstructionEndTime, 3);
+
+            w.Mode(StationMode.Play);
+            w.Tick(121);
+
+            Assert.False(Building(w, first));
+            Assert.True(Building(w, second));
+
+            w.Tick(30);
+
+            Assert.False(Building(w, second));
+            Assert.True(TimeUtil.PresentationTime >= firstEnd + 0.501f);
+        }
+
+        [Fact]
+        public void LinksAreOnlyMadeInBuildMode()
+        {
+            using var w = new TestWorld();
+            var station = w.Module(ModuleType());
+            w.Mode(StationMode.Play);
+            var placed = Place(w, 1f, (0, station, 1));
+
+            w.Tick();
+
+            Assert.Equal(Entity.Null, w.Buffer<StationModuleBufferElement>(station)[1].Value);
+            Assert.True(w.Em.HasBuffer<StationModuleConnectingBufferElement>(placed));
+        }
+
+        [Fact]
+        public void OnlyModulesWhoseRemovalLeavesTheStationWholeAreRemovable()
+        {
+            using var w = new TestWorld();
+            var type = ModuleType();
+            var chain = Enumerable.Range(0, 3).Select(_ => w.Module(type)).ToArray();
+            var ring = Enumerable.Range(0, 4).Select(_ => w.Module(type)).ToArray();
+            var alone = w.Module(type);
+            w.Chain(chain);
+            w.Chain(ring);
+            w.Connect(ring[3], 1, ring[0], 0);
+            w.Mode(StationMode.Build);
+            ModuleRemovableEvaluationSystem.ScheduleRemovalStateEvaluation();
+
+            w.Tick();
+
+            Assert.Equal(new[] { true, false, true }, chain.Select(m => (bool)w.Data<ModuleCanBeRemovedData>(m)));
+            Assert.All(ring, m => Assert.True(w.Data<ModuleCanBeRemovedData>(m)));
+            Assert.False(w.Data<ModuleCanBeRemovedData>(alone));
+        }
+    }
+}
