@@ -1,0 +1,39 @@
+using System.Linq;
+using Dorredor.DOTS.MonoBehaviours;
+using Dorredor.SimSpaceStation.Common;
+using Dorredor.SimSpaceStation.Simulation.Data.Heat;
+using Dorredor.SimSpaceStation.Simulation.Data.Recipes;
+using Xunit;
+using static SimSpaceStation.Tests.TestWorld;
+
+namespace SimSpaceStation.Tests
+{
+    public class SystemOrderTests
+    {
+        [Fact]
+        public void EveryGameSystemReferenceRunsOnceInOneOfTheLists()
+        {
+            var references = typeof(StationController).Assembly.GetTypes()
+                .Where(t => !t.IsAbstract && t.BaseType is { IsGenericType: true } && t.BaseType.GetGenericTypeDefinition() == typeof(ISystemTypeReference<>));
+            var listed = SystemOrder.Concat(PresentationOrder).ToList();
+
+            Assert.Equal(listed.Count, listed.Distinct().Count());
+            Assert.Equal(references.OrderBy(t => t.Name), listed.OrderBy(t => t.Name));
+        }
+
+        [Fact]
+        public void EnergyMadeInATickIsPipedUsedAndItsHeatBecomesTemperatureInThatTick()
+        {
+            using var w = new TestWorld();
+            w.Module(EnergyTests.Solar(60f, 10f));
+            var drain = w.Module(EnergyTests.Drain(60f, 1200f));
+
+            w.Tick();
+
+            Assert.Equal(1f, w.Data<RecipeReportData>(drain).OperatingFraction);
+            Assert.Equal(0f, w.Receptacle(drain).Amount, 4);
+            Assert.Equal(20f, w.Data<ContainedHeatData>(drain).Value, 3);
+            Assert.Equal(0.2f, w.Data<TemperatureData>(drain).Value, 4);
+        }
+    }
+}
