@@ -124,6 +124,24 @@ namespace SimSpaceStation.Tests
         }
 
         [Fact]
+        public void RecipeDefinitionsBakeTheirValuesOntoOneSharedRecipeEntity()
+        {
+            using var w = new TestWorld();
+            var recipe = Recipe<HydroponicsRecipeDefinition>(EnergyAndWater, ("_energyUsedPerSecond", 60f), ("_maxWaterUsedPerSecond", 6f));
+            var first = w.Module(ModuleType(recipe, atmosphereCapacity: 10f));
+            var second = w.Module(ModuleType(recipe));
+
+            var entity = w.Data<StationModuleData>(first).RecipeEntity;
+            Assert.Equal(entity, w.Data<StationModuleData>(second).RecipeEntity);
+            Assert.True(w.Em.HasComponent<RecipeTag>(entity));
+            Assert.Equal(6f, w.Data<Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data.HydroponicsRecipeParams>(entity).MaxWaterUsedPerSecond);
+            Assert.Equal(new[] { Resource.Energy, Resource.LiquidWater }, w.Buffer<RecipeRequiredResourceElement>(entity).Select(r => r.Resource));
+            Assert.Equal(new[] { 60f, 6f }, w.Buffer<RecipeAdvertisedRateElement>(entity).Select(r => r.RatePerSecond));
+            Assert.True(w.Em.HasComponent<Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data.HydroponicsRecipeData>(second));
+            Assert.Equal(10f, w.Buffer<ResourceReceptacleElement>(second)[1].Capacity);
+        }
+
+        [Fact]
         public void TheDebugModulesCommandAddsGasOnceAndIsCleared()
         {
             using var w = new TestWorld();
