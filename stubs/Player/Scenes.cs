@@ -1,0 +1,83 @@
+// The scenes that the game loads by name, as the lists of objects and MonoBehaviours they held, with the scene data no code can infer.
+using System.Collections.Generic;
+using System.Linq;
+using Dorredor.DOTS.MonoBehaviours;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace SimSpaceStation.Player
+{
+    public static class Scenes
+    {
+        public const string First = "StartMenu";
+
+        /// <summary>The systems on the WorldBehaviour, in the order they run (the order of tests/SimSpaceStation.Tests/TestWorld.cs).</summary>
+        public static readonly string[] SystemOrder =
+        {
+        };
+
+        public static readonly IReadOnlyList<SceneObject> StartMenu = new[]
+        {
+            new SceneObject("Main Camera", "Camera"),
+            new SceneObject("EventSystem", "EventSystem"),
+            new SceneObject("Analytics", "AnalyticsManager"),
+            new SceneObject("Analytics/Consent Panel", "Canvas", "ConfirmAnalyticsConsentController") { Active = false },
+            new SceneObject("Analytics/Consent Panel/Consent Toggle", "Toggle"),
+            new SceneObject("Analytics/Consent Panel/Remove Data Toggle", "Toggle"),
+            new SceneObject("Start Menu", "Canvas", "StartMenuController", "SettingsController"),
+        };
+
+        public static readonly IReadOnlyList<SceneObject> Game = new[]
+        {
+            new SceneObject("Main Camera", "Camera", "OrbitCamera"),
+            new SceneObject("UI Camera", "Camera", "StaticUiCameraReference"),
+            new SceneObject("EventSystem", "EventSystem"),
+            new SceneObject("Station", "WorldBehaviour", "StationController", "SaveGameController")
+            {
+                Values = { ["_moduleTypes"] = "ModuleTypes", ["_systemReferences"] = Systems() },
+            },
+            new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "MenuController", "HelpController", "SettingsController", "LockCameraOver"),
+            new SceneObject("HUD/Station Name Input", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected"),
+            new SceneObject("HUD/Play Mode", "PlayModeController"),
+            new SceneObject("HUD/Build Mode", "BuildModeController", "ConstructionState", "ContextMenuState", "MoveState")
+            {
+                Disabled = new[] { "ConstructionState", "ContextMenuState", "MoveState" },
+                Values = { ["_initialModuleType"] = "ModuleTypes/Corridor" },
+            },
+            new SceneObject("HUD/Visualization", "ModuleVisualizationMenuController"),
+            new SceneObject("HUD/Deliveries", "DeliveryUIController"),
+            new SceneObject("HUD/Energy", "EnergyMenuController"),
+            new SceneObject("HUD/Heat", "HeatMenuController"),
+            new SceneObject("Play Context Menu", "Canvas", "PlayContextMenuController") { Active = false },
+            new SceneObject("Construction Menu", "Canvas", "ConstructionMenuController") { Active = false },
+            new SceneObject("Build Context Menu", "Canvas", "BuildContextMenuController") { Active = false },
+            new SceneObject("Move Menu", "Canvas", "MoveMenuController") { Active = false },
+            new SceneObject("Tool Tip", "Canvas", "ToolTip"),
+            new SceneObject("Mouse Over", "Canvas", "UiAnchor", "MouseOverModuleIndicator"),
+        };
+
+        /// <summary>A canned scene: the game scene without the save loader, with a CannedSceneStarter and the given modules.</summary>
+        public static IReadOnlyList<SceneObject> Canned(params (string ModuleType, Vector3 Position)[] modules) =>
+            Game.Select(o => o.Path != "Station" ? o : new SceneObject(o.Path, "WorldBehaviour", "StationController", "CannedSceneStarter") { Values = o.Values })
+                .Concat(modules.Select((m, i) => new SceneObject($"Canned {i}", "CannedStationModule")
+                {
+                    Position = m.Position,
+                    Values = { ["_archetypeProducer"] = "ModuleTypes/" + m.ModuleType },
+                }))
+                .ToList();
+
+        /// <summary>The canned scene the Player offers as "Canned": a docking port, a corridor and a lab.</summary>
+        public static readonly IReadOnlyList<SceneObject> CannedDemo =
+            Canned(("DockingPort", Vector3.zero), ("Corridor", new Vector3(0f, 0f, 1.5f)), ("Lab", new Vector3(0f, 0f, 3.5f)));
+
+        public static void Register()
+        {
+            Engine.RegisterScene(First, () => SceneSetup.Build(StartMenu));
+            Engine.RegisterScene("EmptyScene", () => SceneSetup.Build(Game));
+            Engine.RegisterScene("Canned", () => SceneSetup.Build(CannedDemo));
+        }
+
+        private static SystemTypeReference[] Systems() =>
+            SystemOrder.Select(name => (SystemTypeReference)ScriptableObject.CreateInstance(Serialized.FindType(name, typeof(SystemTypeReference)))).ToArray();
+    }
+}

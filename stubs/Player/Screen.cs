@@ -1,0 +1,105 @@
+// What the screen shows, as text: the active canvases with their widgets, then the station's modules.
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Dorredor.SimSpaceStation.Presentation;
+using TMPro;
+using Unity.Entities;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+namespace SimSpaceStation.Player
+{
+    public static class Screen
+    {
+        public static string Text()
+        {
+            var text = new StringBuilder();
+            foreach (var canvas in Engine.AllObjects().Select(o => o.GetComponent<Canvas>()).Where(Shown))
+            {
+                if (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null)
+                {
+                    text.AppendLine($"== {canvas.name}");
+                    Widgets(canvas.transform, 1, text);
+                }
+            }
+            var modules = Object.FindObjectsByType<StationModulePresentation>()
+                .Where(m => m.Entity != Entity.Null || m.gameObject.hideFlags == HideFlags.None).OrderBy(m => m.Entity.Index).ToList();
+            if (modules.Count > 0)
+            {
+                text.AppendLine($"== Modules ({modules.Count})");
+                modules.ForEach(m => text.AppendLine("  " + Module(m)));
+            }
+            return text.ToString();
+        }
+
+        private static bool Shown(Canvas canvas) => canvas != null && canvas.enabled && canvas.gameObject.activeInHierarchy;
+
+        private static void Widgets(Transform parent, int depth, StringBuilder text)
+        {
+            foreach (Transform child in parent)
+            {
+                var go = child.gameObject;
+                if (!go.activeSelf || go.GetComponent<Canvas>() is { } canvas && !canvas.enabled)
+                {
+                    continue;
+                }
+                var line = Widget(go);
+                if (line != null)
+                {
+                    text.Append(' ', depth * 2).AppendLine(line);
+                }
+                Widgets(child, line != null || go.GetComponent<Canvas>() != null ? depth + 1 : depth, text);
+            }
+        }
+
+        private static string Widget(GameObject go)
+        {
+            var off = go.GetComponent<Selectable>() is { } selectable && !selectable.interactable ? " (not interactable)" : "";
+            if (go.GetComponent<Canvas>() != null)
+            {
+                return $"[{go.name}]";
+            }
+            if (go.GetComponent<Button>() != null)
+            {
+                return $"button {go.name}{off}";
+            }
+            if (go.GetComponent<Toggle>() is { } toggle)
+            {
+                return $"toggle {go.name} [{(toggle.isOn ? "x" : " ")}]{off}";
+            }
+            if (go.GetComponent<Slider>() is { } slider)
+            {
+                return $"slider {go.name} = {slider.value.ToString(CultureInfo.InvariantCulture)}{off}";
+            }
+            if (go.GetComponent<TMP_InputField>() is { } input)
+            {
+                return $"field {go.name} = \"{input.text}\"{off}";
+            }
+            var label = go.GetComponent<TMP_Text>();
+            return label != null && !string.IsNullOrEmpty(label.text) ? $"{go.name}: {label.text.Replace("\n", " / ")}" : null;
+        }
+
+        private static string Module(StationModulePresentation m)
+        {
+            var p = m.transform.position;
+            var line = new StringBuilder(FormattableString($"{m.name} [{m.Status}] at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##})"));
+            if (m.Entity != Entity.Null)
+            {
+                line.Append(m.Enabled ? "" : " disabled").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));
+                if (m.AtmosphereCapacity > 0f)
+                {
+                    line.Append(FormattableString($" pressure {m.AtmospherePressure:0.###}"));
+                }
+                foreach (var r in m.ResourceReceptacles)
+                {
+                    line.Append(FormattableString($" {r.Resource} {r.Amount:0.###}/{r.Capacity:0.#}"));
+                }
+            }
+            return line.ToString();
+        }
+
+        private static string FormattableString(System.FormattableString s) => s.ToString(CultureInfo.InvariantCulture);
+    }
+}
