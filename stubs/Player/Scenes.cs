@@ -34,7 +34,7 @@ namespace SimSpaceStation.Player
             new SceneObject("EventSystem", "EventSystem"),
             new SceneObject("Station", "WorldBehaviour", "StationController", "SaveGameController")
             {
-                Values = { ["_moduleTypes"] = "ModuleTypes", ["_systemReferences"] = Systems() },
+                Values = { ["_moduleTypes"] = "ModuleTypes", ["_systemReferences"] = Systems(), ["_displayTimeScale"] = 60f },
             },
             new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "MenuController", "HelpController", "SettingsController", "LockCameraOver"),
             new SceneObject("HUD/Station Name Input", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected"),
