@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Dorredor.DOTS.Utils;
+using Dorredor.SimSpaceStation.Common;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -50,7 +52,7 @@ namespace SimSpaceStation.Player
         {
             Filled.Clear();
             Bound.Clear();
-            _controllers = scene.SelectMany(o => o.Components).Select(FindType).ToHashSet();
+            _controllers = scene.SelectMany(o => o.Components).Select(n => FindType(n)).Where(IsGameType).ToHashSet();
             _templates = Inactive(new GameObject("Prefabs"));
             var roots = new List<GameObject>();
             var declared = new List<(SceneObject Data, GameObject Object)>();
@@ -93,8 +95,10 @@ namespace SimSpaceStation.Player
             }
         }
 
-        public static Type FindType(string name) =>
-            Serialized.FindType(name, typeof(Component)) ?? throw new ArgumentException($"No component type '{name}'.");
+        /// <summary>A type of the game, the maker's package or the engine, by name.</summary>
+        public static Type FindType(string name, Type baseType = null) =>
+            new[] { typeof(StationController), typeof(WorldBehaviour), typeof(Object) }.SelectMany(t => t.Assembly.GetTypes())
+                .FirstOrDefault(t => t.Name == name && (baseType ?? typeof(Component)).IsAssignableFrom(t)) ?? throw new ArgumentException($"No type '{name}'.");
 
         private static GameObject Object(string path, List<GameObject> roots)
         {
@@ -252,7 +256,8 @@ namespace SimSpaceStation.Player
             {
                 return null;
             }
-            var named = Named(go, label)?.GetComponent(type);
+            var name = Regex.Replace(label, " (Button|Toggle|Slider|Input|Input Field|Field)$", "");
+            var named = (Named(go, label) ?? Named(go, name))?.GetComponent(type);
             if (named != null || Label(type.Name) == label && (named = go.GetComponent(type)) != null)
             {
                 return named;
@@ -261,11 +266,15 @@ namespace SimSpaceStation.Player
             {
                 return SceneComponents(type).FirstOrDefault();
             }
+            if (type.IsAbstract && !IsGameType(type))
+            {
+                type = type.Assembly.GetTypes().First(t => type.IsAssignableFrom(t) && !t.IsAbstract);
+            }
             if (type.IsAbstract || typeof(Dorredor.DOTS.Presentation.InteractiveEntityBehaviour).IsAssignableFrom(type))
             {
                 return null;
             }
-            var holder = prefab ? Child(_templates, label, true) : Child(uiParent, label, type != typeof(Canvas));
+            var holder = prefab ? Child(_templates, label, true) : Child(uiParent, name, type != typeof(Canvas));
             var component = holder.GetComponent(type) ?? holder.AddComponent(type);
             foreach (var created in holder.GetComponents<MonoBehaviour>())
             {

@@ -22,8 +22,8 @@ namespace SimSpaceStation.Player
             new SceneObject("EventSystem", "EventSystem"),
             new SceneObject("Analytics", "AnalyticsManager"),
             new SceneObject("Analytics/Consent Panel", "Canvas", "ConfirmAnalyticsConsentController") { Active = false },
-            new SceneObject("Analytics/Consent Panel/Consent Toggle", "Toggle"),
-            new SceneObject("Analytics/Consent Panel/Remove Data Toggle", "Toggle"),
+            new SceneObject("Analytics/Consent Panel/Consent", "Toggle"),
+            new SceneObject("Analytics/Consent Panel/Remove Data", "Toggle"),
             new SceneObject("Start Menu", "Canvas", "StartMenuController", "SettingsController"),
         };
 
@@ -37,7 +37,7 @@ namespace SimSpaceStation.Player
                 Values = { ["_moduleTypes"] = "ModuleTypes", ["_systemReferences"] = Systems(), ["_displayTimeScale"] = 60f },
             },
             new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "MenuController", "HelpController", "SettingsController", "LockCameraOver"),
-            new SceneObject("HUD/Station Name Input", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected"),
+            new SceneObject("HUD/Station Name", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected"),
             new SceneObject("HUD/Play Mode", "PlayModeController"),
             new SceneObject("HUD/Build Mode", "BuildModeController", "ConstructionState", "ContextMenuState", "MoveState")
             {
@@ -78,6 +78,6 @@ namespace SimSpaceStation.Player
         }
 
         private static SystemTypeReference[] Systems() =>
-            SystemOrder.Select(name => (SystemTypeReference)ScriptableObject.CreateInstance(Serialized.FindType(name, typeof(SystemTypeReference)))).ToArray();
+            SystemOrder.Select(name => (SystemTypeReference)ScriptableObject.CreateInstance(SceneSetup.FindType(name, typeof(SystemTypeReference)))).ToArray();
     }
 }
