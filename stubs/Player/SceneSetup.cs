@@ -132,22 +132,29 @@ namespace SimSpaceStation.Player
 
         private static void SetValues(Component component, Dictionary<string, object> values)
         {
-            foreach (var field in Serializable(component.GetType()).Where(f => values.ContainsKey(f.Name)))
+            for (var type = component.GetType(); type != null; type = type.BaseType)
             {
-                var value = values[field.Name];
-                if (value is string path && typeof(Object).IsAssignableFrom(field.FieldType))
+                foreach (var field in type.GetFields(Instance).Where(f => values.ContainsKey(f.Name)))
                 {
-                    value = Resources.Load(path, field.FieldType);
+                    SetValue(component, field, values[field.Name]);
                 }
-                else if (value is string folder && field.FieldType.IsArray)
-                {
-                    var all = Resources.LoadAll(folder, field.FieldType.GetElementType());
-                    var array = Array.CreateInstance(field.FieldType.GetElementType(), all.Length);
-                    Array.Copy(all, array, all.Length);
-                    value = array;
-                }
-                field.SetValue(component, value);
             }
+        }
+
+        private static void SetValue(Component component, FieldInfo field, object value)
+        {
+            if (value is string path && typeof(Object).IsAssignableFrom(field.FieldType))
+            {
+                value = Resources.Load(path, field.FieldType);
+            }
+            else if (value is string folder && field.FieldType.IsArray)
+            {
+                var all = Resources.LoadAll(folder, field.FieldType.GetElementType());
+                var array = Array.CreateInstance(field.FieldType.GetElementType(), all.Length);
+                Array.Copy(all, array, all.Length);
+                value = array;
+            }
+            field.SetValue(component, value);
         }
 
         /// <summary>Unity's serialized fields: public or [SerializeField], not [NonSerialized], declared by the game's types.</summary>
@@ -157,7 +164,7 @@ namespace SimSpaceStation.Player
             {
                 foreach (var f in t.GetFields(Instance))
                 {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly)
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly)
                     {
                         yield return f;
                     }
@@ -275,10 +282,21 @@ namespace SimSpaceStation.Player
                 return null;
             }
             var holder = prefab ? Child(_templates, label, true) : Child(uiParent, name, type != typeof(Canvas));
-            var component = holder.GetComponent(type) ?? holder.AddComponent(type);
+            var component = holder.GetComponent(type) ?? Add(holder, type);
             foreach (var created in holder.GetComponents<MonoBehaviour>())
             {
                 Fill(created, depth + 1);
+            }
+            return component;
+        }
+
+        /// <summary>Adds a component; a new widget gets an Image as its target graphic, as Unity's UI menu makes it.</summary>
+        private static Component Add(GameObject go, Type type)
+        {
+            var component = go.AddComponent(type);
+            if (component is Selectable selectable)
+            {
+                selectable.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
             }
             return component;
         }
@@ -343,12 +361,12 @@ namespace SimSpaceStation.Player
                 var panel = Panel(component.GetType());
                 foreach (var method in Handlers(component.GetType()).Where(m => !Bound.Contains(m)))
                 {
-                    var label = Regex.Replace(Label(method.Name.Substring(2)), " ?(Clicked|Pressed|Click)$", "");
+                    var label = Regex.Replace(Label(method.Name.Substring(2)), "(?<=.) (Clicked|Pressed|Click)$", "");
                     var opener = panel == null || "On" + Label(panel.Name).Replace(" Canvas", "").Replace(" ", "") + "Clicked" == method.Name;
                     var parent = opener ? component.gameObject : ((Canvas)panel.GetValue(component))?.gameObject ?? component.gameObject;
                     var parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
                     var type = parameter == typeof(bool) ? typeof(Toggle) : parameter == typeof(float) ? typeof(Slider) : parameter == typeof(string) ? typeof(TMP_InputField) : typeof(Button);
-                    var widget = (Selectable)Child(parent, label, true).AddComponent(type);
+                    var widget = (Selectable)Add(Child(parent, label, true), type);
                     AddCall(Event(widget), component, method);
                 }
             }
@@ -371,7 +389,8 @@ namespace SimSpaceStation.Player
         }
 
         private static IEnumerable<Component> References(Component component) =>
-            Serializable(component.GetType()).Select(f => f.GetValue(component)).OfType<Component>().Where(c => c != null && IsGameType(c.GetType()) && c is not Selectable);
+            Serializable(component.GetType()).Select(f => f.GetValue(component)).OfType<Component>()
+                .Where(c => c != null && IsGameType(c.GetType()) && c.transform.root == component.transform.root);
 
         private static string Key(string field) => Regex.Replace(Regex.Replace(field.TrimStart('_'), "^on(?=[A-Z])", ""), "(Button|Toggle|Slider|Input|Field)$", "");
 

@@ -88,9 +88,10 @@ namespace SimSpaceStation.Player
             if (m.Entity != Entity.Null)
             {
                 line.Append(m.Enabled ? "" : " disabled").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));
-                if (m.AtmosphereCapacity > 0f)
+                var air = m.ContainedAtmosphere;
+                if (air.TotalAbs > 0f)
                 {
-                    line.Append(FormattableString($" pressure {m.AtmospherePressure:0.###}"));
+                    line.Append(FormattableString($" air O2 {air.O2:0.##} N2 {air.N2:0.##} CO2 {air.CO2:0.##} H2O {air.WaterVapor:0.##}"));
                 }
                 foreach (var r in m.ResourceReceptacles)
                 {

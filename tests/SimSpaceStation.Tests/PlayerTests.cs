@@ -54,7 +54,7 @@ namespace SimSpaceStation.Tests
             _player.Run("seconds 3");
             var later = Screen.Text();
 
-            Assert.Contains("field Station Name Input = \"L1 Station\"", first);
+            Assert.Contains("field Station Name = \"L1 Station\"", first);
             Assert.Contains("Funds Display: 10000", first);
             Assert.Contains("Module Count Display: 6", first);
             Assert.Contains("Population Display: 0", first);
@@ -75,7 +75,7 @@ namespace SimSpaceStation.Tests
             var screen = Screen.Text();
             Assert.Contains("== Modules (3)", screen);
             Assert.Contains("Funds Display: 1000", screen);
-            Assert.Matches(@"\[Operational\] at \(0, 0, 1.5\) heat [\d.]+/50 pressure 1\b", screen);
+            Assert.Matches(@"\[Operational\] at \(0, 0, 1.5\) heat [\d.]+/50 air O2 3 N2 7 ", screen);
             Assert.Empty(Engine.Exceptions);
         }
 
