@@ -233,6 +233,11 @@ namespace SimSpaceStation.Player
                 {
                     field.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
                 }
+                else if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && IsGameType(type) && type.IsDefined(typeof(SerializableAttribute), false))
+                {
+                    FillFields(value, owner, label + " ", depth, ref uiParent, null);
+                    field.SetValue(target, value);
+                }
                 else if (!type.IsValueType && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
                 {
                     if (value == null)
@@ -282,6 +287,10 @@ namespace SimSpaceStation.Player
                 return null;
             }
             var holder = prefab ? Child(_templates, label, true) : Child(uiParent, name, type != typeof(Canvas));
+            if (go.transform is RectTransform)
+            {
+                holder.AddComponent<RectTransform>();
+            }
             var component = holder.GetComponent(type) ?? Add(holder, type);
             foreach (var created in holder.GetComponents<MonoBehaviour>())
             {
@@ -302,7 +311,7 @@ namespace SimSpaceStation.Player
         }
 
         private static GameObject Named(GameObject go, string name) =>
-            go.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name && t != go.transform)?.gameObject;
+            go.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name)?.gameObject;
 
         private static GameObject Child(GameObject parent, string name, bool active)
         {
@@ -364,7 +373,16 @@ namespace SimSpaceStation.Player
                     var label = Regex.Replace(Label(method.Name.Substring(2)), "(?<=.) (Clicked|Pressed|Click)$", "");
                     var opener = panel == null || "On" + Label(panel.Name).Replace(" Canvas", "").Replace(" ", "") + "Clicked" == method.Name;
                     var parent = opener ? component.gameObject : ((Canvas)panel.GetValue(component))?.gameObject ?? component.gameObject;
+                    if (opener && panel != null && ((Canvas)panel.GetValue(component))?.gameObject == parent)
+                    {
+                        parent = parent.transform.parent.gameObject;
+                    }
                     var parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
+                    if (method.Name == "OnClick" && component.GetComponent<Selectable>() == null)
+                    {
+                        AddCall(((Button)Add(component.gameObject, typeof(Button))).onClick, component, method);
+                        continue;
+                    }
                     var type = parameter == typeof(bool) ? typeof(Toggle) : parameter == typeof(float) ? typeof(Slider) : parameter == typeof(string) ? typeof(TMP_InputField) : typeof(Button);
                     var widget = (Selectable)Add(Child(parent, label, true), type);
                     AddCall(Event(widget), component, method);

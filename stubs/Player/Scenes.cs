@@ -66,7 +66,8 @@ namespace SimSpaceStation.Player
             new SceneObject("Analytics/Consent Panel", "Canvas", "ConfirmAnalyticsConsentController") { Active = false },
             new SceneObject("Analytics/Consent Panel/Consent", "Toggle"),
             new SceneObject("Analytics/Consent Panel/Remove Data", "Toggle"),
-            new SceneObject("Start Menu", "Canvas", "StartMenuController", "SettingsController"),
+            new SceneObject("Start Menu", "Canvas", "StartMenuController"),
+            new SceneObject("Start Menu/Settings Canvas", "Canvas", "SettingsController") { Active = false },
         };
 
         public static readonly IReadOnlyList<SceneObject> Game = new[]
@@ -78,7 +79,10 @@ namespace SimSpaceStation.Player
             {
                 Values = { ["_moduleTypes"] = "ModuleTypes", ["_systemReferences"] = Systems(), ["_displayTimeScale"] = 60f },
             },
-            new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "MenuController", "HelpController", "SettingsController", "LockCameraOver"),
+            new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "LockCameraOver"),
+            new SceneObject("HUD/Menu Canvas", "Canvas", "MenuController") { Active = false },
+            new SceneObject("HUD/Help Canvas", "Canvas", "HelpController") { Active = false },
+            new SceneObject("HUD/Settings Canvas", "Canvas", "SettingsController") { Active = false },
             new SceneObject("HUD/Station Name", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected") { Values = { ["_text"] = "L1 Station" } },
             new SceneObject("HUD/Play Mode", "PlayModeController"),
             new SceneObject("HUD/Build Mode", "BuildModeController", "ConstructionState", "ContextMenuState", "MoveState")

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.SimSpaceStation.Common;
 using SimSpaceStation.Player;
 using UnityEngine.StandIn;
@@ -64,6 +65,8 @@ namespace SimSpaceStation.Tests
             Assert.Contains("Hub [Operational] at (0, 0, 1.5)", first);
             Assert.NotEqual(Lines(first, "Battery ["), Lines(later, "Battery ["));
             Assert.Empty(Engine.Exceptions);
+            var systems = typeof(StationController).Assembly.GetTypes().Where(t => typeof(SystemTypeReference).IsAssignableFrom(t) && !t.IsAbstract);
+            Assert.Equal(systems.Select(t => t.Name).OrderBy(n => n), Scenes.SystemOrder.OrderBy(n => n));
         }
 
         [Fact]
