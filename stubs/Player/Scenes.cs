@@ -11,52 +11,24 @@ namespace SimSpaceStation.Player
     {
         public const string First = "StartMenu";
 
-        /// <summary>The systems on the WorldBehaviour, in the order they run (the order of tests/SimSpaceStation.Tests/TestWorld.cs).</summary>
-        public static readonly string[] SystemOrder =
-        {
-            "StationUnpackingSystemReference",
-            "FundsSingletonSystemReference",
-            "ResourceDeliveryConfigurationSystemReference",
-            "StationInfoSystemReference",
-            "StationModuleEntityConnectionsSystemReference",
-            "ModuleConstructionTimeEvaluationSystemReference",
-            "ModuleRemovableEvaluationSystemReference",
-            "ResourceReceptacleCapacitySystemReference",
-            "HeatCapacitySystemReference",
-            "ResourceDiffResetSystemReference",
-            "HeatDiffResetSystemReference",
-            "RecipeProblemResetSystemReference",
-            "AdvertisedRateResetSystemReference",
-            "SolarEnergyGenerationSystemReference",
-            "BatteryChargeSystemReference",
-            "GenericEnergyDrainSystemReference",
-            "SimpleScienceSystemReference",
-            "HydroponicsSystemReference",
-            "ElectrolysisSystemReference",
-            "PassiveHeatRadiatorSystemReference",
-            "AtmospherePressurizationSystemReference",
-            "DebugSystemReference",
-            "MoveResourcesSystemReference",
-            "ResourceStorageSystemReference",
-            "WasteEnergyToHeatSystemReference",
-            "HeatInitialDiffSystemReference",
-            "SpreadHeatSystemReference",
-            "ApplyHeatDiffSystemReference",
-            "TemperatureSystemReference",
-            "AtmosphereLeakSystemReference",
-            "AtmosphereEqualizeSystemReference",
-            "AtmosphereProblemSystemReference",
-            "ResourceAutoRefillSystemReference",
-            "ResourcePromiseCollectorSystemReference",
-            "FillNextResourceDeliverySystemReference",
-            "CalculateNextDeliveryPriceSystemReference",
-            "LaunchResourceDeliverySystemReference",
-            "FillNextResourceDeliveryAfterUiCallbacksButBeforeUiChangesSystemReference",
-            "ProblemPresentationSystemReference",
-            "EnergyOverviewPresentationSystemReference",
-            "HeatOverviewPresentationSystemReference",
-            "StationPackagingSystemReference",
-        };
+        /// <summary>
+        /// The systems on the WorldBehaviour (their "...Reference" assets), in the order they run: the order of
+        /// tests/SimSpaceStation.Tests/TestWorld.cs, with the loading, construction and presentation systems around it and the
+        /// recipes after the resources have moved, then heat, atmosphere, deliveries.
+        /// </summary>
+        public static readonly string[] SystemOrder = string.Join(" ",
+            "FundsSingletonSystem ResourceDeliveryConfigurationSystem StationInfoSystem StationUnpackingSystem",
+            "StationModuleEntityConnectionsSystem ModuleConstructionTimeEvaluationSystem ModuleRemovableEvaluationSystem",
+            "ResourceDiffResetSystem AdvertisedRateResetSystem HeatDiffResetSystem RecipeProblemResetSystem",
+            "ResourceReceptacleCapacitySystem HeatCapacitySystem MoveResourcesSystem ResourceStorageSystem",
+            "SolarEnergyGenerationSystem BatteryChargeSystem GenericEnergyDrainSystem SimpleScienceSystem HydroponicsSystem",
+            "ElectrolysisSystem PassiveHeatRadiatorSystem AtmospherePressurizationSystem DebugSystem",
+            "WasteEnergyToHeatSystem HeatInitialDiffSystem SpreadHeatSystem ApplyHeatDiffSystem TemperatureSystem",
+            "AtmosphereLeakSystem AtmosphereEqualizeSystem AtmosphereProblemSystem",
+            "ResourceAutoRefillSystem ResourcePromiseCollectorSystem CalculateNextDeliveryPriceSystem FillNextResourceDeliverySystem",
+            "FillNextResourceDeliveryAfterUiCallbacksButBeforeUiChangesSystem LaunchResourceDeliverySystem",
+            "ProblemPresentationSystem EnergyOverviewPresentationSystem HeatOverviewPresentationSystem StationPackagingSystem")
+            .Split(' ').Select(name => name + "Reference").ToArray();
 
         public static readonly IReadOnlyList<SceneObject> StartMenu = new[]
         {
