@@ -9,9 +9,6 @@ using UnityEngine.StandIn;
 using Xunit;
 using PlayerProgram = SimSpaceStation.Player.Player;
 
-// The engine stand-in is one static scene: tests take turns.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace SimSpaceStation.Tests
 {
     public sealed class PlayerTests : IDisposable
