@@ -62,10 +62,10 @@ namespace SimSpaceStation.Player
                     case "#":
                         break;
                     case "click":
-                        Click(Find(argument));
-                        break;
                     case "hover":
-                        Hover(Find(argument));
+                        var target = Find(argument);
+                        _output.WriteLine($"{command} {Path(target)}");
+                        (command == "click" ? (Action<GameObject>)Click : Hover)(target);
                         break;
                     case "unhover":
                         Engine.PointerExit();
@@ -145,13 +145,11 @@ namespace SimSpaceStation.Player
                 ?? throw new ArgumentException($"nothing active named '{name}'");
         }
 
+        private static string Path(GameObject go) => go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
+
         private static bool Matches(GameObject go, string[] parts)
         {
-            var path = new List<string>();
-            for (var t = go.transform; t != null; t = t.parent)
-            {
-                path.Insert(0, t.name);
-            }
+            var path = Path(go).Split('/');
             if (!string.Equals(path[^1], parts[^1], StringComparison.OrdinalIgnoreCase))
             {
                 return false;
@@ -159,11 +157,11 @@ namespace SimSpaceStation.Player
             int i = 0;
             foreach (var part in parts.Take(parts.Length - 1))
             {
-                while (i < path.Count - 1 && !string.Equals(path[i], part, StringComparison.OrdinalIgnoreCase))
+                while (i < path.Length - 1 && !string.Equals(path[i], part, StringComparison.OrdinalIgnoreCase))
                 {
                     i++;
                 }
-                if (i++ >= path.Count - 1)
+                if (i++ >= path.Length - 1)
                 {
                     return false;
                 }

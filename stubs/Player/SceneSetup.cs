@@ -116,6 +116,10 @@ namespace SimSpaceStation.Player
                     else
                     {
                         go.transform.SetParent(parent, false);
+                        if (parent is RectTransform)
+                        {
+                            go.AddComponent<RectTransform>();
+                        }
                     }
                     found = go.transform;
                 }
@@ -276,7 +280,7 @@ namespace SimSpaceStation.Player
             }
             if (_controllers.Any(type.IsAssignableFrom))
             {
-                return SceneComponents(type).FirstOrDefault();
+                return go.GetComponentInChildren(type, true) ?? SceneComponents(type).FirstOrDefault();
             }
             if (type.IsAbstract && !IsGameType(type))
             {

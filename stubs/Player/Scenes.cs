@@ -65,14 +65,19 @@ namespace SimSpaceStation.Player
             new SceneObject("HUD/Visualization", "ModuleVisualizationMenuController"),
             new SceneObject("HUD/Deliveries", "DeliveryUIController"),
             new SceneObject("HUD/Deliveries/Next Delivery Item Parent", "VerticalLayoutGroup"),
-            new SceneObject("HUD/Energy", "EnergyMenuController"),
-            new SceneObject("HUD/Heat", "HeatMenuController"),
+            new SceneObject("HUD/Energy", "EnergyMenuController", "PopoutOver"),
+            new SceneObject("HUD/Energy/Energy Details Parent", "PopoutOverShowHide") { Active = false },
+            new SceneObject("HUD/Heat", "HeatMenuController", "PopoutOver"),
+            new SceneObject("HUD/Heat/Heat Details Parent", "PopoutOverShowHide") { Active = false },
             new SceneObject("Play Context Menu", "Canvas", "PlayContextMenuController") { Active = false },
+            new SceneObject("Play Context Menu/Menu Panel", "MatchHeight"),
+            new SceneObject("Play Context Menu/Atmosphere Mix Bar", "UiFractionBar", "MixedResourceFractionBar"),
+            new SceneObject("Play Context Menu/Replenish", "Button", "ReplenishResourceButton") { Active = false },
             new SceneObject("Construction Menu", "Canvas", "ConstructionMenuController") { Active = false },
             new SceneObject("Build Context Menu", "Canvas", "BuildContextMenuController") { Active = false },
             new SceneObject("Move Menu", "Canvas", "MoveMenuController") { Active = false },
             new SceneObject("Tool Tip", "Canvas", "ToolTip"),
-            new SceneObject("Mouse Over", "Canvas", "UiAnchor", "MouseOverModuleIndicator"),
+            new SceneObject("Mouse Over", "Canvas", "UiAnchor", "MouseOverModuleIndicator", "UiLine"),
         };
 
         /// <summary>A canned scene: the game scene without the save loader, with a CannedSceneStarter and the given modules.</summary>
