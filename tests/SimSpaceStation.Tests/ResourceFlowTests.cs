@@ -39,21 +39,25 @@ namespace SimSpaceStation.Tests
             using var w = new TestWorld();
             var late = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, order: 1, rate: 60f));
             var early = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, order: 0, rate: 60f));
+            var alsoLate = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, order: 1, rate: 60f));
             w.Module(Port(Resource.Energy, ResourceDirection.In, 100f, rate: 60f));
             var source = w.Module(Port(Resource.LiquidWater, ResourceDirection.Out, 10f, rate: 60f));
             var fillsLate = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, order: 1));
             var fillsEarly = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, order: 0));
-            foreach (var output in new[] { late, early, source })
+            var alsoFillsLate = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, order: 1));
+            foreach (var output in new[] { late, early, alsoLate, source })
             {
                 w.SetReceptacle(output, (ref ResourceReceptacleElement r) => r.Amount = 10f);
             }
 
-            w.Tick();
+            // A single module of the first order stays ahead of the shuffled group of the next one, tick after tick.
+            w.Tick(9);
 
             Assert.Equal(10f, w.Receptacle(late).Amount);
-            Assert.Equal(9f, w.Receptacle(early).Amount, 3);
-            Assert.Equal(1f, w.Receptacle(fillsEarly).Amount, 3);
-            Assert.Equal(0f, w.Receptacle(fillsLate).Amount);
+            Assert.Equal(10f, w.Receptacle(alsoLate).Amount);
+            Assert.Equal(1f, w.Receptacle(early).Amount, 3);
+            Assert.Equal(9f, w.Receptacle(fillsEarly).Amount, 3);
+            Assert.Equal(0f, w.Receptacle(fillsLate).Amount + w.Receptacle(alsoFillsLate).Amount);
         }
 
         [Fact]

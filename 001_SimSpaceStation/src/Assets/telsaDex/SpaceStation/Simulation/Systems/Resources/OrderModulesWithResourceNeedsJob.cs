@@ -59,7 +59,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
                 {
                     sbyte newFillOrder = orderedIncomingReceptauclesWithCapacity[i].FillOrder;
 
-                    if (newFillOrder != currentFillOrder && (i - rangeStartIndex) > 1)
+                    if (newFillOrder != currentFillOrder)
                     {
                         orderedIncomingReceptauclesWithCapacity.PartialShuffle(ref shuffleRandom, rangeStartIndex, i - 1);
 

@@ -59,7 +59,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
                 {
                     sbyte newOrder = orderedOutgoingReceptaclesWithContents[i].DrainOrder;
 
-                    if (newOrder != currentDrainOrder && (i - rangeStartIndex) > 1)
+                    if (newOrder != currentDrainOrder)
                     {
                         orderedOutgoingReceptaclesWithContents.PartialShuffle(ref shuffleRandom, rangeStartIndex, i - 1);
 
