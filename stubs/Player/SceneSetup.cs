@@ -225,7 +225,7 @@ namespace SimSpaceStation.Player
                     {
                         var all = _controllers.Any(c => type.GetElementType().IsAssignableFrom(c)) ? SceneComponents(type.GetElementType()) : new List<Component>();
                         var array = Array.CreateInstance(type.GetElementType(), all.Count);
-                        Array.Copy(all.ToArray(), array, all.Count);
+                        all.ForEach(c => array.SetValue(c, all.IndexOf(c)));
                         field.SetValue(target, array);
                     }
                 }

@@ -12,13 +12,11 @@ namespace SimSpaceStation.Player
         public const string First = "StartMenu";
 
         /// <summary>
-        /// The systems on the WorldBehaviour (their "...Reference" assets), in the order they run: the order of
-        /// tests/SimSpaceStation.Tests/TestWorld.cs, with the loading, construction and presentation systems around it and the
-        /// recipes after the resources have moved, then heat, atmosphere, deliveries.
+        /// The simulation systems on the WorldBehaviour (their "...Reference" assets), in the order each fixed step runs them: the
+        /// order of tests/SimSpaceStation.Tests/TestWorld.cs, with the recipes after the resources have moved, then heat and atmosphere.
         /// </summary>
-        public static readonly string[] SystemOrder = string.Join(" ",
-            "FundsSingletonSystem ResourceDeliveryConfigurationSystem StationInfoSystem StationUnpackingSystem",
-            "StationModuleEntityConnectionsSystem ModuleConstructionTimeEvaluationSystem ModuleRemovableEvaluationSystem",
+        public static readonly string[] SimulationSystems = References(
+            "FundsSingletonSystem ResourceDeliveryConfigurationSystem StationInfoSystem",
             "ResourceDiffResetSystem AdvertisedRateResetSystem HeatDiffResetSystem RecipeProblemResetSystem",
             "ResourceReceptacleCapacitySystem HeatCapacitySystem MoveResourcesSystem ResourceStorageSystem",
             "SolarEnergyGenerationSystem BatteryChargeSystem GenericEnergyDrainSystem SimpleScienceSystem HydroponicsSystem",
@@ -26,9 +24,13 @@ namespace SimSpaceStation.Player
             "WasteEnergyToHeatSystem HeatInitialDiffSystem SpreadHeatSystem ApplyHeatDiffSystem TemperatureSystem",
             "AtmosphereLeakSystem AtmosphereEqualizeSystem AtmosphereProblemSystem",
             "ResourceAutoRefillSystem ResourcePromiseCollectorSystem CalculateNextDeliveryPriceSystem FillNextResourceDeliverySystem",
-            "FillNextResourceDeliveryAfterUiCallbacksButBeforeUiChangesSystem LaunchResourceDeliverySystem",
-            "ProblemPresentationSystem EnergyOverviewPresentationSystem HeatOverviewPresentationSystem StationPackagingSystem")
-            .Split(' ').Select(name => name + "Reference").ToArray();
+            "FillNextResourceDeliveryAfterUiCallbacksButBeforeUiChangesSystem LaunchResourceDeliverySystem");
+
+        /// <summary>The presentation systems, run once a frame even while the simulation is paused: loading, construction, overviews, saving.</summary>
+        public static readonly string[] PresentationSystems = References(
+            "StationUnpackingSystem StationModuleEntityConnectionsSystem ModuleConstructionTimeEvaluationSystem",
+            "ModuleConstructionCompletionSystem ModuleRemovableEvaluationSystem ProblemPresentationSystem",
+            "EnergyOverviewPresentationSystem HeatOverviewPresentationSystem StationPackagingSystem");
 
         public static readonly IReadOnlyList<SceneObject> StartMenu = new[]
         {
@@ -49,7 +51,13 @@ namespace SimSpaceStation.Player
             new SceneObject("EventSystem", "EventSystem"),
             new SceneObject("Station", "WorldBehaviour", "StationController", "SaveGameController")
             {
-                Values = { ["_moduleTypes"] = "ModuleTypes", ["_systemReferences"] = Systems(), ["_displayTimeScale"] = 60f },
+                Values =
+                {
+                    ["_moduleTypes"] = "ModuleTypes",
+                    ["_systemReferences"] = Systems(SimulationSystems),
+                    ["_presentationSystemReferences"] = Systems(PresentationSystems),
+                    ["_displayTimeScale"] = 60f,
+                },
             },
             new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "LockCameraOver"),
             new SceneObject("HUD/Menu Canvas", "Canvas", "MenuController") { Active = false },
@@ -101,7 +109,10 @@ namespace SimSpaceStation.Player
             Engine.RegisterScene("Canned", () => SceneSetup.Build(CannedDemo));
         }
 
-        private static SystemTypeReference[] Systems() =>
-            SystemOrder.Select(name => (SystemTypeReference)ScriptableObject.CreateInstance(SceneSetup.FindType(name, typeof(SystemTypeReference)))).ToArray();
+        private static string[] References(params string[] lines) =>
+            string.Join(" ", lines).Split(' ').Select(name => name + "Reference").ToArray();
+
+        private static SystemTypeReference[] Systems(string[] names) =>
+            names.Select(name => (SystemTypeReference)ScriptableObject.CreateInstance(SceneSetup.FindType(name, typeof(SystemTypeReference)))).ToArray();
     }
 }

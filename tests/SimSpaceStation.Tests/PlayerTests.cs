@@ -63,7 +63,7 @@ namespace SimSpaceStation.Tests
             Assert.NotEqual(Lines(first, "Battery ["), Lines(later, "Battery ["));
             Assert.Empty(Engine.Exceptions);
             var systems = typeof(StationController).Assembly.GetTypes().Where(t => typeof(SystemTypeReference).IsAssignableFrom(t) && !t.IsAbstract);
-            Assert.Equal(systems.Select(t => t.Name).OrderBy(n => n), Scenes.SystemOrder.OrderBy(n => n));
+            Assert.Equal(systems.Select(t => t.Name).OrderBy(n => n), Scenes.SimulationSystems.Concat(Scenes.PresentationSystems).OrderBy(n => n));
         }
 
         [Fact]
