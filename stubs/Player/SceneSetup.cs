@@ -58,7 +58,7 @@ namespace SimSpaceStation.Player
             var declared = new List<(SceneObject Data, GameObject Object)>();
             foreach (var data in scene)
             {
-                var go = Object(data.Path, roots);
+                var go = Create(data.Path, roots);
                 go.transform.localPosition = data.Position;
                 foreach (var name in data.Components)
                 {
@@ -77,7 +77,7 @@ namespace SimSpaceStation.Player
                     SetValues(component, data.Values);
                 }
             }
-            foreach (var (_, go) in declared.ToArray())
+            foreach (var (_, go) in declared)
             {
                 foreach (var component in go.GetComponents<MonoBehaviour>())
                 {
@@ -100,7 +100,7 @@ namespace SimSpaceStation.Player
             new[] { typeof(StationController), typeof(WorldBehaviour), typeof(Object) }.SelectMany(t => t.Assembly.GetTypes())
                 .FirstOrDefault(t => t.Name == name && (baseType ?? typeof(Component)).IsAssignableFrom(t)) ?? throw new ArgumentException($"No type '{name}'.");
 
-        private static GameObject Object(string path, List<GameObject> roots)
+        private static GameObject Create(string path, List<GameObject> roots)
         {
             Transform parent = null;
             foreach (var part in path.Split('/'))
