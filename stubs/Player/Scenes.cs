@@ -1,0 +1,118 @@
+// The scenes that the game loads by name, as the lists of objects and MonoBehaviours they held, with the scene data no code can infer.
+using System.Collections.Generic;
+using System.Linq;
+using Dorredor.DOTS.MonoBehaviours;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace SimSpaceStation.Player
+{
+    public static class Scenes
+    {
+        public const string First = "StartMenu";
+
+        /// <summary>
+        /// The simulation systems on the WorldBehaviour (their "...Reference" assets), in the order each fixed step runs them: the
+        /// order of tests/SimSpaceStation.Tests/TestWorld.cs, with the recipes after the resources have moved, then heat and atmosphere.
+        /// </summary>
+        public static readonly string[] SimulationSystems = References(
+            "FundsSingletonSystem ResourceDeliveryConfigurationSystem StationInfoSystem",
+            "ResourceDiffResetSystem AdvertisedRateResetSystem HeatDiffResetSystem RecipeProblemResetSystem",
+            "ResourceReceptacleCapacitySystem HeatCapacitySystem MoveResourcesSystem ResourceStorageSystem",
+            "SolarEnergyGenerationSystem BatteryChargeSystem GenericEnergyDrainSystem SimpleScienceSystem HydroponicsSystem",
+            "ElectrolysisSystem PassiveHeatRadiatorSystem AtmospherePressurizationSystem DebugSystem",
+            "WasteEnergyToHeatSystem HeatInitialDiffSystem SpreadHeatSystem ApplyHeatDiffSystem TemperatureSystem",
+            "AtmosphereLeakSystem AtmosphereEqualizeSystem AtmosphereProblemSystem",
+            "ResourceAutoRefillSystem ResourcePromiseCollectorSystem CalculateNextDeliveryPriceSystem FillNextResourceDeliverySystem",
+            "FillNextResourceDeliveryAfterUiCallbacksButBeforeUiChangesSystem LaunchResourceDeliverySystem");
+
+        /// <summary>The presentation systems, run once a frame even while the simulation is paused: loading, construction, overviews, saving.</summary>
+        public static readonly string[] PresentationSystems = References(
+            "StationUnpackingSystem StationModuleEntityConnectionsSystem ModuleConstructionTimeEvaluationSystem",
+            "ModuleConstructionCompletionSystem ModuleRemovableEvaluationSystem ProblemPresentationSystem",
+            "EnergyOverviewPresentationSystem HeatOverviewPresentationSystem StationPackagingSystem");
+
+        public static readonly IReadOnlyList<SceneObject> StartMenu = new[]
+        {
+            new SceneObject("Main Camera", "Camera"),
+            new SceneObject("EventSystem", "EventSystem"),
+            new SceneObject("Analytics", "AnalyticsManager"),
+            new SceneObject("Analytics/Consent Panel", "Canvas", "ConfirmAnalyticsConsentController") { Active = false },
+            new SceneObject("Analytics/Consent Panel/Consent", "Toggle"),
+            new SceneObject("Analytics/Consent Panel/Remove Data", "Toggle"),
+            new SceneObject("Start Menu", "Canvas", "StartMenuController"),
+            new SceneObject("Start Menu/Settings Canvas", "Canvas", "SettingsController") { Active = false },
+        };
+
+        public static readonly IReadOnlyList<SceneObject> Game = new[]
+        {
+            new SceneObject("Main Camera", "Camera", "OrbitCamera"),
+            new SceneObject("UI Camera", "Camera", "StaticUiCameraReference"),
+            new SceneObject("EventSystem", "EventSystem"),
+            new SceneObject("Station", "WorldBehaviour", "StationController", "SaveGameController")
+            {
+                Values =
+                {
+                    ["_moduleTypes"] = "ModuleTypes",
+                    ["_systemReferences"] = Systems(SimulationSystems),
+                    ["_presentationSystemReferences"] = Systems(PresentationSystems),
+                    ["_displayTimeScale"] = 60f,
+                },
+            },
+            new SceneObject("HUD", "Canvas", "AssignStaticUiCameraToCanvas", "MainUiController", "LockCameraOver"),
+            new SceneObject("HUD/Menu Canvas", "Canvas", "MenuController") { Active = false },
+            new SceneObject("HUD/Help Canvas", "Canvas", "HelpController") { Active = false },
+            new SceneObject("HUD/Settings Canvas", "Canvas", "SettingsController") { Active = false },
+            new SceneObject("HUD/Station Name", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected") { Values = { ["_text"] = "L1 Station" } },
+            new SceneObject("HUD/Play Mode", "PlayModeController"),
+            new SceneObject("HUD/Build Mode", "BuildModeController", "ConstructionState", "ContextMenuState", "MoveState")
+            {
+                Disabled = new[] { "ConstructionState", "ContextMenuState", "MoveState" },
+                Values = { ["_initialModuleType"] = "ModuleTypes/Corridor" },
+            },
+            new SceneObject("HUD/Visualization", "ModuleVisualizationMenuController"),
+            new SceneObject("HUD/Deliveries", "DeliveryUIController"),
+            new SceneObject("HUD/Deliveries/Next Delivery Item Parent", "VerticalLayoutGroup"),
+            new SceneObject("HUD/Energy", "EnergyMenuController", "PopoutOver"),
+            new SceneObject("HUD/Energy/Energy Details Parent", "PopoutOverShowHide") { Active = false },
+            new SceneObject("HUD/Heat", "HeatMenuController", "PopoutOver"),
+            new SceneObject("HUD/Heat/Heat Details Parent", "PopoutOverShowHide") { Active = false },
+            new SceneObject("Play Context Menu", "Canvas", "PlayContextMenuController") { Active = false },
+            new SceneObject("Play Context Menu/Menu Panel", "MatchHeight"),
+            new SceneObject("Play Context Menu/Atmosphere Mix Bar", "UiFractionBar", "MixedResourceFractionBar"),
+            new SceneObject("Play Context Menu/Replenish", "Button", "ReplenishResourceButton") { Active = false },
+            new SceneObject("Construction Menu", "Canvas", "ConstructionMenuController") { Active = false },
+            new SceneObject("Build Context Menu", "Canvas", "BuildContextMenuController") { Active = false },
+            new SceneObject("Move Menu", "Canvas", "MoveMenuController") { Active = false },
+            new SceneObject("Tool Tip", "Canvas", "ToolTip"),
+            new SceneObject("Mouse Over", "Canvas", "UiAnchor", "MouseOverModuleIndicator", "UiLine"),
+        };
+
+        /// <summary>A canned scene: the game scene without the save loader, with a CannedSceneStarter and the given modules.</summary>
+        public static IReadOnlyList<SceneObject> Canned(params (string ModuleType, Vector3 Position)[] modules) =>
+            Game.Select(o => o.Path != "Station" ? o : new SceneObject(o.Path, "WorldBehaviour", "StationController", "CannedSceneStarter") { Values = o.Values })
+                .Concat(modules.Select((m, i) => new SceneObject($"Canned {i}", "CannedStationModule")
+                {
+                    Position = m.Position,
+                    Values = { ["_archetypeProducer"] = "ModuleTypes/" + m.ModuleType },
+                }))
+                .ToList();
+
+        /// <summary>The canned scene the Player offers as "Canned": a docking port, a corridor and a lab.</summary>
+        public static readonly IReadOnlyList<SceneObject> CannedDemo =
+            Canned(("DockingPort", Vector3.zero), ("Corridor", new Vector3(0f, 0f, 1.5f)), ("Lab", new Vector3(0f, 0f, 3.5f)));
+
+        public static void Register()
+        {
+            Engine.RegisterScene(First, () => SceneSetup.Build(StartMenu));
+            Engine.RegisterScene("EmptyScene", () => SceneSetup.Build(Game));
+            Engine.RegisterScene("Canned", () => SceneSetup.Build(CannedDemo));
+        }
+
+        private static string[] References(params string[] lines) =>
+            string.Join(" ", lines).Split(' ').Select(name => name + "Reference").ToArray();
+
+        private static SystemTypeReference[] Systems(string[] names) =>
+            names.Select(name => (SystemTypeReference)ScriptableObject.CreateInstance(SceneSetup.FindType(name, typeof(SystemTypeReference)))).ToArray();
+    }
+}
