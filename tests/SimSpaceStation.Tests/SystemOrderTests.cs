@@ -1,8 +1,11 @@
 using System.Linq;
 using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.SimSpaceStation.Common;
+using Dorredor.SimSpaceStation.Simulation.Data;
+using Dorredor.SimSpaceStation.Simulation.Data.Atmosphere;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data.Recipes;
+using UnityEngine;
 using Xunit;
 using static SimSpaceStation.Tests.TestWorld;
 
@@ -34,6 +37,26 @@ namespace SimSpaceStation.Tests
             Assert.Equal(0f, w.Receptacle(drain).Amount, 4);
             Assert.Equal(20f, w.Data<ContainedHeatData>(drain).Value, 3);
             Assert.Equal(0.2f, w.Data<TemperatureData>(drain).Value, 4);
+        }
+
+        [Fact]
+        public void TheGamesModuleTypesRunTogetherWithoutFaults()
+        {
+            using var w = new TestWorld();
+            var types = Resources.LoadAll<StationModuleArchetypeProducer>("ModuleTypes");
+            var modules = types.Select(t => w.Module(t)).ToArray();
+            w.Chain(modules);
+            foreach (var module in modules.Where(m => w.Em.HasComponent<ContainedAtmosphereData>(m)))
+            {
+                w.SetData(module, new ModuleSealedData(false));
+                w.SetData(module, new EnabledData(true));
+            }
+
+            w.Tick(600);
+
+            Assert.Equal(12, types.Length);
+            Assert.All(modules, m => Assert.False(float.IsNaN(w.Data<TemperatureData>(m).Value)));
+            Assert.All(modules.Where(m => w.Em.HasComponent<ContainedAtmosphereData>(m)), m => Assert.False(float.IsNaN(w.Data<ContainedAtmosphereData>(m).Value.Total)));
         }
     }
 }

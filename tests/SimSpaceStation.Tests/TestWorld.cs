@@ -52,7 +52,6 @@ namespace SimSpaceStation.Tests
             typeof(RecipeProblemResetSystemReference),
             typeof(ResourceReceptacleCapacitySystemReference),
             typeof(HeatCapacitySystemReference),
-            typeof(AtmosphereCapacitySystemReference),
             typeof(SolarEnergyGenerationSystemReference),
             typeof(MoveResourcesSystemReference),
             typeof(ResourceStorageSystemReference),

@@ -24,6 +24,10 @@ public partial struct HeatCapacitySystem : ISystem
         {
             ArchetypeLookup = archetypeLookup,
         }.ScheduleParallel(state.Dependency);
+        state.Dependency = new Atmosphere.AtmosphereCapacityJob()
+        {
+            ArchetypeLookup = archetypeLookup,
+        }.ScheduleParallel(state.Dependency);
     }
 }
 
