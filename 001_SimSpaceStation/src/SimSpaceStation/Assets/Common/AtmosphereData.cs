@@ -46,9 +46,10 @@ namespace Dorredor.SimSpaceStation.Common
             }
         }
 
+        // The unit vector of the amounts (a mix of gases sums to 1; a diff's magnitudes sum to 1).
         public AtmosphereData Normalized()
         {
-            float total = Total;
+            float total = TotalAbs;
             return new AtmosphereData { O2 = O2 / total, N2 = N2 / total, CO2 = CO2 / total, WaterVapor = WaterVapor / total };
         }
 

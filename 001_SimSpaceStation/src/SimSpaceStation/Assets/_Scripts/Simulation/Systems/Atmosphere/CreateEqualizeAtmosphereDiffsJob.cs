@@ -103,7 +103,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
                     }
                     else
                     {
-                        specificDiff += maxTransferableAmount / balancedAmounts.TotalAbs * balancedAmounts;
+                        specificDiff += maxTransferableAmount * balancedAmounts.Normalized();
                     }
 
 
