@@ -13,16 +13,15 @@ namespace SimSpaceStation.Player
 
         /// <summary>
         /// The simulation systems on the WorldBehaviour (their "...Reference" assets), in the order each fixed step runs them: the
-        /// order of tests/SimSpaceStation.Tests/TestWorld.cs, with the recipes after the resources have moved, then heat and atmosphere.
+        /// order of tests/SimSpaceStation.Tests/TestWorld.cs: resets, capacities and solar, piping, recipes, atmosphere, heat, deliveries.
         /// </summary>
         public static readonly string[] SimulationSystems = References(
             "FundsSingletonSystem ResourceDeliveryConfigurationSystem StationInfoSystem",
             "ResourceDiffResetSystem AdvertisedRateResetSystem HeatDiffResetSystem RecipeProblemResetSystem",
-            "ResourceReceptacleCapacitySystem HeatCapacitySystem MoveResourcesSystem ResourceStorageSystem",
-            "SolarEnergyGenerationSystem BatteryChargeSystem GenericEnergyDrainSystem SimpleScienceSystem HydroponicsSystem",
-            "ElectrolysisSystem PassiveHeatRadiatorSystem AtmospherePressurizationSystem DebugSystem",
-            "WasteEnergyToHeatSystem HeatInitialDiffSystem SpreadHeatSystem ApplyHeatDiffSystem TemperatureSystem",
-            "AtmosphereLeakSystem AtmosphereEqualizeSystem AtmosphereProblemSystem",
+            "ResourceReceptacleCapacitySystem HeatCapacitySystem SolarEnergyGenerationSystem MoveResourcesSystem ResourceStorageSystem",
+            "BatteryChargeSystem WasteEnergyToHeatSystem GenericEnergyDrainSystem SimpleScienceSystem HydroponicsSystem",
+            "ElectrolysisSystem DebugSystem AtmosphereEqualizeSystem AtmosphereLeakSystem AtmospherePressurizationSystem",
+            "AtmosphereProblemSystem HeatInitialDiffSystem PassiveHeatRadiatorSystem SpreadHeatSystem ApplyHeatDiffSystem TemperatureSystem",
             "ResourceAutoRefillSystem ResourcePromiseCollectorSystem CalculateNextDeliveryPriceSystem FillNextResourceDeliverySystem",
             "FillNextResourceDeliveryAfterUiCallbacksButBeforeUiChangesSystem LaunchResourceDeliverySystem");
 
