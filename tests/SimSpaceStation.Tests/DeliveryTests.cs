@@ -21,13 +21,15 @@ namespace SimSpaceStation.Tests
             return promise.Id;
         }
 
-        private static Entity Tank(TestWorld w) => w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 200f));
+        private static Entity Dock(TestWorld w) => w.Module(Asset<StationModuleArchetypeProducer>(("_isDockingPort", true)));
+
+        private static Entity Tank(TestWorld w, float capacity = 200f) => w.Module(ResourceFlowTests.Store(Resource.LiquidWater, ResourceDirection.In, capacity));
 
         [Fact]
         public void PromisedResourcesAreQueuedFilledLaunchedAndPaidFor()
         {
             using var w = new TestWorld();
-            w.Module(true, Entity.Null);
+            Dock(w);
             var tank = Tank(w);
             var id = Order(w, tank, 1, 40f);
             w.Set((ref FundsSingleton f) => f.Value = 5000);
@@ -54,7 +56,7 @@ namespace SimSpaceStation.Tests
         public void NextRocketTakesOrdersUpToItsCapacityAndLaunchesAtItsTime()
         {
             using var w = new TestWorld();
-            w.Module(true, Entity.Null);
+            Dock(w);
             var tank = Tank(w);
             var first = Order(w, tank, 1, 60f);
             var tooBig = Order(w, tank, 2, 50f);
@@ -94,7 +96,7 @@ namespace SimSpaceStation.Tests
                 c.AutoFillNextDeliveryEnabled = true;
                 c.NextLaunchTime = 0.1f;
             });
-            var port = w.Module(true, Entity.Null);
+            var port = Dock(w);
             w.Em.SetComponentData(port, new EnabledData(false));
 
             w.Tick(10);
@@ -112,7 +114,7 @@ namespace SimSpaceStation.Tests
         public void LaunchNowCostsTenPerSecondSavedAndNeedsTheFunds()
         {
             using var w = new TestWorld();
-            w.Module(true, Entity.Null);
+            Dock(w);
             var tank = Tank(w);
             Order(w, tank, 1, 40f);
             w.Set((ref FundsSingleton f) => f.Value = 100);
@@ -144,8 +146,8 @@ namespace SimSpaceStation.Tests
         public void AutoRefillOrdersUpToTheMaximumWhileFundsAllow()
         {
             using var w = new TestWorld();
-            w.Module(true, Entity.Null);
-            var tank = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 100f));
+            Dock(w);
+            var tank = Tank(w, 100f);
             w.SetReceptacle(tank, (ref ResourceReceptacleElement r) =>
             {
                 r.Amount = 10f;
@@ -176,7 +178,7 @@ namespace SimSpaceStation.Tests
         public void AutoRefillReportsMissingFunds()
         {
             using var w = new TestWorld();
-            var tank = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 100f));
+            var tank = Tank(w, 100f);
             w.SetReceptacle(tank, (ref ResourceReceptacleElement r) =>
             {
                 r.AutoRefillThresholdFraction = 0.2f;

@@ -1,7 +1,6 @@
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Modules;
-using Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using Xunit;
 using static SimSpaceStation.Tests.TestWorld;
@@ -10,15 +9,16 @@ namespace SimSpaceStation.Tests
 {
     public class ResourceFlowTests
     {
+        // A module type with one port and a recipe that only keeps it (storage has no system of its own).
+        public static StationModuleArchetypeProducer Store(Resource resource, ResourceDirection direction, float capacity, sbyte order = 0, float rate = 600f) =>
+            ModuleType(Recipe<StorageRecipeDefinition>(new[] { RecipePort(resource, direction, capacity, rate, order) }));
+
         [Fact]
         public void ResourcesFlowToConsumersEachTickAndDiffsKeepOneTick()
         {
             using var w = new TestWorld();
-            var recipe = w.Em.CreateEntity();
-            w.Em.AddComponentData(recipe, new GenericEnergyDrainRecipeParams { EnergyUsedPerSecond = 60f });
-            var producer = w.Module(Port(Resource.Energy, ResourceDirection.Out, 100f, rate: 120f));
-            var consumer = w.Module(false, recipe, Port(Resource.Energy, ResourceDirection.In, 10f));
-            w.Em.AddComponent<GenericEnergyDrainRecipeData>(consumer);
+            var producer = w.Module(Store(Resource.Energy, ResourceDirection.Out, 100f, rate: 120f));
+            var consumer = w.Module(EnergyTests.Drain(60f));
             w.SetReceptacle(producer, (ref ResourceReceptacleElement r) => r.Amount = 100f);
 
             w.Tick(3);
@@ -37,14 +37,14 @@ namespace SimSpaceStation.Tests
         public void OutputsDrainAndInputsFillInTheirOrder()
         {
             using var w = new TestWorld();
-            var late = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, order: 1, rate: 60f));
-            var early = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, order: 0, rate: 60f));
-            var alsoLate = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, order: 1, rate: 60f));
-            w.Module(Port(Resource.Energy, ResourceDirection.In, 100f, rate: 60f));
-            var source = w.Module(Port(Resource.LiquidWater, ResourceDirection.Out, 10f, rate: 60f));
-            var fillsLate = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, order: 1));
-            var fillsEarly = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, order: 0));
-            var alsoFillsLate = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, order: 1));
+            var late = w.Module(Store(Resource.Energy, ResourceDirection.Out, 10f, order: 1, rate: 60f));
+            var early = w.Module(Store(Resource.Energy, ResourceDirection.Out, 10f, order: 0, rate: 60f));
+            var alsoLate = w.Module(Store(Resource.Energy, ResourceDirection.Out, 10f, order: 1, rate: 60f));
+            w.Module(Store(Resource.Energy, ResourceDirection.In, 100f, rate: 60f));
+            var source = w.Module(Store(Resource.LiquidWater, ResourceDirection.Out, 10f, rate: 60f));
+            var fillsLate = w.Module(Store(Resource.LiquidWater, ResourceDirection.In, 10f, order: 1));
+            var fillsEarly = w.Module(Store(Resource.LiquidWater, ResourceDirection.In, 10f, order: 0));
+            var alsoFillsLate = w.Module(Store(Resource.LiquidWater, ResourceDirection.In, 10f, order: 1));
             foreach (var output in new[] { late, early, alsoLate, source })
             {
                 w.SetReceptacle(output, (ref ResourceReceptacleElement r) => r.Amount = 10f);
@@ -64,15 +64,15 @@ namespace SimSpaceStation.Tests
         public void FlowKeepsWithinConfiguredCapacityAndRates()
         {
             using var w = new TestWorld();
-            var producer = w.Module(Port(Resource.Energy, ResourceDirection.Out, 100f, rate: 120f));
-            var capped = w.Module(Port(Resource.Energy, ResourceDirection.In, 10f));
-            var slow = w.Module(Port(Resource.LiquidWater, ResourceDirection.In, 10f, rate: 30f));
-            var water = w.Module(Port(Resource.LiquidWater, ResourceDirection.Out, 10f));
+            var producer = w.Module(Store(Resource.Energy, ResourceDirection.Out, 100f, rate: 120f));
+            var capped = w.Module(Store(Resource.Energy, ResourceDirection.In, 10f));
+            var slow = w.Module(Store(Resource.LiquidWater, ResourceDirection.In, 10f, rate: 30f));
+            var water = w.Module(Store(Resource.LiquidWater, ResourceDirection.Out, 10f));
             w.SetReceptacle(producer, (ref ResourceReceptacleElement r) => r.Amount = 100f);
             w.SetReceptacle(capped, (ref ResourceReceptacleElement r) => r.ConfiguredCapacityFraction = 0.5f);
             w.SetReceptacle(water, (ref ResourceReceptacleElement r) => r.Amount = 10f);
             var template = w.Em.GetBuffer<ArchetypeReceptacleElement>(w.Em.GetComponentData<StationModuleData>(slow).ArchetypeEntity);
-            template[0] = Port(Resource.LiquidWater, ResourceDirection.In, 20f, rate: 30f);
+            template[0] = new ArchetypeReceptacleElement { Resource = Resource.LiquidWater, Direction = ResourceDirection.In, Capacity = 20f, MaxRatePerSecond = 30f };
 
             w.Tick();
 
@@ -90,9 +90,9 @@ namespace SimSpaceStation.Tests
         public void StorageTakesTheSurplusAndSuppliesItLater()
         {
             using var w = new TestWorld();
-            var producer = w.Module(Port(Resource.Energy, ResourceDirection.Out, 10f, rate: 60f));
-            var consumer = w.Module(Port(Resource.Energy, ResourceDirection.In, 10f, rate: 30f));
-            var storage = w.Module(Port(Resource.Energy, ResourceDirection.Bidirectional, 10f, order: 1));
+            var producer = w.Module(Store(Resource.Energy, ResourceDirection.Out, 10f, rate: 60f));
+            var consumer = w.Module(Store(Resource.Energy, ResourceDirection.In, 10f, rate: 30f));
+            var storage = w.Module(Store(Resource.Energy, ResourceDirection.Bidirectional, 10f, order: 1));
             w.SetReceptacle(producer, (ref ResourceReceptacleElement r) => r.Amount = 1f);
             w.SetReceptacle(storage, (ref ResourceReceptacleElement r) => r.Amount = 5f);
 

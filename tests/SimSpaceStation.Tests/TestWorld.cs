@@ -114,9 +114,6 @@ namespace SimSpaceStation.Tests
 
         public EntityManager Em => Behaviour.EntityManager;
 
-        public static ArchetypeReceptacleElement Port(Resource resource, ResourceDirection direction, float capacity, sbyte order = 0, float rate = 600f) =>
-            new ArchetypeReceptacleElement { Resource = resource, Direction = direction, Capacity = capacity, Order = order, MaxRatePerSecond = rate };
-
         public void Tick(int frames = 1)
         {
             Engine.Frames(frames);
@@ -135,45 +132,6 @@ namespace SimSpaceStation.Tests
 
         public DynamicBuffer<T> Singleton<T>() where T : unmanaged, IBufferElementData =>
             Em.CreateEntityQuery(typeof(T)).GetSingletonBuffer<T>();
-
-        // A module as StationController.CreateModule makes it from its producer: baked archetype entity, Produce's components, AddBuffers, SetModuleDefaults.
-        public Entity Module(bool dockingPort, Entity recipe, params ArchetypeReceptacleElement[] ports)
-        {
-            var archetype = Em.CreateEntity(typeof(ModuleArchetypeTag));
-            Em.AddComponentData(archetype, new ModuleArchetypeData { IsDockingPort = dockingPort, RecipeEntity = recipe });
-            var template = Em.AddBuffer<ArchetypeReceptacleElement>(archetype);
-            ports.ToList().ForEach(p => template.Add(p));
-
-            var module = Em.CreateEntity(typeof(StationModuleData), typeof(EnabledData), typeof(ModuleCanBeRemovedData), typeof(TransformData),
-                typeof(ContainedHeatData), typeof(HeatCapacityData), typeof(TemperatureData));
-            Em.SetComponentData(module, new StationModuleData { ArchetypeEntity = archetype, RecipeEntity = recipe });
-            Em.SetComponentData(module, new EnabledData(true));
-            Em.AddBuffer<SimProblemElement>(module);
-            Em.AddBuffer<PresentationProblemElement>(module);
-            Em.AddBuffer<ResourceDiffElement>(module);
-            Em.AddBuffer<AdvertisedRateElement>(module);
-            Em.AddBuffer<HeatDiffElement>(module);
-            if (ports.Length == 0)
-            {
-                return module;
-            }
-
-            Em.AddComponent<RecipeReportData>(module);
-            Em.AddBuffer<RecipeProblemElement>(module);
-            var receptacles = Em.AddBuffer<ResourceReceptacleElement>(module);
-            ports.ToList().ForEach(p => receptacles.Add(new ResourceReceptacleElement
-            {
-                Resource = p.Resource, Direction = p.Direction, Capacity = p.Capacity, ConfiguredCapacityFraction = 1f, Order = p.Order, MaxRatePerSecond = p.MaxRatePerSecond,
-            }));
-            if (ports.Any(p => p.Direction != ResourceDirection.Out && ResourceTypes.ReplenishableResources.ContainsKey(p.Resource)))
-            {
-                Em.AddBuffer<ResourceDeliveryPromiseElement>(module);
-            }
-
-            return module;
-        }
-
-        public Entity Module(params ArchetypeReceptacleElement[] ports) => Module(false, Entity.Null, ports);
 
         public ResourceReceptacleElement Receptacle(Entity module, int index = 0) => Em.GetBuffer<ResourceReceptacleElement>(module)[index];
 
