@@ -26,7 +26,7 @@ namespace Unity.Collections
         public static bool Same(byte* a, byte* b, int length) => new ReadOnlySpan<byte>(a, length).SequenceEqual(new ReadOnlySpan<byte>(b, length));
     }
 
-    public unsafe struct FixedString32Bytes : INativeList<byte>, IEquatable<FixedString32Bytes>
+    public unsafe struct FixedString32Bytes : IEquatable<FixedString32Bytes>
     {
         private ushort _length;
         private fixed byte _bytes[29 + 1];
@@ -42,45 +42,7 @@ namespace Unity.Collections
 
         public static implicit operator FixedString32Bytes(string s) => new FixedString32Bytes(s);
 
-        public int Capacity => 29;
         public int Length => _length;
-        public bool IsEmpty => _length == 0;
-
-        public byte this[int index]
-        {
-            get
-            {
-                Check(index);
-                return _bytes[index];
-            }
-            set
-            {
-                Check(index);
-                _bytes[index] = value;
-            }
-        }
-
-        public void Add(in byte value)
-        {
-            if (_length >= 29)
-            {
-                throw new IndexOutOfRangeException("FixedString32Bytes is full.");
-            }
-            _bytes[_length++] = value;
-        }
-
-        public void Clear()
-        {
-            this = default;
-        }
-
-        private void Check(int index)
-        {
-            if ((uint)index >= _length)
-            {
-                throw new IndexOutOfRangeException($"Index {index} is out of range of '{_length}' Length.");
-            }
-        }
 
         public override string ToString()
         {
@@ -90,21 +52,12 @@ namespace Unity.Collections
             }
         }
 
-        public bool Equals(FixedString32Bytes other)
-        {
-            fixed (byte* a = _bytes)
-            {
-                return _length == other._length && FixedText.Same(a, other._bytes, _length);
-            }
-        }
-
+        public bool Equals(FixedString32Bytes other) => ToString() == other.ToString();
         public override bool Equals(object obj) => obj is FixedString32Bytes other && Equals(other);
         public override int GetHashCode() => ToString().GetHashCode();
-        public static bool operator ==(FixedString32Bytes a, FixedString32Bytes b) => a.Equals(b);
-        public static bool operator !=(FixedString32Bytes a, FixedString32Bytes b) => !a.Equals(b);
     }
 
-    public unsafe struct FixedString64Bytes : INativeList<byte>, IEquatable<FixedString64Bytes>
+    public unsafe struct FixedString64Bytes : IEquatable<FixedString64Bytes>
     {
         private ushort _length;
         private fixed byte _bytes[61 + 1];
@@ -120,45 +73,7 @@ namespace Unity.Collections
 
         public static implicit operator FixedString64Bytes(string s) => new FixedString64Bytes(s);
 
-        public int Capacity => 61;
         public int Length => _length;
-        public bool IsEmpty => _length == 0;
-
-        public byte this[int index]
-        {
-            get
-            {
-                Check(index);
-                return _bytes[index];
-            }
-            set
-            {
-                Check(index);
-                _bytes[index] = value;
-            }
-        }
-
-        public void Add(in byte value)
-        {
-            if (_length >= 61)
-            {
-                throw new IndexOutOfRangeException("FixedString64Bytes is full.");
-            }
-            _bytes[_length++] = value;
-        }
-
-        public void Clear()
-        {
-            this = default;
-        }
-
-        private void Check(int index)
-        {
-            if ((uint)index >= _length)
-            {
-                throw new IndexOutOfRangeException($"Index {index} is out of range of '{_length}' Length.");
-            }
-        }
 
         public override string ToString()
         {
@@ -168,18 +83,9 @@ namespace Unity.Collections
             }
         }
 
-        public bool Equals(FixedString64Bytes other)
-        {
-            fixed (byte* a = _bytes)
-            {
-                return _length == other._length && FixedText.Same(a, other._bytes, _length);
-            }
-        }
-
+        public bool Equals(FixedString64Bytes other) => ToString() == other.ToString();
         public override bool Equals(object obj) => obj is FixedString64Bytes other && Equals(other);
         public override int GetHashCode() => ToString().GetHashCode();
-        public static bool operator ==(FixedString64Bytes a, FixedString64Bytes b) => a.Equals(b);
-        public static bool operator !=(FixedString64Bytes a, FixedString64Bytes b) => !a.Equals(b);
     }
 
     public unsafe struct FixedString128Bytes : INativeList<byte>, IEquatable<FixedString128Bytes>
