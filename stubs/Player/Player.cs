@@ -20,6 +20,8 @@ namespace SimSpaceStation.Player
   click <object>          click a UI object or a module/connection (path like ""Hub/Front"", a name, or a text shown)
   hover <object>          move the pointer onto it; unhover: off everything
   key <key>               press and release a key (space, escape, backquote, ...); hold <key> / release <key>
+  drag <dx> <dy>          drag with the right mouse button by dx, dy pixels; scroll <y>: turn the mouse wheel
+  action <name> = <v>     hold an input action (e.g. Pan) at a value: a number, ""x y"" or true; ""action <name> ="" lets go
   type <field> = <text>   select an input field, type the text and press enter
   slide <slider> = <n>    set a slider's value
   frames <n>              let n frames pass; seconds <s>: let s seconds pass
@@ -37,12 +39,13 @@ namespace SimSpaceStation.Player
             _output = output;
         }
 
-        /// <summary>Resets the engine, registers the scenes and loads the first one (or the given one).</summary>
+        /// <summary>Resets the engine, registers the scenes, preloads assets and loads the first scene (or the given one).</summary>
         public void Start(string scene = Scenes.First)
         {
             Engine.Reset();
             Engine.LogWriter = _log;
             Scenes.Register();
+            Resources.LoadAll(Scenes.Preloaded);
             SceneManager.LoadScene(scene);
             Engine.Frame();
         }
@@ -79,6 +82,23 @@ namespace SimSpaceStation.Player
                     case "hold":
                     case "release":
                         Engine.SetKey(ParseKey(argument), command == "hold");
+                        Engine.Frame();
+                        break;
+                    case "drag":
+                        var d = Numbers(argument);
+                        Engine.SetMouseButton(1, true);
+                        Engine.MousePosition += new Vector2(d[0], d[1]);
+                        Engine.Frame();
+                        Engine.SetMouseButton(1, false);
+                        break;
+                    case "scroll":
+                        Engine.Scroll(new Vector2(0f, Numbers(argument)[0]));
+                        Engine.Frame();
+                        break;
+                    case "action":
+                        var (action, v) = Split(argument);
+                        var n = v == "" || v == "true" ? null : Numbers(v);
+                        Engine.SetAction(action, v == "" ? null : n == null ? true : n.Length > 1 ? new Vector2(n[0], n[1]) : n[0]);
                         Engine.Frame();
                         break;
                     case "type":
@@ -224,6 +244,9 @@ namespace SimSpaceStation.Player
             }
             return (argument.Substring(0, i).Trim(), argument.Substring(i + 1).Trim());
         }
+
+        private static float[] Numbers(string text) =>
+            text.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
 
         private static Key ParseKey(string name) =>
             Enum.TryParse(name, true, out Key key) ? key : throw new ArgumentException($"no key '{name}'");

@@ -43,7 +43,7 @@ namespace SimSpaceStation.Player
         private static readonly FieldInfo Calls = typeof(UnityEventBase).GetField("calls", BindingFlags.Instance | BindingFlags.NonPublic);
 
         private static readonly List<Component> Filled = new List<Component>();
-        private static readonly HashSet<MethodInfo> Bound = new HashSet<MethodInfo>();
+        private static readonly HashSet<(Component, MethodInfo)> Bound = new HashSet<(Component, MethodInfo)>();
         private static HashSet<Type> _controllers;
         private static GameObject _templates;
 
@@ -349,11 +349,7 @@ namespace SimSpaceStation.Player
                         }
                     }
                 }
-                if (grouped.Count > 1)
-                {
-                    var group = component.gameObject.AddComponent<ToggleGroup>();
-                    grouped.ForEach(t => t.group = group);
-                }
+                Group(component, grouped);
             }
             foreach (var component in Filled.ToArray())
             {
@@ -372,7 +368,8 @@ namespace SimSpaceStation.Player
             foreach (var component in Filled.ToArray())
             {
                 var panel = Panel(component.GetType());
-                foreach (var method in Handlers(component.GetType()).Where(m => !Bound.Contains(m)))
+                var choices = new List<Toggle>();
+                foreach (var method in Handlers(component.GetType()).Where(m => !Bound.Contains((component, m))))
                 {
                     var label = Regex.Replace(Label(method.Name.Substring(2)), "(?<=.) (Clicked|Pressed|Click)$", "");
                     var opener = panel == null || "On" + Label(panel.Name).Replace(" Canvas", "").Replace(" ", "") + "Clicked" == method.Name;
@@ -390,8 +387,28 @@ namespace SimSpaceStation.Player
                     var type = parameter == typeof(bool) ? typeof(Toggle) : parameter == typeof(float) ? typeof(Slider) : parameter == typeof(string) ? typeof(TMP_InputField) : typeof(Button);
                     var widget = (Selectable)Add(Child(parent, label, true), type);
                     AddCall(Event(widget), component, method);
+                    if (widget is Toggle choice)
+                    {
+                        choices.Add(choice);
+                    }
+                }
+                if (Group(component, choices))
+                {
+                    choices[0].SetIsOnWithoutNotify(true);
                 }
             }
+        }
+
+        /// <summary>Toggles that one component handles together are one choice: a ToggleGroup.</summary>
+        private static bool Group(Component component, List<Toggle> toggles)
+        {
+            if (toggles.Count < 2)
+            {
+                return false;
+            }
+            var group = component.gameObject.AddComponent<ToggleGroup>();
+            toggles.ForEach(t => t.group = group);
+            return true;
         }
 
         private static IEnumerable<MethodInfo> Handlers(Type type)
@@ -480,7 +497,7 @@ namespace SimSpaceStation.Player
         private static void AddCall(UnityEventBase unityEvent, Component target, MethodInfo method)
         {
             ((IList)Calls.GetValue(unityEvent)).Add(new PersistentCall { target = target, method = method.Name });
-            Bound.Add(method);
+            Bound.Add((target, method));
         }
     }
 }

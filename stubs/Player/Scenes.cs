@@ -11,6 +11,9 @@ namespace SimSpaceStation.Player
     {
         public const string First = "StartMenu";
 
+        /// <summary>The Resources folder of the assets Unity's player settings preload at start (their OnEnable registers them).</summary>
+        public const string Preloaded = "Preloaded";
+
         /// <summary>
         /// The simulation systems on the WorldBehaviour (their "...Reference" assets), in the order each fixed step runs them: the
         /// order of tests/SimSpaceStation.Tests/TestWorld.cs: resets, capacities and solar, piping, recipes, atmosphere, heat, deliveries.
@@ -41,6 +44,7 @@ namespace SimSpaceStation.Player
             new SceneObject("Analytics/Consent Panel/Remove Data", "Toggle"),
             new SceneObject("Start Menu", "Canvas", "StartMenuController"),
             new SceneObject("Start Menu/Settings Canvas", "Canvas", "SettingsController") { Active = false },
+            CameraRotationSlider("Start Menu/Settings Canvas"),
         };
 
         public static readonly IReadOnlyList<SceneObject> Game = new[]
@@ -62,6 +66,7 @@ namespace SimSpaceStation.Player
             new SceneObject("HUD/Menu Canvas", "Canvas", "MenuController") { Active = false },
             new SceneObject("HUD/Help Canvas", "Canvas", "HelpController") { Active = false },
             new SceneObject("HUD/Settings Canvas", "Canvas", "SettingsController") { Active = false },
+            CameraRotationSlider("HUD/Settings Canvas"),
             new SceneObject("HUD/Station Name", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected") { Values = { ["_text"] = "L1 Station" } },
             new SceneObject("HUD/Play Mode", "PlayModeController"),
             new SceneObject("HUD/Build Mode", "BuildModeController", "ConstructionState", "ContextMenuState", "MoveState")
@@ -107,6 +112,10 @@ namespace SimSpaceStation.Player
             Engine.RegisterScene("EmptyScene", () => SceneSetup.Build(Game));
             Engine.RegisterScene("Canned", () => SceneSetup.Build(CannedDemo));
         }
+
+        /// <summary>The settings' camera rotation sensitivity slider, with the range the scene gives it.</summary>
+        private static SceneObject CameraRotationSlider(string canvas) =>
+            new SceneObject(canvas + "/Camera Rotation", "Slider") { Values = { ["_minValue"] = 0.1f, ["_maxValue"] = 5f } };
 
         private static string[] References(params string[] lines) =>
             string.Join(" ", lines).Split(' ').Select(name => name + "Reference").ToArray();

@@ -1,7 +1,8 @@
-// What the screen shows, as text: the active canvases with their widgets, then the station's modules.
+// What the screen shows, as text: the active canvases with their widgets, then the station's modules (with their look when it is not their own material) and the camera.
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Dorredor.DOTS.Presentation.Components.Rendering;
 using Dorredor.SimSpaceStation.Presentation;
 using TMPro;
 using Unity.Entities;
@@ -30,6 +31,11 @@ namespace SimSpaceStation.Player
             {
                 text.AppendLine($"== Modules ({modules.Count})");
                 modules.ForEach(m => text.AppendLine("  " + Module(m)));
+            }
+            if (Camera.main is { } camera)
+            {
+                var (p, f) = (camera.transform.position, camera.transform.forward);
+                text.AppendLine(FormattableString($"== Camera at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}) facing ({f.x:0.##}, {f.y:0.##}, {f.z:0.##})"));
             }
             return text.ToString();
         }
@@ -97,6 +103,11 @@ namespace SimSpaceStation.Player
                 {
                     line.Append(FormattableString($" {r.Resource} {r.Amount:0.###}/{r.Capacity:0.#}"));
                 }
+            }
+            var look = m.Exterior != null ? m.Exterior.GetComponentInChildren<MeshRenderer>() : null;
+            if (look != null && (look.sharedMaterials.Length != 1 || look.GetComponent<DefaultMaterialTracker>()?.Material != look.sharedMaterial))
+            {
+                line.Append(" look ").Append(string.Join(" + ", look.sharedMaterials.Select(x => x.name)));
             }
             return line.ToString();
         }

@@ -51,10 +51,27 @@ namespace Unity.Services.Analytics
         public static IAnalyticsService Instance { get; } = new RecordingAnalyticsService();
     }
 
-    /// <summary>Stand-in: records the calls made (e.g. "Flush") in Calls.</summary>
+    /// <summary>Stand-in: records the calls made (e.g. "Flush") in Calls, and data collection starting and stopping as the
+    /// end user's analytics consent is granted or withdrawn ("StartDataCollection", "StopDataCollection").</summary>
     public sealed class RecordingAnalyticsService : IAnalyticsService
     {
         public List<string> Calls { get; } = new List<string>();
+        public bool Collecting { get; private set; }
+
+        internal void OnConsent(bool granted)
+        {
+            if (granted != Collecting)
+            {
+                Collecting = granted;
+                Calls.Add(granted ? "StartDataCollection" : "StopDataCollection");
+            }
+        }
+
+        internal void Reset()
+        {
+            Calls.Clear();
+            Collecting = false;
+        }
         public void Flush() => Calls.Add(nameof(Flush));
 
         public void RequestDataDeletion() => Calls.Add(nameof(RequestDataDeletion));

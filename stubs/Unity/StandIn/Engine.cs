@@ -148,7 +148,7 @@ namespace UnityEngine.StandIn
         /// <summary>Every live object in the scene (active or not) in creation order.</summary>
         public static GameObject[] AllObjects() => Registry.Objects.ToArray();
 
-        /// <summary>Destroys everything, forgets cached assets and PlayerPrefs, resets time, input, quit state.</summary>
+        /// <summary>Destroys everything, forgets cached assets and PlayerPrefs, resets time, input, quit state, consent and analytics.</summary>
         public static void Reset()
         {
             Registry.InFrame = false;
@@ -171,6 +171,8 @@ namespace UnityEngine.StandIn
             HasQuit = false;
             Exceptions.Clear();
             ResetInput();
+            UnityConsent.EndUserConsent.SetConsentState(new UnityConsent.ConsentState());
+            ((Unity.Services.Analytics.RecordingAnalyticsService)Unity.Services.Analytics.AnalyticsService.Instance).Reset();
         }
     }
 }

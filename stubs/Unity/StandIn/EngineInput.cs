@@ -123,13 +123,21 @@ namespace UnityEngine.StandIn
             button.PressedFrame = button.ReleasedFrame = -1;
         }
 
+        /// <summary>Calls the handler on each live T of go; an exception is logged and the others still run, as the event system does.</summary>
         internal static void Execute<T>(GameObject go, Action<T> handler)
         {
             foreach (var c in go.GetComponents<Component>())
             {
                 if (c is T t && (c is not Behaviour b || b.isActiveAndEnabled) && !c._destroyed)
                 {
-                    handler(t);
+                    try
+                    {
+                        handler(t);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e is System.Reflection.TargetInvocationException { InnerException: { } inner } ? inner : e);
+                    }
                 }
             }
         }
@@ -271,8 +279,13 @@ namespace UnityEngine.StandIn
             }
         }
 
+        /// <summary>A left press in the world; off the UI it clears the UI selection, as the UI input module does.</summary>
         public static void MouseDown()
         {
+            if (!IsPointerOverUI && EventSystem.current != null)
+            {
+                EventSystem.current.SetSelectedGameObject(null);
+            }
             _pressed3D = _hovered3D != null ? _hovered3D : null;
             if (_pressed3D != null)
             {

@@ -62,6 +62,8 @@ namespace TMPro
         [SerializeField] private SelectionEvent _onSelect = new SelectionEvent();
         [SerializeField] private SelectionEvent _onDeselect = new SelectionEvent();
 
+        [NonSerialized] private TMP_SelectionCaret _caret;
+
         public TMP_Text textComponent { get; set; }
         public int characterLimit { get; set; }
         public bool readOnly { get; set; }
@@ -99,6 +101,18 @@ namespace TMPro
             if (notify)
             {
                 _onValueChanged.Invoke(value);
+            }
+        }
+
+        /// <summary>As TextMesh Pro does, makes the field's selection caret (a raycast target) first beside its text.</summary>
+        protected virtual void OnEnable()
+        {
+            if (_caret == null)
+            {
+                var caret = new GameObject("Caret", typeof(RectTransform), typeof(TMP_SelectionCaret)) { hideFlags = HideFlags.DontSave };
+                caret.transform.SetParent(textComponent != null ? textComponent.transform.parent : transform, false);
+                caret.transform.SetAsFirstSibling();
+                _caret = caret.GetComponent<TMP_SelectionCaret>();
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UnityConsent: keeps the consent state it is given.
+// Stand-in for Unity's UnityEngine.UnityConsent: keeps the consent state it is given; analytics collects while it is granted.
 namespace UnityEngine.UnityConsent
 {
     public enum ConsentStatus
@@ -26,6 +26,10 @@ namespace UnityEngine.UnityConsent
 
         public static ConsentState GetConsentState() => _state;
 
-        public static void SetConsentState(ConsentState consentState) => _state = consentState;
+        public static void SetConsentState(ConsentState consentState)
+        {
+            _state = consentState;
+            ((Unity.Services.Analytics.RecordingAnalyticsService)Unity.Services.Analytics.AnalyticsService.Instance).OnConsent(consentState.AnalyticsIntent == ConsentStatus.Granted);
+        }
     }
 }

@@ -233,13 +233,14 @@ namespace UnityEngine.InputSystem
                 return null;
             }
             var device = path.Substring(0, slash).Trim('<', '>');
-            var control = path.Substring(slash + 1);
-            return device switch
+            var parts = path.Substring(slash + 1).Split('/');
+            var control = device switch
             {
-                "Keyboard" => Keyboard.current[control],
-                "Mouse" or "Pointer" => Mouse.current[control],
+                "Keyboard" => Keyboard.current[parts[0]],
+                "Mouse" or "Pointer" => Mouse.current[parts[0]],
                 _ => null,
             };
+            return parts.Length > 1 && control is Vector2Control vector ? (parts[1] == "x" ? vector.x : vector.y) : control;
         }
 
         internal void BeginFrame(int frame)
@@ -364,5 +365,8 @@ namespace UnityEngine.InputSystem.Controls
         }
 
         public override Vector2 ReadValue() => Value;
+
+        public AxisControl x => new AxisControl("x") { Value = Value.x };
+        public AxisControl y => new AxisControl("y") { Value = Value.y };
     }
 }
