@@ -85,7 +85,7 @@ namespace SimSpaceStation.Player
                         Engine.Frame();
                         break;
                     case "drag":
-                        var d = Numbers(argument);
+                        var d = Numbers(argument, 2);
                         Engine.SetMouseButton(1, true);
                         Engine.MousePosition += new Vector2(d[0], d[1]);
                         Engine.Frame();
@@ -245,8 +245,11 @@ namespace SimSpaceStation.Player
             return (argument.Substring(0, i).Trim(), argument.Substring(i + 1).Trim());
         }
 
-        private static float[] Numbers(string text) =>
-            text.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+        private static float[] Numbers(string text, int count = 1)
+        {
+            var numbers = text.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            return numbers.Length >= count ? numbers : throw new ArgumentException($"expected {count} number(s)");
+        }
 
         private static Key ParseKey(string name) =>
             Enum.TryParse(name, true, out Key key) ? key : throw new ArgumentException($"no key '{name}'");
