@@ -135,12 +135,12 @@ namespace SimSpaceStation.Player
             return text;
         }
 
-        /// <summary>The active object named by a path ("Parent/Child", inner levels may be left out) or by the text it shows.</summary>
+        /// <summary>The active object named by a path ("Parent/Child", inner levels may be left out; the shallowest wins) or by the text it shows.</summary>
         public static GameObject Find(string name)
         {
             var parts = name.Split('/');
             var live = Engine.AllObjects().Where(o => o.activeInHierarchy).ToList();
-            return live.FirstOrDefault(o => Matches(o, parts))
+            return live.Where(o => Matches(o, parts)).OrderBy(o => Path(o).Split('/').Length).FirstOrDefault()
                 ?? live.FirstOrDefault(o => o.GetComponent<TMP_Text>() is { } text && string.Equals(text.text, name, StringComparison.OrdinalIgnoreCase))
                 ?? throw new ArgumentException($"nothing active named '{name}'");
         }

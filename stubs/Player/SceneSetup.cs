@@ -290,7 +290,7 @@ namespace SimSpaceStation.Player
             {
                 return null;
             }
-            var holder = prefab ? Child(_templates, label, true) : Child(uiParent, name, type != typeof(Canvas));
+            var holder = prefab ? Child(_templates, label, true) : Child(uiParent, uiParent.transform.Find(name) != null ? label : name, type != typeof(Canvas));
             if (go.transform is RectTransform)
             {
                 holder.AddComponent<RectTransform>();

@@ -81,8 +81,10 @@ namespace SimSpaceStation.Player
             new SceneObject("Play Context Menu/Atmosphere Mix Bar", "UiFractionBar", "MixedResourceFractionBar"),
             new SceneObject("Play Context Menu/Replenish", "Button", "ReplenishResourceButton") { Active = false },
             new SceneObject("Construction Menu", "Canvas", "ConstructionMenuController") { Active = false },
+            new SceneObject("Construction Menu/Rotation", "Slider") { Values = { ["_maxValue"] = 360f } },
             new SceneObject("Build Context Menu", "Canvas", "BuildContextMenuController") { Active = false },
             new SceneObject("Move Menu", "Canvas", "MoveMenuController") { Active = false },
+            new SceneObject("Move Menu/Rotation", "Slider") { Values = { ["_maxValue"] = 360f } },
             new SceneObject("Tool Tip", "Canvas", "ToolTip"),
             new SceneObject("Mouse Over", "Canvas", "UiAnchor", "MouseOverModuleIndicator", "UiLine"),
         };

@@ -85,6 +85,8 @@ namespace SimSpaceStation.Player
         {
             var p = m.transform.position;
             var line = new StringBuilder(FormattableString($"{m.name} [{m.Status}] at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##})"));
+            var gizmos = m.Connections.Where(c => c.gameObject.activeInHierarchy).Select(c => c.name).ToList();
+            line.Append(gizmos.Count > 0 ? " gizmos " + string.Join(",", gizmos) : "");
             if (m.Entity != Entity.Null)
             {
                 line.Append(m.Enabled ? "" : " disabled").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));

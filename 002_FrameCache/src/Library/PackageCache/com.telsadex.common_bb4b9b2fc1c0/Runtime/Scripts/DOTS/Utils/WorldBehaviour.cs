@@ -63,9 +63,6 @@ namespace Dorredor.DOTS.Utils
                 _systemUpdates.ForEach(update => update());
                 _postPresentationBufferSystem.Update();
             }
-
-            _presentationSystemUpdates.ForEach(update => update());
-            _postPresentationBufferSystem.Update();
         }
 
         private void LateUpdate()
@@ -75,6 +72,9 @@ namespace Dorredor.DOTS.Utils
             {
                 LinkCreatedBehaviours();
             }
+
+            _presentationSystemUpdates.ForEach(update => update());
+            _postPresentationBufferSystem.Update();
         }
 
         private void OnDestroy()
