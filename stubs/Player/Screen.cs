@@ -84,7 +84,7 @@ namespace SimSpaceStation.Player
         private static string Module(StationModulePresentation m)
         {
             var p = m.transform.position;
-            var line = new StringBuilder(FormattableString($"{m.name} [{m.Status}] at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##})"));
+            var line = new StringBuilder(FormattableString($"{m.name} [{m.Status}] at ({R(p.x)}, {R(p.y)}, {R(p.z)})"));
             var gizmos = m.Connections.Where(c => c.gameObject.activeInHierarchy).Select(c => c.name).ToList();
             line.Append(gizmos.Count > 0 ? " gizmos " + string.Join(",", gizmos) : "");
             if (m.Entity != Entity.Null)
@@ -102,6 +102,8 @@ namespace SimSpaceStation.Player
             }
             return line.ToString();
         }
+
+        private static double R(float v) => System.Math.Round(v, 2) + 0d;
 
         private static string FormattableString(System.FormattableString s) => s.ToString(CultureInfo.InvariantCulture);
     }

@@ -35,6 +35,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
         public void OnCreate(ref SystemState state)
         {
             state.RequireForUpdate<SimulationModeSingleton>();
+            _shouldEvaluateRemovalState = true;
         }
         
         public void OnUpdate(ref SystemState state)
