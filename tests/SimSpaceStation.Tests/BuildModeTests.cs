@@ -5,7 +5,6 @@ using System.Reflection;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Presentation;
 using SimSpaceStation.Player;
-
 using UnityEngine.StandIn;
 using Xunit;
 using PlayerProgram = SimSpaceStation.Player.Player;
@@ -26,9 +25,10 @@ namespace SimSpaceStation.Tests
 
         public void Dispose()
         {
-            Assert.Empty(Engine.Exceptions);
+            var exceptions = Engine.Exceptions.Count;
             Engine.Reset();
             Directory.Delete(_data, true);
+            Assert.Equal(0, exceptions);
         }
 
         [Fact]
