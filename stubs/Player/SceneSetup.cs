@@ -11,6 +11,7 @@ using Dorredor.SimSpaceStation.Common;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -202,7 +203,8 @@ namespace SimSpaceStation.Player
 
         private static void FillFields(object target, Component owner, string prefix, int depth, ref GameObject uiParent, FieldInfo panel)
         {
-            foreach (var field in Serializable(target.GetType()).OrderBy(f => f == panel ? 0 : 1))
+            var fields = Serializable(target.GetType()).ToList();
+            foreach (var field in fields.OrderBy(f => f == panel ? -2 : fields.Select((g, i) => g == f ? 2 * i : Scenes.Inside.GetValueOrDefault(g.Name) == f.Name ? 2 * i - 1 : int.MaxValue).Min()))
             {
                 var type = field.FieldType;
                 var value = field.GetValue(target);
@@ -211,7 +213,8 @@ namespace SimSpaceStation.Player
                 {
                     if ((Object)value == null)
                     {
-                        var resolved = Resolve(type, label, owner, field.Name.Contains("Prefab"), depth, uiParent);
+                        var parent = Scenes.Inside.TryGetValue(field.Name, out var inside) ? Holder(target, inside) ?? uiParent : uiParent;
+                        var resolved = Resolve(type, label, owner, field.Name.Contains("Prefab"), depth, parent);
                         field.SetValue(target, resolved);
                         if (field == panel && resolved is Canvas canvas)
                         {
@@ -295,6 +298,10 @@ namespace SimSpaceStation.Player
             {
                 holder.AddComponent<RectTransform>();
             }
+            else if (prefab && Serializable(type).Any(f => typeof(Selectable).IsAssignableFrom(f.FieldType)))
+            {
+                holder.AddComponent<Canvas>();
+            }
             var component = holder.GetComponent(type) ?? Add(holder, type);
             foreach (var created in holder.GetComponents<MonoBehaviour>())
             {
@@ -303,7 +310,7 @@ namespace SimSpaceStation.Player
             return component;
         }
 
-        /// <summary>Adds a component; a new widget gets an Image as its target graphic, as Unity's UI menu makes it.</summary>
+        /// <summary>Adds a component; a new widget gets an Image as its target graphic, as Unity's UI menu makes it, and a UI pointer handler an Image to be hit.</summary>
         private static Component Add(GameObject go, Type type)
         {
             var component = go.AddComponent(type);
@@ -311,8 +318,19 @@ namespace SimSpaceStation.Player
             {
                 selectable.targetGraphic = go.GetComponent<Image>() ?? go.AddComponent<Image>();
             }
+            else if (component is IEventSystemHandler && go.transform is RectTransform && go.GetComponent<Graphic>() == null)
+            {
+                go.AddComponent<Image>();
+            }
             return component;
         }
+
+        private static GameObject Holder(object target, string field) => target.GetType().GetField(field, Instance)?.GetValue(target) switch
+        {
+            Component c => c.gameObject,
+            GameObject g => g,
+            _ => null,
+        };
 
         private static GameObject Named(GameObject go, string name) =>
             go.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name)?.gameObject;
@@ -338,7 +356,8 @@ namespace SimSpaceStation.Player
                     if (field.GetValue(component) is Selectable widget && widget != null && Event(widget).GetPersistentEventCount() == 0)
                     {
                         var targets = new[] { component }.Concat(References(component)).ToList();
-                        var handler = Match(Key(field.Name), targets, Args(widget), m => m.Name.StartsWith("On") || m.Name.StartsWith("set_"), false);
+                        var handler = Scenes.Bindings.TryGetValue(field.Name, out var named) ? (Target: component, Method: component.GetType().GetMethod(named))
+                            : Match(Key(field.Name), targets, Args(widget), m => m.Name.StartsWith("On") || m.Name.StartsWith("set_"), false);
                         if (handler.Method != null)
                         {
                             AddCall(Event(widget), handler.Target, handler.Method);
@@ -381,6 +400,7 @@ namespace SimSpaceStation.Player
                     {
                         parent = parent.transform.parent.gameObject;
                     }
+                    parent = Scenes.Inside.TryGetValue(method.Name, out var inside) ? Holder(component, inside) ?? parent : parent;
                     var parameter = method.GetParameters().FirstOrDefault()?.ParameterType;
                     if (method.Name == "OnClick" && component.GetComponent<Selectable>() == null)
                     {

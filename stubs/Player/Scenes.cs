@@ -31,6 +31,21 @@ namespace SimSpaceStation.Player
             "ModuleConstructionCompletionSystem ModuleRemovableEvaluationSystem ProblemPresentationSystem",
             "EnergyOverviewPresentationSystem HeatOverviewPresentationSystem StationPackagingSystem");
 
+        /// <summary>Where a scene keeps a field's (or a handler's) widget inside the object of another field of the same component: a row, a bar's parent.</summary>
+        public static readonly Dictionary<string, string> Inside = new Dictionary<string, string>
+        {
+            ["_inputField"] = "_debugRow", ["OnSubmitDebugCommandClicked"] = "_debugRow", ["ProgressBar"] = "Row", ["_atmospherePressureDisplay"] = "_atmosphereRow",
+            ["_mixSlider"] = "_pressurizationRow", ["_mixLabel"] = "_pressurizationRow", ["_desiredPressureSlider"] = "_pressurizationRow",
+            ["_desiredPressureLabel"] = "_pressurizationRow", ["_storedResourcesContainer"] = "_storedResourcesRow",
+            ["_filledBar"] = "_barParent", ["_overFilledBar"] = "_barParent", ["_cancelButton"] = "_constructionCircle",
+        };
+
+        /// <summary>Widgets bound to a handler that their names don't tell: field → handler.</summary>
+        public static readonly Dictionary<string, string> Bindings = new Dictionary<string, string>
+        {
+            ["_refillButton10"] = "OnFillIncrementallyButtonPressed", ["_refillButton100"] = "OnFillToCapacityButtonPressed",
+        };
+
         public static readonly IReadOnlyList<SceneObject> StartMenu = new[]
         {
             new SceneObject("Main Camera", "Camera"),
@@ -64,6 +79,8 @@ namespace SimSpaceStation.Player
             new SceneObject("HUD/Settings Canvas", "Canvas", "SettingsController") { Active = false },
             new SceneObject("HUD/Station Name", "TMP_InputField", "CaretRaycastTargetDisabler", "LockCameraWhileSelected") { Values = { ["_text"] = "L1 Station" } },
             new SceneObject("HUD/Play Mode", "PlayModeController"),
+            new SceneObject("HUD/Play Mode/Pause", "Toggle"),
+            new SceneObject("HUD/Play Mode/Sim X1", "Toggle") { Values = { ["_isOn"] = true } },
             new SceneObject("HUD/Build Mode", "BuildModeController", "ConstructionState", "ContextMenuState", "MoveState")
             {
                 Disabled = new[] { "ConstructionState", "ContextMenuState", "MoveState" },
@@ -72,13 +89,18 @@ namespace SimSpaceStation.Player
             new SceneObject("HUD/Visualization", "ModuleVisualizationMenuController"),
             new SceneObject("HUD/Deliveries", "DeliveryUIController"),
             new SceneObject("HUD/Deliveries/Next Delivery Item Parent", "VerticalLayoutGroup"),
+            new SceneObject("HUD/Deliveries/Next Delivery Item Parent/Next Delivery Empty Space", "NextDeliveryEmptySpaceController"),
             new SceneObject("HUD/Energy", "EnergyMenuController", "PopoutOver"),
             new SceneObject("HUD/Energy/Energy Details Parent", "PopoutOverShowHide") { Active = false },
             new SceneObject("HUD/Heat", "HeatMenuController", "PopoutOver"),
             new SceneObject("HUD/Heat/Heat Details Parent", "PopoutOverShowHide") { Active = false },
-            new SceneObject("Play Context Menu", "Canvas", "PlayContextMenuController") { Active = false },
+            new SceneObject("Play Context Menu", "Canvas", "PlayContextMenuController")
+            {
+                Active = false,
+                Values = { ["_n2Label"] = "N2", ["_o2Label"] = "O2", ["_co2Label"] = "CO2", ["_waterVaporLabel"] = "H2O" },
+            },
             new SceneObject("Play Context Menu/Menu Panel", "MatchHeight"),
-            new SceneObject("Play Context Menu/Atmosphere Mix Bar", "UiFractionBar", "MixedResourceFractionBar"),
+            new SceneObject("Play Context Menu/Atmosphere Row/Atmosphere Mix Bar", "UiFractionBar", "MixedResourceFractionBar"),
             new SceneObject("Play Context Menu/Replenish", "Button", "ReplenishResourceButton") { Active = false },
             new SceneObject("Construction Menu", "Canvas", "ConstructionMenuController") { Active = false },
             new SceneObject("Build Context Menu", "Canvas", "BuildContextMenuController") { Active = false },

@@ -87,7 +87,7 @@ namespace SimSpaceStation.Player
             var line = new StringBuilder(FormattableString($"{m.name} [{m.Status}] at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##})"));
             if (m.Entity != Entity.Null)
             {
-                line.Append(m.Enabled ? "" : " disabled").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));
+                line.Append(m.Enabled ? "" : " disabled").Append(m.Sealed ? " sealed" : "").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));
                 var air = m.ContainedAtmosphere;
                 if (air.TotalAbs > 0f)
                 {
