@@ -204,7 +204,9 @@ namespace SimSpaceStation.Player
         private static void FillFields(object target, Component owner, string prefix, int depth, ref GameObject uiParent, FieldInfo panel)
         {
             var fields = Serializable(target.GetType()).ToList();
-            foreach (var field in fields.OrderBy(f => f == panel ? -2 : fields.Select((g, i) => g == f ? 2 * i : Scenes.Inside.GetValueOrDefault(g.Name) == f.Name ? 2 * i - 1 : int.MaxValue).Min()))
+            // The panel first; a field holding others (Scenes.Inside) just before the first one it holds.
+            int Rank(FieldInfo f) => f == panel ? -2 : fields.Select((g, i) => g == f ? 2 * i : Scenes.Inside.GetValueOrDefault(g.Name) == f.Name ? 2 * i - 1 : int.MaxValue).Min();
+            foreach (var field in fields.OrderBy(Rank))
             {
                 var type = field.FieldType;
                 var value = field.GetValue(target);
