@@ -95,7 +95,7 @@ namespace SimSpaceStation.Player
             line.Append(gizmos.Count > 0 ? " gizmos " + string.Join(",", gizmos) : "");
             if (m.Entity != Entity.Null)
             {
-                line.Append(m.Enabled ? "" : " disabled").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));
+                line.Append(m.Enabled ? "" : " disabled").Append(m.Sealed ? " sealed" : "").Append(FormattableString($" heat {m.ContainedHeat:0.###}/{m.HeatCapacity:0.#}"));
                 var air = m.ContainedAtmosphere;
                 if (air.TotalAbs > 0f)
                 {
