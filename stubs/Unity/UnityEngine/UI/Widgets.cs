@@ -224,18 +224,16 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            if (_group != null && _group.isActiveAndEnabled && isActiveAndEnabled && _isOn && !_group.AnyOtherOn(this) && !_group.allowSwitchOff)
-            {
-                return;
-            }
             _isOn = value;
-            if (value && _group != null && _group.isActiveAndEnabled && isActiveAndEnabled)
+            if (_group != null && _group.isActiveAndEnabled && isActiveAndEnabled && (_isOn || (!_group.AnyTogglesOn() && !_group.allowSwitchOff)))
             {
+                // The last toggle of a group that can't be switched off stays on, and still reports its value.
+                _isOn = true;
                 _group.NotifyToggleOn(this, notify);
             }
             if (notify)
             {
-                _onValueChanged.Invoke(value);
+                _onValueChanged.Invoke(_isOn);
             }
         }
 
@@ -275,8 +273,6 @@ namespace UnityEngine.UI
         }
 
         internal void Unregister(Toggle toggle) => _toggles.Remove(toggle);
-
-        internal bool AnyOtherOn(Toggle toggle) => _toggles.Exists(t => t != toggle && t.isOn);
 
         public bool AnyTogglesOn() => _toggles.Exists(t => t.isOn);
 
