@@ -61,6 +61,7 @@ namespace SimSpaceStation.Tests
             Assert.Contains("== Modules (6)", first);
             Assert.Contains("Hub [Operational] at (0, 0, 1.5)", first);
             Assert.NotEqual(Lines(first, "Battery ["), Lines(later, "Battery ["));
+            Assert.Matches(@"Battery \[Operational\] at \([^)]*\) heat 0/50 Energy 99\.", first);
             Assert.Empty(Engine.Exceptions);
             var systems = typeof(StationController).Assembly.GetTypes().Where(t => typeof(SystemTypeReference).IsAssignableFrom(t) && !t.IsAbstract);
             Assert.Equal(systems.Select(t => t.Name).OrderBy(n => n), Scenes.SimulationSystems.Concat(Scenes.PresentationSystems).OrderBy(n => n));

@@ -201,6 +201,9 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization {
                         }
                         receptacles.Add(element);
                     }
+                    if (module.Recipe is BatteryRecipeDefinition) {
+                        updatedBuffer.SetComponent(moduleEntity, new BatteryRecipeData { PreviousChargeAmount = receptacles.GetOutput(Resource.Energy).element.Amount });
+                    }
                 }
 
                 if (modulePayload.TryGetValue("deliveryPromises", out JsonList deliveryPromisesJsonList)) {
