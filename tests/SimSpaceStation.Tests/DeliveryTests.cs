@@ -154,6 +154,7 @@ namespace SimSpaceStation.Tests
                 r.AutoRefillThresholdFraction = 0.2f;
                 r.AutoRefillMaxFraction = 0.8f;
             });
+            Order(w, tank, 1, 5f);
             w.Set((ref FundsSingleton f) => f.Value = 1000);
             w.Set((ref ResourceDeliveryConfigurationSingleton c) =>
             {
@@ -163,10 +164,10 @@ namespace SimSpaceStation.Tests
 
             w.Tick(2);
 
-            var promise = Assert.Single(w.Em.GetBuffer<ResourceDeliveryPromiseElement>(tank).AsNativeArray().ToArray());
+            var promise = w.Em.GetBuffer<ResourceDeliveryPromiseElement>(tank)[1];
             Assert.Equal(ResourceDeliveryPromiseIdType.AutoRefill, promise.Id.IdType);
-            Assert.Equal(70f, promise.Amount);
-            Assert.Equal(860UL, w.Get<FundsSingleton>().Value);
+            Assert.Equal(65f, promise.Amount);
+            Assert.Equal(870UL, w.Get<FundsSingleton>().Value);
 
             w.Tick(28);
 

@@ -116,7 +116,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 					{
 						Entity = e,
 						Resource = receptacle.Resource,
-						Amount = receptacle.AutoRefillMaxAmount - receptacle.Amount,
+						Amount = receptacle.AutoRefillMaxAmount - amount,
 					} );
 				}
 			}
