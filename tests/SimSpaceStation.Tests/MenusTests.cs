@@ -70,6 +70,7 @@ namespace SimSpaceStation.Tests
             var energy = Play("hover HUD/Energy");
             Assert.Contains("Module Name Display: Solar Array\n    Description Display: \t+4.000 from GeneratedSolar", energy);
             Assert.Contains("Module Name Display: Lab\n    Description Display: \t-1.000 from Operating", energy);
+            Assert.Contains("Energy Display: +3.0", energy);
             Play("unhover");
             var heat = Play("hover HUD/Heat");
             Assert.DoesNotContain("GeneratedSolar", heat);

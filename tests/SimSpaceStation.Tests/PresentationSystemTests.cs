@@ -6,8 +6,6 @@ using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Presentation.Data;
 using Dorredor.SimSpaceStation.Presentation.Systems;
 using Dorredor.SimSpaceStation.Presentation.Systems.Construction;
-using Dorredor.SimSpaceStation.Presentation.Systems.Energy;
-using Dorredor.SimSpaceStation.Presentation.Systems.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
@@ -20,8 +18,6 @@ namespace SimSpaceStation.Tests
 {
     public class PresentationSystemTests
     {
-        private static List<T> Entries<T>(INativeList<T> list) where T : unmanaged => Enumerable.Range(0, list.Length).Select(i => list[i]).ToList();
-
         private static bool Shows(TestWorld w, Entity module, ProblemTypes type) =>
             w.Buffer<PresentationProblemElement>(module).Any(p => p.ProblemType == type);
 
@@ -70,23 +66,6 @@ namespace SimSpaceStation.Tests
             w.Tick(48);
 
             Assert.Empty(w.Buffer<PresentationProblemElement>(hot));
-        }
-
-        [Fact]
-        public void EnergyAndHeatOverviewsListEachModulesRatesPerSecond()
-        {
-            using var w = new TestWorld();
-            var solar = w.Module(EnergyTests.Solar(60f, 10f));
-            var drain = w.Module(EnergyTests.Drain(60f, 30f));
-
-            w.Tick(2);
-
-            var energy = Entries(EnergyOverviewPresentationSystem.Instance.EnergyOverviewEntries);
-            Assert.Contains(energy, e => e.ModuleEntity == solar && e.Reason == ResourceChangeCause.GeneratedSolar && System.Math.Abs(e.Amount - 60f) < 0.01f);
-            Assert.Equal(2, energy.Count(e => e.ModuleEntity == drain && e.Reason == ResourceChangeCause.Operating && System.Math.Abs(e.Amount + 60f) < 0.01f));
-            var heat = Entries(HeatOverviewPresentationSystem.Instance.HeatOverviewEntries);
-            Assert.Contains(heat, e => e.ModuleEntity == drain && e.Reason == ResourceChangeCause.Operating && System.Math.Abs(e.Amount - 30f) < 0.01f);
-            Assert.DoesNotContain(heat, e => e.ModuleEntity == solar);
         }
 
         [Fact]

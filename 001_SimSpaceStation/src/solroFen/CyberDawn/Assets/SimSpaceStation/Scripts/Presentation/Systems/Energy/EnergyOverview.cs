@@ -20,7 +20,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Energy
             for (int i = 0; i < energyDiffData.Length; i++)
             {
                 var diff = energyDiffData[i].Contents;
-                if (diff.Resource == Resource.Energy && diff.Reason != ResourceChangeCause.Unknown && diff.Reason != ResourceChangeCause.Pressurization)
+                if (diff.Resource == Resource.Energy && diff.Reason != ResourceChangeCause.Unknown && diff.Reason != ResourceChangeCause.Pressurization && diff.Reason != ResourceChangeCause.Operating)
                 {
                     EnergyOverviewEntries.Add(new EnergyOverviewEntry
                     {
