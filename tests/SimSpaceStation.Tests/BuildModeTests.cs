@@ -93,6 +93,7 @@ namespace SimSpaceStation.Tests
         {
             var first = Screen.Text();
             Run("click Start", "type Station Name = Orbit One", "click Build", "click Radiator", "type Module Name = Cooler", "click Pointer Exit");
+            Run("click Sim X1", "click Hub", "click Sealed");
             var saved = Run("click Sim X1", "seconds 3.5", "click Pause", "click HUD/Menu", "click Save");
             var menu = Run("click Main Menu");
             var loaded = Run("click Load", "frames 1");
@@ -100,6 +101,7 @@ namespace SimSpaceStation.Tests
             Assert.Contains("button Load (not interactable)", first);
             Assert.Contains("button Load\n", menu.Replace("\r", ""));
             Assert.Contains("Cooler [Operational] at (0, 0, 5.5)", loaded);
+            Assert.Matches(@"Hub \[Operational\] at \([^)]*\) sealed", loaded);
             foreach (var shown in new[] { "field Station Name", "Funds Display", "Module Count Display", "Time Display: January 01, 2100 / 00:03" })
             {
                 Assert.Equal(Line(saved, shown), Line(loaded, shown));

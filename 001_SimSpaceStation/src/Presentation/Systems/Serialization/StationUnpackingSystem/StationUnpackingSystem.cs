@@ -131,6 +131,9 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization {
 
                 var isModuleEnabled = GetValue<bool>(modulePayload, "enabled");
                 updatedBuffer.SetComponent(moduleEntity, new EnabledData { Value = isModuleEnabled });
+                if (modulePayload.TryGetValue("sealed", out bool isModuleSealed)) {
+                    updatedBuffer.SetComponent(moduleEntity, new ModuleSealedData(isModuleSealed));
+                }
 
                 if (modulePayload.TryGetValue("construction", out JsonDictionary constructionPayload)) {
                     var startTime = (float)GetValue<double>(constructionPayload, "startTime");

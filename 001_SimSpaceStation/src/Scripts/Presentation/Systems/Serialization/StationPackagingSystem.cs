@@ -127,6 +127,8 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization
 				var moduleData = chunk.GetNativeArray(ref moduleTypeHandle);
 				var enabledTypeHandle = GetComponentTypeHandle<EnabledData>(isReadOnly: true);
 				var enabledData = chunk.GetNativeArray(ref enabledTypeHandle);
+				var sealedTypeHandle = GetComponentTypeHandle<ModuleSealedData>(isReadOnly: true);
+				var sealedData = chunk.GetNativeArray(ref sealedTypeHandle);
 				var constructionTypeHandle = GetComponentTypeHandle<StationModuleConstructionData>(isReadOnly: true);
 				var constructionData = chunk.GetNativeArray(ref constructionTypeHandle);
 				var connectionTypeHandle = GetBufferTypeHandle<StationModuleBufferElement>(isReadOnly: true);
@@ -172,6 +174,11 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization
 
 					var enabled = enabledData[entityIndex];
 					moduleObj["enabled"] = enabled.Value;
+
+					if (sealedData.Length > 0)
+					{
+						moduleObj["sealed"] = sealedData[entityIndex].Value;
+					}
 
 					if (constructionData.Length > 0)
 					{
