@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Presentation;
 using SimSpaceStation.Player;
@@ -106,6 +107,20 @@ namespace SimSpaceStation.Tests
             {
                 Assert.Equal(Line(saved, shown), Line(loaded, shown));
             }
+        }
+
+        [Fact]
+        public void ContinuingConstructionPlansFirstAndBuildsOnlyWhatConfirmWould()
+        {
+            Engine.RegisterScene("Close", () => SceneSetup.Build(Scenes.Canned(("Corridor", new UnityEngine.Vector3(0f, 0f, 1.5f)), ("Debug", new UnityEngine.Vector3(2.5f, 0f, 1.5f)))));
+            var corridor = Regex.Match(Run("load Close", "frames 10", "click Build"), @"(\S+) \[Operational\] at \(0, 0, 1.5\)").Groups[1].Value;
+            var planned = Run("hold leftShift", $"click {corridor}/Right");
+            var obstructed = Run("click Pending Module/Back", "release leftShift", "frames 3");
+
+            Assert.Contains("Pending Module [Pending] at (2, 0, 1.5)", planned);
+            Assert.Contains("Message Display: obstructed", planned);
+            Assert.Contains("Funds Display: 1000", obstructed);
+            Assert.Contains("== Modules (3)", obstructed);
         }
 
         private string Run(params string[] lines)

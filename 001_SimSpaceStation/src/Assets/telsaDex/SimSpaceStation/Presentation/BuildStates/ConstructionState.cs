@@ -65,7 +65,7 @@ namespace Dorredor.SimSpaceStation.Presentation.BuildStates
 
         public override void OnConnectionClicked(StationModuleConnection connection)
         {
-            if (!StationInput.Controls.Build.ContinueConstruction.IsPressed())
+            if (!StationInput.Controls.Build.ContinueConstruction.IsPressed() || !_pendingModule || !_constructionMenuController.ConfirmButtonEnabled)
             {
                 BeginPlanningModuleAtConnection(connection);
                 return;
