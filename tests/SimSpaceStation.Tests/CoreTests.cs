@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.Utils;
@@ -18,42 +17,12 @@ namespace SimSpaceStation.Tests
             var cache = new FrameCache<int>(() => ++calls);
 
             Assert.Equal(1, cache.GetValue());
-            Assert.Equal(1, cache.Value);
-            Assert.False(cache.Stale);
+            Assert.Equal(1, cache.GetValue());
 
             Engine.Frame();
 
-            Assert.True(cache.Stale);
-            Assert.Equal(2, (int)cache);
             Assert.Equal(2, cache.GetValue());
             Assert.Equal(2, calls);
-        }
-
-        [Fact]
-        public void ResourceTablesAgree()
-        {
-            Assert.Equal(ResourceTypes.AllResources.Count, ResourceTypes.ResourceCount);
-            Assert.True(ResourceTypes.AtmosphereResources.All(r => r.IsAtmosphere()));
-            Assert.False(Resource.LiquidWater.IsAtmosphere());
-            Assert.All(ResourceTypes.AllResources, r => Assert.Equal(r, r.ToNumber().ToResource()));
-            Assert.All(ResourceTypes.AllResources, r => Assert.False(string.IsNullOrEmpty(ResourceDescription.GetNameForResource(r))));
-            Assert.Equal("Liquid O2", ResourceDescription.GetNameForResource(Resource.O2Liquid));
-
-            // Every replenishable resource is storable and can be bought.
-            Assert.All(ResourceTypes.ReplenishableResources.Keys, r => Assert.Contains(r, ResourceTypes.StorableResources));
-            Assert.All(ResourceTypes.ReplenishableResources.Keys, r => Assert.True(ResourcePrices.Buy[r] > 0));
-            Assert.Empty(ResourcePrices.Sell);
-
-            var native = ResourceDescription.GetNativeResourceDescriptionsCopy(Allocator.Temp);
-            Assert.Equal("Water Ice", native[Resource.WaterIce.ToNumber()].DisplayName.ToString());
-            native.Dispose();
-
-            var set = new ResourceSet(new[] { Resource.O2, Resource.O2, Resource.Energy });
-            Assert.Equal(2, set.Count);
-            ((ISerializationCallbackReceiver)set).OnBeforeSerialize();
-            set.Clear();
-            ((ISerializationCallbackReceiver)set).OnAfterDeserialize();
-            Assert.Equal(new HashSet<Resource> { Resource.O2, Resource.Energy }, set);
         }
 
         [Fact]

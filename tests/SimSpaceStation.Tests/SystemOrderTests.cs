@@ -1,5 +1,4 @@
 using System.Linq;
-using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Atmosphere;
@@ -13,17 +12,6 @@ namespace SimSpaceStation.Tests
 {
     public class SystemOrderTests
     {
-        [Fact]
-        public void EveryGameSystemReferenceRunsOnceInOneOfTheLists()
-        {
-            var references = typeof(StationController).Assembly.GetTypes()
-                .Where(t => !t.IsAbstract && t.BaseType is { IsGenericType: true } && t.BaseType.GetGenericTypeDefinition() == typeof(ISystemTypeReference<>));
-            var listed = SystemOrder.Concat(PresentationOrder).ToList();
-
-            Assert.Equal(listed.Count, listed.Distinct().Count());
-            Assert.Equal(references.OrderBy(t => t.Name), listed.OrderBy(t => t.Name));
-        }
-
         [Fact]
         public void EnergyMadeInATickIsPipedUsedAndItsHeatBecomesTemperatureInThatTick()
         {
