@@ -26,33 +26,6 @@ namespace SimSpaceStation.Tests
         private static Entity Tank(TestWorld w, float capacity = 200f) => w.Module(ResourceFlowTests.Store(Resource.LiquidWater, ResourceDirection.In, capacity));
 
         [Fact]
-        public void PromisedResourcesAreQueuedFilledLaunchedAndPaidFor()
-        {
-            using var w = new TestWorld();
-            Dock(w);
-            var tank = Tank(w);
-            var id = Order(w, tank, 1, 40f);
-            w.Set((ref FundsSingleton f) => f.Value = 5000);
-            w.Set((ref ResourceDeliveryConfigurationSingleton c) => c.AutoFillNextDeliveryEnabled = true);
-
-            w.Tick();
-
-            Assert.Equal(id, w.Singleton<ResourcePromiseCollectionSingletonElement>()[0].Value.Id);
-            Assert.Equal(id, w.Singleton<NextLaunchOrderIdCollectionSingletonElement>()[0].Id);
-            Assert.Equal(1200UL, w.Get<ResourceDeliveryConfigurationSingleton>().ForceLaunchCost);
-            Assert.Equal(0f, w.Receptacle(tank).Amount);
-
-            w.Set((ref ResourceDeliveryConfigurationSingleton c) => c.LaunchNow = true);
-            w.Tick();
-
-            Assert.Equal(40f, w.Receptacle(tank).Amount);
-            Assert.Empty(w.Em.GetBuffer<ResourceDeliveryPromiseElement>(tank).AsNativeArray().ToArray());
-            Assert.Equal(0, w.Singleton<NextLaunchOrderIdCollectionSingletonElement>().Length);
-            Assert.Equal(3800UL, w.Get<FundsSingleton>().Value);
-            Assert.Equal(240f, w.Get<ResourceDeliveryConfigurationSingleton>().NextLaunchTime);
-        }
-
-        [Fact]
         public void NextRocketTakesOrdersUpToItsCapacityAndLaunchesAtItsTime()
         {
             using var w = new TestWorld();

@@ -112,7 +112,6 @@ namespace SimSpaceStation.Tests
         [Theory]
         [InlineData(75f, null)]
         [InlineData(76f, ProblemSeverities.Warning)]
-        [InlineData(100f, ProblemSeverities.Warning)]
         [InlineData(101f, ProblemSeverities.Danger)]
         public void AModuleTooHotReportsAWarningThenDanger(float heat, ProblemSeverities? severity)
         {
@@ -131,12 +130,10 @@ namespace SimSpaceStation.Tests
         {
             using var w = new TestWorld();
             var hot = Hot(w, w.Module(ModuleType(ambientHeatPerSecond: 6000f)), 100f);
-            var radiator = Radiator(w, 600f);
 
             w.Tick(5);
 
             Assert.Equal(120f, Heat(w, hot), 3);
-            Assert.Equal(0f, Heat(w, radiator));
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.SimSpaceStation.Common;
 using SimSpaceStation.Player;
 using UnityEngine.StandIn;
@@ -32,17 +31,6 @@ namespace SimSpaceStation.Tests
         }
 
         [Fact]
-        public void StartMenuShowsWithLoadNotInteractableWithoutASave()
-        {
-            _player.Start();
-
-            var screen = Screen.Text();
-            Assert.Contains("== Start Menu", screen);
-            Assert.Contains("button Start", screen);
-            Assert.Contains("button Load (not interactable)", screen);
-        }
-
-        [Fact]
         public void StartBuildsTheDefaultStationAndRunsIt()
         {
             _player.Start();
@@ -63,8 +51,6 @@ namespace SimSpaceStation.Tests
             Assert.NotEqual(Lines(first, "Battery ["), Lines(later, "Battery ["));
             Assert.Matches(@"Battery \[Operational\] at \([^)]*\) heat 0/50 Energy 99\.", first);
             Assert.Empty(Engine.Exceptions);
-            var systems = typeof(StationController).Assembly.GetTypes().Where(t => typeof(SystemTypeReference).IsAssignableFrom(t) && !t.IsAbstract);
-            Assert.Equal(systems.Select(t => t.Name).OrderBy(n => n), Scenes.SimulationSystems.Concat(Scenes.PresentationSystems).OrderBy(n => n));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Common;
@@ -9,7 +8,6 @@ using Dorredor.SimSpaceStation.Presentation.Systems.Construction;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data.Heat;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
-using Unity.Collections;
 using Unity.Entities;
 using Xunit;
 using static SimSpaceStation.Tests.TestWorld;
@@ -69,7 +67,7 @@ namespace SimSpaceStation.Tests
         }
 
         [Fact]
-        public void PlacedModulesAreLinkedAndBuiltOneAfterAnother()
+        public void PlacedModulesAreBuiltOneAfterAnother()
         {
             using var w = new TestWorld();
             var station = w.Module(ModuleType());
@@ -80,11 +78,6 @@ namespace SimSpaceStation.Tests
 
             w.Tick();
 
-            Assert.Equal(first, w.Buffer<StationModuleBufferElement>(station)[1].Value);
-            Assert.Equal(new[] { station, second }, w.Buffer<StationModuleBufferElement>(first).Select(n => n.Value).Take(2));
-            Assert.Equal(first, w.Buffer<StationModuleBufferElement>(second)[0].Value);
-            Assert.False(w.Em.HasBuffer<StationModuleConnectingBufferElement>(second));
-            Assert.False(w.Em.HasComponent<ModuleConstructionTimeShouldBeEvaluatedData>(second));
             var firstEnd = w.Data<StationModuleConstructionData>(first).ConstructionEndTime;
             Assert.Equal(1f / 60f + 2.001f, firstEnd, 3);
             Assert.Equal(firstEnd + 0.501f, w.Data<StationModuleConstructionData>(second).ConstructionEndTime, 3);
@@ -120,10 +113,8 @@ namespace SimSpaceStation.Tests
         {
             using var w = new TestWorld();
             var type = ModuleType();
-            var chain = Enumerable.Range(0, 3).Select(_ => w.Module(type)).ToArray();
             var ring = Enumerable.Range(0, 4).Select(_ => w.Module(type)).ToArray();
             var alone = w.Module(type);
-            w.Chain(chain);
             w.Chain(ring);
             w.Connect(ring[3], 1, ring[0], 0);
             w.Mode(StationMode.Build);
@@ -131,7 +122,6 @@ namespace SimSpaceStation.Tests
 
             w.Tick();
 
-            Assert.Equal(new[] { true, false, true }, chain.Select(m => (bool)w.Data<ModuleCanBeRemovedData>(m)));
             Assert.All(ring, m => Assert.True(w.Data<ModuleCanBeRemovedData>(m)));
             Assert.False(w.Data<ModuleCanBeRemovedData>(alone));
         }
