@@ -377,7 +377,7 @@ namespace SimSpaceStation.Player
                 foreach (var field in Serializable(component.GetType()).Where(f => typeof(UnityEventBase).IsAssignableFrom(f.FieldType)))
                 {
                     var unityEvent = (UnityEventBase)field.GetValue(component);
-                    var owners = Filled.Where(o => o != component && Serializable(o.GetType()).Any(f => ReferenceEquals(f.GetValue(o), component))).Cast<Component>().ToList();
+                    var owners = Filled.Where(o => o != component && Serializable(o.GetType()).Any(f => !f.Name.Contains("Prefab") && ReferenceEquals(f.GetValue(o), component))).Cast<Component>().ToList();
                     var args = EventArgs(unityEvent.GetType());
                     var handler = Match(Key(field.Name), owners, args, m => m.GetParameters().Length == args.Length, true);
                     if (handler.Method != null && unityEvent.GetPersistentEventCount() == 0)

@@ -102,6 +102,7 @@ namespace SimSpaceStation.Tests
             var rest = Play($"click {Water}Refill Button100", $"click {Water}Refill Button100", "frames 2");
             var log = _player.TakeLog();
             var arrived = Play("click Auto Fill Next Delivery", "click Sim X3", "seconds 30");
+            var dumped = Play($"slide {Water}Configured Capacity = 0.5", $"click {Water}Excess Amount", "frames 2");
 
             Assert.Contains("Funds Display: 998", tenth);
             Assert.Contains("Amount Display: x1.0", tenth);
@@ -111,6 +112,7 @@ namespace SimSpaceStation.Tests
             Assert.Contains("button Fill (not interactable)", arrived);
             Assert.Contains("LiquidWater 10/10", arrived);
             Assert.Contains("Funds Display: 980", arrived);
+            Assert.Contains("LiquidWater 5/10", dumped);
         }
 
         [Fact]
