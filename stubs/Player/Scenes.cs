@@ -116,9 +116,10 @@ namespace SimSpaceStation.Player
             new SceneObject("Mouse Over", "Canvas", "UiAnchor", "MouseOverModuleIndicator", "UiLine"),
         };
 
-        /// <summary>A canned scene: the game scene without the save loader, with a CannedSceneStarter and the given modules.</summary>
+        /// <summary>A canned scene: the game scene with its save loader disabled (it loads nothing), with a CannedSceneStarter and the given modules.</summary>
         public static IReadOnlyList<SceneObject> Canned(params (string ModuleType, Vector3 Position)[] modules) =>
-            Game.Select(o => o.Path != "Station" ? o : new SceneObject(o.Path, "WorldBehaviour", "StationController", "CannedSceneStarter") { Values = o.Values })
+            Game.Select(o => o.Path != "Station" ? o : new SceneObject(o.Path, "WorldBehaviour", "StationController", "SaveGameController", "CannedSceneStarter")
+                { Values = o.Values, Disabled = new[] { "SaveGameController" } })
                 .Concat(modules.Select((m, i) => new SceneObject($"Canned {i}", "CannedStationModule")
                 {
                     Position = m.Position,

@@ -71,6 +71,8 @@ namespace SimSpaceStation.Tests
         {
             _player.Start("Canned");
             _player.Run("frames 10");
+            _player.Run("key escape");
+            _player.Run("frames 2");
 
             var screen = Screen.Text();
             Assert.Contains("== Modules (3)", screen);
