@@ -5,7 +5,6 @@ using System.Reflection;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Presentation.Cameras;
 using TMPro;
-using Unity.Services.Analytics;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -142,18 +141,18 @@ namespace SimSpaceStation.Tests
         [Fact]
         public void AnalyticsConsentIsRecordedAndStartsDataCollection()
         {
-            var analytics = (RecordingAnalyticsService)AnalyticsService.Instance;
             _player.Start();
             Assert.Contains("== Consent Panel", Screen.Text());
             _player.Run("click Consent");
+            _player.Run("click Remove Data");
             _player.Run("click Confirm");
             Assert.DoesNotContain("Consent Panel", Screen.Text());
-            Assert.Equal(new[] { "StartDataCollection" }, analytics.Calls);
+            Assert.Equal(new[] { "Analytics: RequestDataDeletion", "Analytics: StartDataCollection" }, AnalyticsCalls());
             _player.Start();
             Assert.DoesNotContain("Consent Panel", Screen.Text());
-            Assert.True(analytics.Collecting);
+            Assert.Equal(new[] { "Analytics: StartDataCollection" }, AnalyticsCalls());
             _player.Run("quit");
-            Assert.Equal(new[] { "StartDataCollection", "Flush" }, analytics.Calls);
+            Assert.Equal(new[] { "Analytics: Flush" }, AnalyticsCalls());
         }
 
         [Fact]
@@ -169,6 +168,8 @@ namespace SimSpaceStation.Tests
             Play();
             Assert.False(PlayerProgram.Find("Station Name").GetComponentInChildren<TMP_SelectionCaret>().raycastTarget);
         }
+
+        private string[] AnalyticsCalls() => _player.TakeLog().Split(Environment.NewLine).Where(l => l.StartsWith("Analytics: ")).ToArray();
 
         private static GameObject LabInterior => Engine.AllObjects().Single(o => o.name == "Interior" && o.transform.parent.name == "Lab");
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity Gaming Services Core and Analytics: they record what they are asked and send nothing.
+// Stand-in for Unity Gaming Services Core and Analytics: they keep what they are given, log what analytics is asked, and send nothing.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -51,11 +51,10 @@ namespace Unity.Services.Analytics
         public static IAnalyticsService Instance { get; } = new RecordingAnalyticsService();
     }
 
-    /// <summary>Stand-in: records the calls made (e.g. "Flush") in Calls, and data collection starting and stopping as the
-    /// end user's analytics consent is granted or withdrawn ("StartDataCollection", "StopDataCollection").</summary>
+    /// <summary>Stand-in: logs the calls made (e.g. "Analytics: Flush"), and data collection starting and stopping as the
+    /// end user's analytics consent is granted or withdrawn ("Analytics: StartDataCollection", "Analytics: StopDataCollection").</summary>
     public sealed class RecordingAnalyticsService : IAnalyticsService
     {
-        public List<string> Calls { get; } = new List<string>();
         public bool Collecting { get; private set; }
 
         internal void OnConsent(bool granted)
@@ -63,17 +62,18 @@ namespace Unity.Services.Analytics
             if (granted != Collecting)
             {
                 Collecting = granted;
-                Calls.Add(granted ? "StartDataCollection" : "StopDataCollection");
+                Log(granted ? "StartDataCollection" : "StopDataCollection");
             }
         }
 
         internal void Reset()
         {
-            Calls.Clear();
             Collecting = false;
         }
-        public void Flush() => Calls.Add(nameof(Flush));
+        public void Flush() => Log(nameof(Flush));
 
-        public void RequestDataDeletion() => Calls.Add(nameof(RequestDataDeletion));
+        public void RequestDataDeletion() => Log(nameof(RequestDataDeletion));
+
+        private static void Log(string call) => UnityEngine.Debug.Log("Analytics: " + call);
     }
 }

@@ -171,8 +171,8 @@ namespace UnityEngine.StandIn
             HasQuit = false;
             Exceptions.Clear();
             ResetInput();
-            UnityConsent.EndUserConsent.SetConsentState(new UnityConsent.ConsentState());
             ((Unity.Services.Analytics.RecordingAnalyticsService)Unity.Services.Analytics.AnalyticsService.Instance).Reset();
+            UnityConsent.EndUserConsent.SetConsentState(new UnityConsent.ConsentState());
         }
     }
 }
