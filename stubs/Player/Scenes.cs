@@ -41,6 +41,7 @@ namespace SimSpaceStation.Player
             ["_mixSlider"] = "_pressurizationRow", ["_mixLabel"] = "_pressurizationRow", ["_desiredPressureSlider"] = "_pressurizationRow",
             ["_desiredPressureLabel"] = "_pressurizationRow", ["_storedResourcesContainer"] = "_storedResourcesRow",
             ["_filledBar"] = "_barParent", ["_overFilledBar"] = "_barParent", ["_cancelButton"] = "_constructionCircle",
+            ["_progressBar"] = "_constructionCircle", ["_warningIcon"] = "_operationalCapsule",
         };
 
         /// <summary>Widgets bound to a handler that their names don't tell: field → handler.</summary>

@@ -2,10 +2,12 @@
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Dorredor.Components.UI;
 using Dorredor.DOTS.Presentation.Components.Rendering;
 using Dorredor.SimSpaceStation.Presentation;
 using TMPro;
 using Unity.Entities;
+using Unity.VectorGraphics;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -21,7 +23,7 @@ namespace SimSpaceStation.Player
             {
                 if (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null)
                 {
-                    text.AppendLine($"== {canvas.name}");
+                    text.AppendLine($"== {canvas.name}{StatusIcon(canvas)}");
                     Widgets(canvas.transform, 1, text);
                 }
             }
@@ -38,6 +40,16 @@ namespace SimSpaceStation.Player
                 text.AppendLine(FormattableString($"== Camera at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##}) facing ({f.x:0.##}, {f.y:0.##}, {f.z:0.##})"));
             }
             return text.ToString();
+        }
+
+        /// <summary>A module status icon's state where it shows: its progress wedge image's fill, its warning icon's colour.</summary>
+        private static string StatusIcon(Canvas canvas)
+        {
+            var fill = canvas.GetComponentInChildren<WedgeProgressBar>()?.GetComponentInChildren<Image>();
+            var warning = canvas.GetComponentsInChildren<SVGImage>().FirstOrDefault(i => i.name == "Warning Icon");
+            var colour = warning == null ? "" : " colour " + (new[] { ("green", Color.green), ("cyan", Color.cyan), ("yellow", Color.yellow), ("red", Color.red), ("magenta", Color.magenta) }
+                .FirstOrDefault(c => c.Item2 == warning.color).Item1 ?? warning.color.ToString());
+            return (fill != null ? FormattableString($" progress {fill.fillAmount:0.##}") : "") + colour;
         }
 
         private static bool Shown(Canvas canvas) => canvas != null && canvas.enabled && canvas.gameObject.activeInHierarchy;

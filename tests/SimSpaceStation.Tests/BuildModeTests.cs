@@ -38,7 +38,8 @@ namespace SimSpaceStation.Tests
             var planned = Run("click Radiator/Front", "click Build Button - Battery", "type Rotation Input = 90");
             var built = Run("click Confirm Build");
             var rotation = UnityEngine.Object.FindObjectsByType<StationModulePresentation>().Single(m => m.name.StartsWith("Module-")).transform.eulerAngles;
-            var played = Run("click Sim X1", "seconds 6");
+            var building = Run("click Sim X1", "seconds 1");
+            var played = Run("seconds 5");
 
             Assert.Contains("[No State Canvas]", build);
             Assert.Contains("Radiator [Operational] at (0, 0, 5.5) gizmos Front", build);
@@ -46,6 +47,7 @@ namespace SimSpaceStation.Tests
             Assert.Contains("Funds Display: 9850", built);
             Assert.Matches(@"Module-\d+ \[UnderConstruction\] at \(0, 0, 7.5\)", built);
             Assert.Equal(90f, rotation.z, 1f);
+            Assert.Matches(@"== Module-\d+ status icon progress 0.2\n", building);
             Assert.DoesNotContain("[No State Canvas]", played);
             Assert.Matches(@"Module-\d+ \[Operational\] at \(0, 0, 7.5\)", played);
             Assert.Contains("button Decommission (not interactable)", Run("click Build", "click Radiator"));

@@ -75,6 +75,7 @@ namespace SimSpaceStation.Tests
 
             Assert.Contains("toggle Enabled [ ]", off);
             Assert.Matches(@"Lab \[Operational\] at \([^)]*\) disabled", off);
+            Assert.Contains("== Lab status icon colour cyan", off);
             Assert.Contains("Module is not enabled!", tip);
             Assert.Matches(@"Lab \[Operational\] at \([^)]*\) heat", toggled);
             Assert.Matches(@"Hub \[Operational\] at \([^)]*\) disabled", toggled);
