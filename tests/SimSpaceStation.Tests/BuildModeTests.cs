@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Dorredor.SimSpaceStation.Common;
 using Dorredor.SimSpaceStation.Presentation;
 using SimSpaceStation.Player;
@@ -96,6 +97,7 @@ namespace SimSpaceStation.Tests
             var first = Screen.Text();
             Run("click Start", "type Station Name = Orbit One", "click Build", "click Radiator", "type Module Name = Cooler", "click Pointer Exit");
             var saved = Run("click Sim X1", "seconds 3.5", "click Pause", "click HUD/Menu", "click Save");
+            SpinWait.SpinUntil(() => !Run("frames 1").Contains("button Load (not interactable)"), TimeSpan.FromSeconds(10));
             var menu = Run("click Main Menu");
             var loaded = Run("click Load", "frames 1");
 
