@@ -75,6 +75,7 @@ namespace SimSpaceStation.Tests
 
             Assert.Contains("toggle Enabled [ ]", off);
             Assert.Matches(@"Lab \[Operational\] at \([^)]*\) disabled", off);
+            Assert.Contains("== Lab status icon colour cyan", off);
             Assert.Contains("Module is not enabled!", tip);
             Assert.Matches(@"Lab \[Operational\] at \([^)]*\) heat", toggled);
             Assert.Matches(@"Hub \[Operational\] at \([^)]*\) disabled", toggled);
@@ -102,6 +103,7 @@ namespace SimSpaceStation.Tests
             var rest = Play($"click {Water}Refill Button100", $"click {Water}Refill Button100", "frames 2");
             var log = _player.TakeLog();
             var arrived = Play("click Auto Fill Next Delivery", "click Sim X3", "seconds 30");
+            var dumped = Play($"slide {Water}Configured Capacity = 0.5", $"click {Water}Excess Amount", "frames 2");
 
             Assert.Contains("Funds Display: 998", tenth);
             Assert.Contains("Amount Display: x1.0", tenth);
@@ -111,6 +113,7 @@ namespace SimSpaceStation.Tests
             Assert.Contains("button Fill (not interactable)", arrived);
             Assert.Contains("LiquidWater 10/10", arrived);
             Assert.Contains("Funds Display: 980", arrived);
+            Assert.Contains("LiquidWater 5/10", dumped);
         }
 
         [Fact]
