@@ -13,12 +13,8 @@ namespace Unity.Entities
 
         internal DynamicBuffer(NativeStore<T> store) => _store = store;
 
-        internal NativeStore<T> Store => _store;
-
         public bool IsCreated => _store != null;
-        public bool IsEmpty => _store.Count == 0;
         public int Length => _store.Count;
-        public int Capacity => _store.Items.Length;
 
         public T this[int index]
         {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
-using Unity.Jobs;
 
 namespace Unity.Entities
 {
@@ -20,8 +19,6 @@ namespace Unity.Entities
 
         public EntityCommandBuffer(AllocatorManager.AllocatorHandle allocator) => _data = new Data();
 
-        public bool IsCreated => _data != null;
-
         private void Record(Action<EntityStore, Func<Entity, Entity>> command) => _data.Commands.Add(command);
 
         private Entity Deferred(ComponentType[] types)
@@ -31,13 +28,11 @@ namespace Unity.Entities
             return new Entity { Index = -++_data.Deferred, Version = 0 };
         }
 
-        public Entity CreateEntity() => Deferred(null);
         public Entity CreateEntity(EntityArchetype archetype) => Deferred(archetype.Types);
 
         public void DestroyEntity(Entity e) => Record((store, map) => store.Destroy(map(e)));
 
         public void AddComponent<T>(Entity e) => Record((store, map) => EntityStore.AddDefault(store.Get(map(e)), typeof(T)));
-        public void AddComponent(Entity e, ComponentType componentType) => Record((store, map) => EntityStore.AddDefault(store.Get(map(e)), componentType.Type));
 
         public void AddComponent<T>(Entity e, T component) where T : unmanaged, IComponentData =>
             Record((store, map) => EntityStore.AddValue(store.Get(map(e)), EntityPatcher.Patch(component, map)));
@@ -46,15 +41,6 @@ namespace Unity.Entities
             Record((store, map) => EntityStore.SetValue(store.Get(map(e)), EntityPatcher.Patch(component, map)));
 
         public void RemoveComponent<T>(Entity e) => Record((store, map) => store.Get(map(e)).Data.Remove(typeof(T)));
-        public void RemoveComponent(Entity e, ComponentType componentType) => Record((store, map) => store.Get(map(e)).Data.Remove(componentType.Type));
-
-        public void AddSharedComponent<T>(Entity e, T component) where T : struct, ISharedComponentData =>
-            Record((store, map) => EntityStore.AddValue(store.Get(map(e)), component));
-
-        public void SetSharedComponent<T>(Entity e, T component) where T : struct, ISharedComponentData =>
-            Record((store, map) => EntityStore.SetValue(store.Get(map(e)), component));
-
-        public void SetName(Entity e, FixedString64Bytes name) => Record((store, map) => store.Get(map(e)).Name = name.ToString());
 
         public DynamicBuffer<T> AddBuffer<T>(Entity e) where T : unmanaged, IBufferElementData => SetBuffer<T>(e);
 
@@ -105,10 +91,6 @@ namespace Unity.Entities
             var buffer = new EntityCommandBuffer(Allocator.TempJob);
             _pending.Add(buffer);
             return buffer;
-        }
-
-        public void AddJobHandleForProducer(JobHandle producerJob)
-        {
         }
 
         protected override void OnUpdate()

@@ -33,21 +33,13 @@ namespace Unity.Entities
         }
 
         public static ComponentType ReadWrite<T>() => new ComponentType(typeof(T));
-        public static ComponentType ReadWrite(Type type) => new ComponentType(type);
         public static ComponentType ReadOnly<T>() => new ComponentType(typeof(T), AccessMode.ReadOnly);
-        public static ComponentType ReadOnly(Type type) => new ComponentType(type, AccessMode.ReadOnly);
-        public static ComponentType Exclude<T>() => new ComponentType(typeof(T), AccessMode.Exclude);
-        public static ComponentType Exclude(Type type) => new ComponentType(type, AccessMode.Exclude);
 
         public static implicit operator ComponentType(Type type) => new ComponentType(type);
-
-        public Type GetManagedType() => Type;
 
         public bool Equals(ComponentType other) => Type == other.Type && AccessModeType == other.AccessModeType;
         public override bool Equals(object obj) => obj is ComponentType other && Equals(other);
         public override int GetHashCode() => (Type?.GetHashCode() ?? 0) * 3 + (int)AccessModeType;
-        public static bool operator ==(ComponentType lhs, ComponentType rhs) => lhs.Equals(rhs);
-        public static bool operator !=(ComponentType lhs, ComponentType rhs) => !lhs.Equals(rhs);
         public override string ToString() => Type == null ? "None" : AccessModeType == AccessMode.ReadWrite ? Type.Name : $"{Type.Name} [{AccessModeType}]";
     }
 
@@ -58,8 +50,6 @@ namespace Unity.Entities
         public bool Equals(EntityArchetype other) => (Types ?? Array.Empty<ComponentType>()).SequenceEqual(other.Types ?? Array.Empty<ComponentType>());
         public override bool Equals(object obj) => obj is EntityArchetype other && Equals(other);
         public override int GetHashCode() => Types == null ? 0 : Types.Length;
-        public static bool operator ==(EntityArchetype lhs, EntityArchetype rhs) => lhs.Equals(rhs);
-        public static bool operator !=(EntityArchetype lhs, EntityArchetype rhs) => !lhs.Equals(rhs);
     }
 
     public struct EntityManager : IEquatable<EntityManager>
@@ -70,15 +60,11 @@ namespace Unity.Entities
 
         internal EntityStore Store => _store;
 
-        public World World => _store.World;
-        public WorldUnmanaged WorldUnmanaged => _store.World.Unmanaged;
-
         public EntityArchetype CreateArchetype(params ComponentType[] types) =>
             new EntityArchetype { Types = types.Select(t => new ComponentType(t.Type)).Distinct().ToArray() };
 
         public Entity CreateEntity() => _store.Create().Entity;
         public Entity CreateEntity(EntityArchetype archetype) => _store.Create(archetype.Types).Entity;
-        public Entity CreateEntity(params ComponentType[] types) => _store.Create(types).Entity;
 
         public Entity CreateSingleton<T>(FixedString64Bytes name = default) where T : unmanaged, IComponentData =>
             CreateSingleton(default(T), name);
@@ -91,28 +77,10 @@ namespace Unity.Entities
             return record.Entity;
         }
 
-        public bool Exists(Entity entity) => _store.Exists(entity);
         public void DestroyEntity(Entity entity) => _store.Destroy(entity);
 
-        public void DestroyEntity(NativeArray<Entity> entities)
-        {
-            foreach (var entity in entities)
-            {
-                _store.Destroy(entity);
-            }
-        }
-
-        public void DestroyEntity(EntityQuery query) => DestroyEntity(query.ToEntityArray(Allocator.Temp));
-
-        public NativeArray<Entity> GetAllEntities(AllocatorManager.AllocatorHandle allocator = default) =>
-            new NativeArray<Entity>(_store.All.Where(r => !r.IsSystem).Select(r => r.Entity).ToArray(), Allocator.Temp);
-
         public bool AddComponent<T>(Entity entity) => EntityStore.AddDefault(_store.Get(entity), typeof(T));
-        public bool AddComponent(Entity entity, ComponentType componentType) => EntityStore.AddDefault(_store.Get(entity), componentType.Type);
-        public bool RemoveComponent<T>(Entity entity) => _store.Get(entity).Data.Remove(typeof(T));
-        public bool RemoveComponent(Entity entity, ComponentType componentType) => _store.Get(entity).Data.Remove(componentType.Type);
         public bool HasComponent<T>(Entity entity) => _store.Get(entity).Data.ContainsKey(typeof(T));
-        public bool HasComponent(Entity entity, ComponentType componentType) => _store.Get(entity).Data.ContainsKey(componentType.Type);
         public bool HasBuffer<T>(Entity entity) where T : unmanaged, IBufferElementData => HasComponent<T>(entity);
 
         public bool AddComponentData<T>(Entity entity, T componentData) where T : unmanaged, IComponentData
@@ -127,10 +95,7 @@ namespace Unity.Entities
         public void SetComponentData<T>(Entity entity, T componentData) where T : unmanaged, IComponentData => _store.SetValue(entity, componentData);
 
         public bool AddComponentData<T>(SystemHandle system, T componentData) where T : unmanaged, IComponentData => AddComponentData(system.Entity, componentData);
-        public bool AddComponent<T>(SystemHandle system) where T : unmanaged, IComponentData => AddComponent<T>(system.Entity);
-        public bool HasComponent<T>(SystemHandle system) => HasComponent<T>(system.Entity);
         public T GetComponentData<T>(SystemHandle system) where T : unmanaged, IComponentData => GetComponentData<T>(system.Entity);
-        public void SetComponentData<T>(SystemHandle system, T componentData) where T : unmanaged, IComponentData => SetComponentData(system.Entity, componentData);
 
         public DynamicBuffer<T> AddBuffer<T>(Entity entity) where T : unmanaged, IBufferElementData
         {
@@ -144,13 +109,9 @@ namespace Unity.Entities
         public void AddSharedComponent<T>(Entity entity, T componentData) where T : struct, ISharedComponentData =>
             EntityStore.AddValue(_store.Get(entity), componentData);
 
-        public void SetSharedComponent<T>(Entity entity, T componentData) where T : struct, ISharedComponentData =>
-            _store.SetValue(entity, componentData);
-
         public T GetSharedComponent<T>(Entity entity) where T : struct, ISharedComponentData => _store.GetValue<T>(entity);
 
         public void SetName(Entity entity, FixedString64Bytes name) => _store.Get(entity).Name = name.ToString();
-        public string GetName(Entity entity) => _store.Get(entity).Name;
 
         public EntityQuery CreateEntityQuery(params ComponentType[] requiredComponents) =>
             new EntityQuery(_store, QueryDesc.From(requiredComponents, null, null, default));
@@ -158,16 +119,8 @@ namespace Unity.Entities
         public EntityQuery CreateEntityQuery(params EntityQueryDesc[] queriesDesc) =>
             new EntityQuery(_store, QueryDesc.From(queriesDesc[0].All, queriesDesc[0].Any, queriesDesc[0].None, queriesDesc[0].Options));
 
-        public EntityQuery CreateEntityQuery(in EntityQueryBuilder queryBuilder) => queryBuilder.Build(this);
-
-        public void CompleteAllTrackedJobs()
-        {
-        }
-
         public bool Equals(EntityManager other) => _store == other._store;
         public override bool Equals(object obj) => obj is EntityManager other && Equals(other);
         public override int GetHashCode() => _store == null ? 0 : _store.WorldId;
-        public static bool operator ==(EntityManager lhs, EntityManager rhs) => lhs.Equals(rhs);
-        public static bool operator !=(EntityManager lhs, EntityManager rhs) => !lhs.Equals(rhs);
     }
 }

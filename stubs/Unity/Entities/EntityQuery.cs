@@ -12,8 +12,6 @@ namespace Unity.Entities
         Default = 0,
         IncludePrefab = 1,
         IncludeDisabledEntities = 2,
-        FilterWriteGroup = 4,
-        IgnoreComponentEnabledState = 8,
         IncludeSystems = 16,
     }
 
@@ -39,14 +37,10 @@ namespace Unity.Entities
         internal List<EntityRecord> Records => _store.Query(_desc);
 
         public bool IsEmpty => !_store.All.Any(_desc.Matches);
-        public bool IsEmptyIgnoreFilter => IsEmpty;
         public int CalculateEntityCount() => _store.All.Count(_desc.Matches);
 
         public NativeArray<Entity> ToEntityArray(AllocatorManager.AllocatorHandle allocator) =>
             new NativeArray<Entity>(Records.Select(r => r.Entity).ToArray(), Allocator.Temp);
-
-        public NativeArray<T> ToComponentDataArray<T>(AllocatorManager.AllocatorHandle allocator) where T : unmanaged, IComponentData =>
-            new NativeArray<T>(Records.Select(r => (T)EntityStore.Box<T>(r)).ToArray(), Allocator.Temp);
 
         public NativeArray<ArchetypeChunk> ToArchetypeChunkArray(AllocatorManager.AllocatorHandle allocator) =>
             new NativeArray<ArchetypeChunk>(Records.GroupBy(r => r.Signature).Select(g => new ArchetypeChunk(g.ToArray())).ToArray(), Allocator.Temp);
@@ -73,19 +67,6 @@ namespace Unity.Entities
             var records = Records;
             value = records.Count == 1 ? (T)EntityStore.Box<T>(records[0]) : default;
             return records.Count == 1;
-        }
-
-        public bool TryGetSingletonEntity<T>(out Entity value)
-        {
-            var records = Records;
-            value = records.Count == 1 ? records[0].Entity : Entity.Null;
-            return records.Count == 1;
-        }
-
-        public bool Matches(Entity entity)
-        {
-            var record = _store.TryGet(entity);
-            return record != null && _desc.Matches(record);
         }
 
         public void Dispose()
@@ -120,13 +101,8 @@ namespace Unity.Entities
         public EntityQueryBuilder WithAll<T1>() => Add(_data.All, typeof(T1));
         public EntityQueryBuilder WithAll<T1, T2>() => Add(_data.All, typeof(T1), typeof(T2));
         public EntityQueryBuilder WithAll<T1, T2, T3>() => Add(_data.All, typeof(T1), typeof(T2), typeof(T3));
-        public EntityQueryBuilder WithAllRW<T1>() => Add(_data.All, typeof(T1));
-        public EntityQueryBuilder WithAny<T1>() => Add(_data.Any, typeof(T1));
         public EntityQueryBuilder WithAny<T1, T2>() => Add(_data.Any, typeof(T1), typeof(T2));
-        public EntityQueryBuilder WithAny<T1, T2, T3>() => Add(_data.Any, typeof(T1), typeof(T2), typeof(T3));
         public EntityQueryBuilder WithNone<T1>() => Add(_data.None, typeof(T1));
-        public EntityQueryBuilder WithNone<T1, T2>() => Add(_data.None, typeof(T1), typeof(T2));
-        public EntityQueryBuilder WithNone<T1, T2, T3>() => Add(_data.None, typeof(T1), typeof(T2), typeof(T3));
 
         public EntityQueryBuilder WithOptions(EntityQueryOptions options)
         {
@@ -136,18 +112,8 @@ namespace Unity.Entities
 
         public EntityQuery Build(ref SystemState systemState) => Build(systemState.EntityManager);
 
-        public EntityQuery Build(SystemBase systemBase) => Build(systemBase.EntityManager);
-
         public EntityQuery Build(EntityManager entityManager) =>
             new EntityQuery(entityManager.Store, QueryDesc.From(_data.All, _data.Any, _data.None, _data.Options));
-
-        public void Reset()
-        {
-            _data.All.Clear();
-            _data.Any.Clear();
-            _data.None.Clear();
-            _data.Options = default;
-        }
 
         public void Dispose()
         {
@@ -163,8 +129,6 @@ namespace Unity.Entities
         public int Count => _records.Length;
 
         public bool Has<T>() => _records.Length > 0 && _records[0].Data.ContainsKey(typeof(T));
-        public bool Has<T>(ref ComponentTypeHandle<T> typeHandle) where T : unmanaged, IComponentData => Has<T>();
-        public bool Has<T>(ref BufferTypeHandle<T> typeHandle) where T : unmanaged, IBufferElementData => Has<T>();
 
         public NativeArray<Entity> GetNativeArray(EntityTypeHandle entityTypeHandle) =>
             new NativeArray<Entity>(_records.Select(r => r.Entity).ToArray(), Allocator.Temp);
@@ -192,22 +156,13 @@ namespace Unity.Entities
 
     public struct EntityTypeHandle
     {
-        public void Update(ref SystemState state)
-        {
-        }
     }
 
     public struct ComponentTypeHandle<T> where T : unmanaged, IComponentData
     {
-        public void Update(ref SystemState state)
-        {
-        }
     }
 
     public struct BufferTypeHandle<T> where T : unmanaged, IBufferElementData
     {
-        public void Update(ref SystemState state)
-        {
-        }
     }
 }

@@ -77,14 +77,6 @@ namespace Unity.Entities
             }
         }
 
-        public static World WorldById(int id)
-        {
-            lock (s_worlds)
-            {
-                return id >= 0 && id < s_worlds.Count ? s_worlds[id] : null;
-            }
-        }
-
         public EntityRecord Create(IEnumerable<ComponentType> types = null)
         {
             var record = new EntityRecord { Entity = new Entity { Index = _nextIndex++, Version = 1 } };
@@ -103,8 +95,6 @@ namespace Unity.Entities
             _byIndex.Remove(entity.Index);
             _ordered.Remove(record);
         }
-
-        public bool Exists(Entity entity) => TryGet(entity) != null;
 
         public EntityRecord TryGet(Entity entity) =>
             _byIndex.TryGetValue(entity.Index, out var r) && r.Entity.Version == entity.Version ? r : null;

@@ -31,8 +31,6 @@ namespace Unity.Entities
     [AttributeUsage(AttributeTargets.Struct, AllowMultiple = true)]
     public sealed class WithAnyAttribute : Attribute
     {
-        public WithAnyAttribute(params Type[] types) => Types = types;
-
         public Type[] Types { get; }
     }
 
@@ -60,12 +58,7 @@ namespace Unity.Entities
         public static JobHandle Schedule<T>(this T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
         public static void ScheduleParallel<T>(this T jobData) where T : struct, IJobEntity => Chain(ref jobData);
         public static JobHandle ScheduleParallel<T>(this T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
-        public static void ScheduleByRef<T>(this T jobData) where T : struct, IJobEntity => Chain(ref jobData);
         public static JobHandle ScheduleByRef<T>(this T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
-        public static void ScheduleParallelByRef<T>(this ref T jobData) where T : struct, IJobEntity => Chain(ref jobData);
-        public static JobHandle ScheduleParallelByRef<T>(this ref T jobData, JobHandle dependsOn) where T : struct, IJobEntity => RunNow(jobData, dependsOn);
-        public static void Run<T>(this T jobData) where T : struct, IJobEntity => RunNow(jobData, default);
-        public static void RunByRef<T>(this ref T jobData) where T : struct, IJobEntity => RunNow(jobData, default);
     }
 
     internal static class JobEntityRunner

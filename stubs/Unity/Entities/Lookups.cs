@@ -16,25 +16,6 @@ namespace Unity.Entities
         }
 
         public bool HasComponent(Entity entity) => _store.TryGet(entity)?.Data.ContainsKey(typeof(T)) == true;
-        public bool EntityExists(Entity entity) => _store.Exists(entity);
-
-        public bool TryGetComponent(Entity entity, out T componentData)
-        {
-            var found = HasComponent(entity);
-            componentData = found ? this[entity] : default;
-            return found;
-        }
-
-        public RefRW<T> GetRefRW(Entity entity) => new RefRW<T>(EntityStore.Box<T>(_store.Get(entity)));
-        public RefRO<T> GetRefRO(Entity entity) => new RefRO<T>(EntityStore.Box<T>(_store.Get(entity)));
-
-        public void Update(ref SystemState state)
-        {
-        }
-
-        public void Update(SystemBase system)
-        {
-        }
     }
 
     public struct BufferLookup<T> where T : unmanaged, IBufferElementData
@@ -46,22 +27,6 @@ namespace Unity.Entities
         public DynamicBuffer<T> this[Entity entity] => new DynamicBuffer<T>(_store.GetBuffer<T>(entity));
 
         public bool HasBuffer(Entity entity) => _store.TryGet(entity)?.Data.ContainsKey(typeof(T)) == true;
-        public bool EntityExists(Entity entity) => _store.Exists(entity);
-
-        public bool TryGetBuffer(Entity entity, out DynamicBuffer<T> bufferData)
-        {
-            var found = HasBuffer(entity);
-            bufferData = found ? this[entity] : default;
-            return found;
-        }
-
-        public void Update(ref SystemState state)
-        {
-        }
-
-        public void Update(SystemBase system)
-        {
-        }
     }
 
     public readonly struct RefRO<T> : IQueryTypeParameter where T : unmanaged, IComponentData
@@ -70,7 +35,6 @@ namespace Unity.Entities
 
         internal RefRO(object box) => _box = box;
 
-        public bool IsValid => _box != null;
         public ref readonly T ValueRO => ref Unsafe.Unbox<T>(_box);
     }
 
@@ -80,8 +44,6 @@ namespace Unity.Entities
 
         internal RefRW(object box) => _box = box;
 
-        public bool IsValid => _box != null;
-        public ref readonly T ValueRO => ref Unsafe.Unbox<T>(_box);
         public ref T ValueRW => ref Unsafe.Unbox<T>(_box);
     }
 }

@@ -40,7 +40,6 @@ namespace Unity.Entities
         public ComponentSystemBase Managed;
         public SystemState State;
         public JobHandle Dependency;
-        public bool Enabled = true;
         public bool Running;
         public readonly List<EntityQuery> Required = new List<EntityQuery>();
 
@@ -92,7 +91,7 @@ namespace Unity.Entities
 
         public void Update()
         {
-            if (!Enabled || Required.Any(q => q.IsEmpty))
+            if (Required.Any(q => q.IsEmpty))
             {
                 Stop();
                 return;
@@ -132,8 +131,6 @@ namespace Unity.Entities
             WorldId = worldId;
         }
 
-        public static SystemHandle Null => default;
-
         public void Update(WorldUnmanaged world) => world.World.Find(this).Update();
 
         public bool Equals(SystemHandle other) => Entity == other.Entity && WorldId == other.WorldId;
@@ -156,24 +153,13 @@ namespace Unity.Entities
             set => Record.Dependency = value;
         }
 
-        public bool Enabled
-        {
-            get => Record.Enabled;
-            set => Record.Enabled = value;
-        }
-
         public World World => Record.World;
         public WorldUnmanaged WorldUnmanaged => Record.World.Unmanaged;
         public EntityManager EntityManager => Record.World.EntityManager;
         public SystemHandle SystemHandle => Record.Handle;
 
-        public void CompleteDependency()
-        {
-        }
-
         public EntityQuery GetEntityQuery(params ComponentType[] componentTypes) => EntityManager.CreateEntityQuery(componentTypes);
         public EntityQuery GetEntityQuery(params EntityQueryDesc[] queryDesc) => EntityManager.CreateEntityQuery(queryDesc);
-        public EntityQuery GetEntityQuery(in EntityQueryBuilder builder) => builder.Build(EntityManager);
 
         public void RequireForUpdate<T>() =>
             RequireForUpdate(new EntityQueryBuilder(Allocator.Temp).WithAll<T>().WithOptions(EntityQueryOptions.IncludeSystems).Build(EntityManager));
@@ -185,10 +171,6 @@ namespace Unity.Entities
 
         public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : unmanaged, IBufferElementData =>
             new BufferLookup<T>(EntityManager.Store);
-
-        public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : unmanaged, IComponentData => default;
-        public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : unmanaged, IBufferElementData => default;
-        public EntityTypeHandle GetEntityTypeHandle() => default;
     }
 
     public abstract class ComponentSystemBase
@@ -211,15 +193,8 @@ namespace Unity.Entities
 
         public ref SystemState CheckedStateRef => ref _state;
         public World World => _state.World;
-        public WorldUnmanaged WorldUnmanaged => _state.WorldUnmanaged;
         public EntityManager EntityManager => _state.EntityManager;
         public SystemHandle SystemHandle => _state.SystemHandle;
-
-        public bool Enabled
-        {
-            get => _state.Enabled;
-            set => _state.Enabled = value;
-        }
 
         public abstract void Update();
 
@@ -243,13 +218,8 @@ namespace Unity.Entities
         {
         }
 
-        public EntityQuery GetEntityQuery(params ComponentType[] componentTypes) => _state.GetEntityQuery(componentTypes);
         public EntityQuery GetEntityQuery(params EntityQueryDesc[] queryDesc) => _state.GetEntityQuery(queryDesc);
-        public EntityQuery GetEntityQuery(in EntityQueryBuilder builder) => _state.GetEntityQuery(builder);
-        public void RequireForUpdate<T>() => _state.RequireForUpdate<T>();
-        public void RequireForUpdate(EntityQuery query) => _state.RequireForUpdate(query);
         public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : unmanaged, IComponentData => _state.GetComponentLookup<T>(isReadOnly);
-        public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : unmanaged, IBufferElementData => _state.GetBufferLookup<T>(isReadOnly);
         public ComponentTypeHandle<T> GetComponentTypeHandle<T>(bool isReadOnly = false) where T : unmanaged, IComponentData => default;
         public BufferTypeHandle<T> GetBufferTypeHandle<T>(bool isReadOnly = false) where T : unmanaged, IBufferElementData => default;
         public EntityTypeHandle GetEntityTypeHandle() => default;
@@ -263,10 +233,6 @@ namespace Unity.Entities
             set => CheckedStateRef.Dependency = value;
         }
 
-        protected void CompleteDependency()
-        {
-        }
-
         public sealed override void Update() => CheckedStateRef.Record.Update();
 
         protected abstract void OnUpdate();
@@ -276,45 +242,9 @@ namespace Unity.Entities
 
     public abstract class ComponentSystemGroup : SystemBase
     {
-        private readonly List<SystemRecord> _updateList = new List<SystemRecord>();
-
-        public void AddSystemToUpdateList(ComponentSystemBase system) => AddSystemToUpdateList(system.SystemHandle);
-
-        public void AddSystemToUpdateList(SystemHandle system)
-        {
-            var record = World.Find(system);
-            if (!_updateList.Contains(record))
-            {
-                _updateList.Add(record);
-            }
-        }
-
-        public void RemoveSystemFromUpdateList(ComponentSystemBase system) => RemoveSystemFromUpdateList(system.SystemHandle);
-        public void RemoveSystemFromUpdateList(SystemHandle system) => _updateList.Remove(World.Find(system));
-
-        public void SortSystems()
-        {
-        }
-
         protected override void OnUpdate()
         {
-            foreach (var record in _updateList.ToArray())
-            {
-                record.Update();
-            }
         }
-    }
-
-    public class InitializationSystemGroup : ComponentSystemGroup
-    {
-    }
-
-    public class SimulationSystemGroup : ComponentSystemGroup
-    {
-    }
-
-    public class PresentationSystemGroup : ComponentSystemGroup
-    {
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)]
@@ -323,23 +253,5 @@ namespace Unity.Entities
         public UpdateInGroupAttribute(Type groupType) => GroupType = groupType;
 
         public Type GroupType { get; }
-        public bool OrderFirst { get; set; }
-        public bool OrderLast { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)]
-    public sealed class UpdateBeforeAttribute : Attribute
-    {
-        public UpdateBeforeAttribute(Type systemType) => SystemType = systemType;
-
-        public Type SystemType { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = true)]
-    public sealed class UpdateAfterAttribute : Attribute
-    {
-        public UpdateAfterAttribute(Type systemType) => SystemType = systemType;
-
-        public Type SystemType { get; }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 namespace Unity.Entities
 {
@@ -50,15 +49,8 @@ namespace Unity.Entities
             return record;
         }
 
-        public SystemHandle CreateSystem<T>() where T : struct, ISystem => CreateSystem(typeof(T));
-
         public SystemHandle CreateSystem(Type type) =>
             typeof(ISystem).IsAssignableFrom(type) ? Register(type, Activator.CreateInstance(type), null).Handle : CreateSystemManaged(type).SystemHandle;
-
-        public SystemHandle GetOrCreateSystem<T>() where T : struct, ISystem => GetOrCreateSystem(typeof(T));
-        public SystemHandle GetOrCreateSystem(Type type) => Find(type)?.Handle ?? CreateSystem(type);
-        public SystemHandle GetExistingSystem<T>() => GetExistingSystem(typeof(T));
-        public SystemHandle GetExistingSystem(Type type) => Find(type)?.Handle ?? SystemHandle.Null;
 
         public T CreateSystemManaged<T>() where T : ComponentSystemBase, new() => (T)CreateSystemManaged(typeof(T));
 
@@ -69,25 +61,8 @@ namespace Unity.Entities
             return system;
         }
 
-        public T GetOrCreateSystemManaged<T>() where T : ComponentSystemBase => (T)GetOrCreateSystemManaged(typeof(T));
-        public ComponentSystemBase GetOrCreateSystemManaged(Type type) => GetExistingSystemManaged(type) ?? CreateSystemManaged(type);
         public T GetExistingSystemManaged<T>() where T : ComponentSystemBase => (T)GetExistingSystemManaged(typeof(T));
         public ComponentSystemBase GetExistingSystemManaged(Type type) => Find(type)?.Managed;
-
-        public void DestroySystem(SystemHandle systemHandle)
-        {
-            var record = Find(systemHandle);
-            record.Destroy();
-            _systems.Remove(record);
-            _store.Destroy(record.Handle.Entity);
-        }
-
-        public void Update()
-        {
-            GetExistingSystemManaged<InitializationSystemGroup>()?.Update();
-            GetExistingSystemManaged<SimulationSystemGroup>()?.Update();
-            GetExistingSystemManaged<PresentationSystemGroup>()?.Update();
-        }
 
         public void Dispose()
         {
@@ -115,15 +90,5 @@ namespace Unity.Entities
         internal readonly World World;
 
         internal WorldUnmanaged(World world) => World = world;
-
-        public string Name => World.Name;
-        public bool IsCreated => World != null && World.IsCreated;
-        public EntityManager EntityManager => World.EntityManager;
-
-        public SystemHandle GetExistingUnmanagedSystem<T>() where T : struct, ISystem => World.GetExistingSystem<T>();
-
-        public ref T GetUnsafeSystemRef<T>(SystemHandle id) where T : struct, ISystem => ref Unsafe.Unbox<T>(World.Find(id).Unmanaged);
-
-        public ref SystemState ResolveSystemStateRef(SystemHandle id) => ref World.Find(id).State;
     }
 }
