@@ -21,7 +21,7 @@ namespace UnityEngine.StandIn
 
         private static int InputFrame => Registry.InFrame ? Time.frameCount : Time.frameCount + 1;
 
-        /// <summary>Presses (held until released) or releases a key; wasPressedThisFrame/wasReleasedThisFrame hold in the next frame.</summary>
+        /// <summary>Presses (held until released) or releases a key; wasPressedThisFrame holds in the next frame.</summary>
         public static void SetKey(Key key, bool pressed) => Keyboard.current[key].Set(pressed, InputFrame);
 
         /// <summary>Presses and releases a key within the next frame.</summary>
@@ -85,10 +85,6 @@ namespace UnityEngine.StandIn
             var mouse = Mouse.current;
             mouse.delta.Value = mouse.position.Value - _lastMousePosition;
             _lastMousePosition = mouse.position.Value;
-            foreach (var action in LiveActions())
-            {
-                action.BeginFrame(Time.frameCount);
-            }
             if (_hovered3D != null)
             {
                 SendMouse(_hovered3D, "OnMouseOver");
@@ -120,7 +116,7 @@ namespace UnityEngine.StandIn
         private static void Reset(ButtonControl button)
         {
             button.Value = 0f;
-            button.PressedFrame = button.ReleasedFrame = -1;
+            button.PressedFrame = -1;
         }
 
         /// <summary>Calls the handler on each live T of go; an exception is logged and the others still run, as the event system does.</summary>

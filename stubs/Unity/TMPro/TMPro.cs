@@ -16,18 +16,6 @@ namespace TMPro
             get => _text;
             set => _text = value ?? "";
         }
-
-        public float fontSize { get; set; } = 36f;
-        public bool enableWordWrapping { get; set; } = true;
-        public bool richText { get; set; } = true;
-        public float preferredHeight => fontSize * (_text.Split('\n').Length);
-        public float preferredWidth => fontSize * 0.5f * _text.Length;
-
-        public void SetText(string sourceText) => text = sourceText;
-
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-        {
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text
@@ -66,21 +54,14 @@ namespace TMPro
 
         public TMP_Text textComponent { get; set; }
         public int characterLimit { get; set; }
-        public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
         public SubmitEvent onEndEdit => _onEndEdit;
-        public SubmitEvent onSubmit => _onSubmit;
-        public OnChangeEvent onValueChanged => _onValueChanged;
-        public SelectionEvent onSelect => _onSelect;
-        public SelectionEvent onDeselect => _onDeselect;
 
         public string text
         {
             get => _text;
             set => Set(value, true);
         }
-
-        public void SetTextWithoutNotify(string input) => Set(input, false);
 
         private void Set(string value, bool notify)
         {

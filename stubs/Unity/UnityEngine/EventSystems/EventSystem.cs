@@ -35,8 +35,6 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() => Engine.IsPointerOverUI;
 
-        public bool IsPointerOverGameObject(int pointerId) => Engine.IsPointerOverUI;
-
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -62,9 +60,6 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        public bool used { get; private set; }
-        public virtual void Use() => used = true;
-        public virtual void Reset() => used = false;
     }
 
     public class BaseEventData : AbstractEventData
@@ -77,11 +72,6 @@ namespace UnityEngine.EventSystems
 
         public EventSystem eventSystem { get; }
         public object currentInputModule { get; }
-        public GameObject selectedObject
-        {
-            get => eventSystem?.currentSelectedGameObject;
-            set => eventSystem?.SetSelectedGameObject(value, this);
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -99,18 +89,13 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public int clickCount { get; set; }
         public float clickTime { get; set; }
-        public int pointerId { get; set; } = -1;
         public bool fullyExited { get; set; }
-        public bool reentered { get; set; }
         public bool eligibleForClick { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject pointerClick { get; set; }
-        public GameObject rawPointerPress { get; set; }
     }
 
     public interface IEventSystemHandler

@@ -38,8 +38,6 @@ namespace UnityEngine.InputSystem
         }
 
         public InputControl this[string path] => _controls.TryGetValue(path, out var c) ? c : null;
-
-        internal IEnumerable<InputControl> Controls => _controls.Values;
     }
 
     public enum Key
@@ -74,14 +72,7 @@ namespace UnityEngine.InputSystem
 
         public KeyControl this[Key key] => _keys[key];
         public KeyControl spaceKey => _keys[Key.Space];
-        public KeyControl enterKey => _keys[Key.Enter];
         public KeyControl escapeKey => _keys[Key.Escape];
-        public KeyControl tabKey => _keys[Key.Tab];
-        public KeyControl deleteKey => _keys[Key.Delete];
-        public KeyControl backspaceKey => _keys[Key.Backspace];
-        public KeyControl leftShiftKey => _keys[Key.LeftShift];
-        public KeyControl leftCtrlKey => _keys[Key.LeftCtrl];
-        public KeyControl leftAltKey => _keys[Key.LeftAlt];
 
         internal IEnumerable<KeyControl> Keys => _keys.Values;
     }
@@ -95,7 +86,6 @@ namespace UnityEngine.InputSystem
             press = Add(new ButtonControl("press"));
         }
 
-        public static Pointer current => Mouse.current;
         public Vector2Control position { get; }
         public Vector2Control delta { get; }
         public ButtonControl press { get; }
@@ -111,7 +101,7 @@ namespace UnityEngine.InputSystem
             middleButton = Add(new ButtonControl("middleButton"));
         }
 
-        public static new Mouse current { get; } = new Mouse();
+        public static Mouse current { get; } = new Mouse();
 
         public Vector2Control scroll { get; }
         public ButtonControl leftButton { get; }
@@ -125,7 +115,6 @@ namespace UnityEngine.InputSystem
     {
         Value = 0,
         Button = 1,
-        PassThrough = 2,
     }
 
     /// <summary>An action reads its bound controls ("&lt;Keyboard&gt;/space", "&lt;Mouse&gt;/position"), or the value the Player set (Engine.SetAction).</summary>
@@ -134,9 +123,6 @@ namespace UnityEngine.InputSystem
         internal static readonly List<WeakReference<InputAction>> All = new List<WeakReference<InputAction>>();
         private readonly List<string> _bindings = new List<string>();
         internal object SetValue;
-        private bool _wasPressed;
-        private int _pressedFrame = -1;
-        private int _releasedFrame = -1;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null, string interactions = null,
             string processors = null, string expectedControlType = null)
@@ -154,14 +140,6 @@ namespace UnityEngine.InputSystem
         public InputActionType type { get; }
         public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
-        public IReadOnlyList<string> bindings => _bindings;
-        public bool triggered => WasPerformedThisFrame();
-
-        public InputAction AddBinding(string path)
-        {
-            _bindings.Add(path);
-            return this;
-        }
 
         public void Enable() => enabled = true;
 
@@ -183,15 +161,7 @@ namespace UnityEngine.InputSystem
             };
         }
 
-        public object ReadValueAsObject() => enabled ? SetValue ?? BoundValue() : null;
-
         public bool IsPressed() => enabled && Pressed();
-
-        public bool WasPressedThisFrame() => enabled && _pressedFrame == Time.frameCount;
-
-        public bool WasReleasedThisFrame() => enabled && _releasedFrame == Time.frameCount;
-
-        public bool WasPerformedThisFrame() => WasPressedThisFrame();
 
         private bool Pressed()
         {
@@ -243,62 +213,15 @@ namespace UnityEngine.InputSystem
             return parts.Length > 1 && control is Vector2Control vector ? (parts[1] == "x" ? vector.x : vector.y) : control;
         }
 
-        internal void BeginFrame(int frame)
-        {
-            bool pressed = Pressed();
-            if (pressed && !_wasPressed)
-            {
-                _pressedFrame = frame;
-            }
-            if (!pressed && _wasPressed)
-            {
-                _releasedFrame = frame;
-            }
-            _wasPressed = pressed;
-        }
-
         internal void Reset()
         {
             SetValue = null;
-            _wasPressed = false;
-            _pressedFrame = _releasedFrame = -1;
         }
     }
 
     public sealed class InputActionMap
     {
-        private readonly List<InputAction> _actions = new List<InputAction>();
-
-        public InputActionMap(string name = null)
-        {
-            this.name = name;
-        }
-
         public string name { get; }
-        public bool enabled { get; private set; }
-        public IReadOnlyList<InputAction> actions => _actions;
-        public InputAction this[string actionName] => FindAction(actionName);
-
-        public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
-        {
-            var action = new InputAction(name, type, binding) { actionMap = this };
-            _actions.Add(action);
-            return action;
-        }
-
-        public InputAction FindAction(string actionName) => _actions.Find(a => string.Equals(a.name, actionName, StringComparison.OrdinalIgnoreCase));
-
-        public void Enable()
-        {
-            enabled = true;
-            _actions.ForEach(a => a.Enable());
-        }
-
-        public void Disable()
-        {
-            enabled = false;
-            _actions.ForEach(a => a.Disable());
-        }
     }
 }
 
@@ -318,7 +241,6 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : AxisControl
     {
         internal int PressedFrame = -1;
-        internal int ReleasedFrame = -1;
 
         public ButtonControl(string name) : base(name)
         {
@@ -326,7 +248,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool isPressed => Value >= 0.5f;
         public bool wasPressedThisFrame => PressedFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => ReleasedFrame == Time.frameCount;
 
         internal void Set(bool pressed, int frame)
         {
@@ -338,10 +259,6 @@ namespace UnityEngine.InputSystem.Controls
             if (pressed)
             {
                 PressedFrame = frame;
-            }
-            else
-            {
-                ReleasedFrame = frame;
             }
         }
     }

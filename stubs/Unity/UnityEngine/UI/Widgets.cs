@@ -22,54 +22,23 @@ namespace UnityEngine.UI
             get => _raycastTarget;
             set => _raycastTarget = value;
         }
-
-        public virtual Material material { get; set; }
-        public RectTransform rectTransform => transform as RectTransform;
-
-        public virtual void SetAllDirty()
-        {
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = targetColor;
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
         private float _fillAmount = 1f;
 
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3,
-        }
-
         public enum FillMethod
         {
             Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
             Radial360 = 4,
         }
 
-        public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get; set; }
-        public Type type { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public int fillOrigin { get; set; }
-        public bool fillClockwise { get; set; } = true;
-        public bool preserveAspect { get; set; }
 
         public float fillAmount
         {
@@ -89,11 +58,6 @@ namespace UnityEngine.UI
         }
 
         public Graphic targetGraphic { get; set; }
-        public Image image
-        {
-            get => targetGraphic as Image;
-            set => targetGraphic = value;
-        }
 
         public virtual bool IsInteractable()
         {
@@ -106,14 +70,6 @@ namespace UnityEngine.UI
                 }
             }
             return _interactable;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject);
-            }
         }
 
         public virtual void OnPointerDown(PointerEventData eventData)
@@ -193,8 +149,6 @@ namespace UnityEngine.UI
             get => _onValueChanged;
             set => _onValueChanged = value;
         }
-
-        public Graphic graphic { get; set; }
 
         public ToggleGroup group
         {
@@ -293,24 +247,6 @@ namespace UnityEngine.UI
                 }
             }
         }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (var toggle in _toggles.ToArray())
-            {
-                if (sendCallback)
-                {
-                    toggle.isOn = false;
-                }
-                else
-                {
-                    toggle.SetIsOnWithoutNotify(false);
-                }
-            }
-            allowSwitchOff = oldAllowSwitchOff;
-        }
     }
 
     public class Slider : Selectable
@@ -332,49 +268,11 @@ namespace UnityEngine.UI
             set => _onValueChanged = value;
         }
 
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                Set(_value, true);
-            }
-        }
-
-        public float maxValue
-        {
-            get => _maxValue;
-            set
-            {
-                _maxValue = value;
-                Set(_value, true);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get => _wholeNumbers;
-            set
-            {
-                _wholeNumbers = value;
-                Set(_value, true);
-            }
-        }
-
         public virtual float value
         {
             get => _wholeNumbers ? Mathf.Round(_value) : _value;
             set => Set(value, true);
         }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(_minValue, _maxValue) ? 0f : Mathf.InverseLerp(_minValue, _maxValue, value);
-            set => this.value = Mathf.Lerp(_minValue, _maxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         private void Set(float input, bool notify)
         {
@@ -397,9 +295,6 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
-
         public virtual void CalculateLayoutInputHorizontal()
         {
         }
@@ -411,12 +306,6 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
-
         public override void CalculateLayoutInputVertical()
         {
         }
@@ -434,17 +323,9 @@ namespace UnityEngine.UI
     {
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
     public class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect)
-        {
-        }
-
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
         }
     }
@@ -452,8 +333,6 @@ namespace UnityEngine.UI
     public static class LayoutUtility
     {
         public static float GetPreferredHeight(RectTransform rect) => rect.rect.height;
-
-        public static float GetPreferredWidth(RectTransform rect) => rect.rect.width;
     }
 }
 
@@ -462,25 +341,5 @@ namespace UnityEngine
     [Serializable]
     public class RectOffset
     {
-        public int left;
-        public int right;
-        public int top;
-        public int bottom;
-
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
-    }
-
-    public enum TextAnchor
-    {
-        UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8,
     }
 }
