@@ -7,21 +7,12 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        LinuxPlayer = 13,
-    }
-
     public sealed class Application
     {
         public static event Action quitting;
 
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
-        public static string productName => "SimSpaceStation";
-        public static int targetFrameRate { get; set; } = -1;
         internal static bool QuitRequested { get; set; }
 
         public static string persistentDataPath
@@ -60,8 +51,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Quit(int exitCode) => Quit();
-
         internal static void RaiseQuitting() => quitting?.Invoke();
 
         internal static void ClearQuitting() => quitting = null;
@@ -98,26 +87,10 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Data.Ints.ContainsKey(key) || Data.Floats.ContainsKey(key) || Data.Strings.ContainsKey(key);
 
-        public static void DeleteKey(string key)
-        {
-            Data.Ints.Remove(key);
-            Data.Floats.Remove(key);
-            Data.Strings.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            _store = new Store();
-            Save();
-        }
-
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Data.Ints.TryGetValue(key, out var v) ? v : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Data.Floats.TryGetValue(key, out var v) ? v : defaultValue;
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => Data.Strings.TryGetValue(key, out var v) ? v : defaultValue;
 
         public static void SetInt(string key, int value)
         {
@@ -130,13 +103,6 @@ namespace UnityEngine
         {
             DeleteOthers(key);
             Data.Floats[key] = value;
-            Save();
-        }
-
-        public static void SetString(string key, string value)
-        {
-            DeleteOthers(key);
-            Data.Strings[key] = value;
             Save();
         }
 
@@ -154,16 +120,11 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded => name != null;
-        public int buildIndex => -1;
-
-        public GameObject[] GetRootGameObjects() => Engine.RootObjects();
     }
 
     public enum LoadSceneMode
     {
         Single = 0,
-        Additive = 1,
     }
 
     public class SceneManager

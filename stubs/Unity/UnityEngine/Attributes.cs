@@ -51,13 +51,11 @@ namespace UnityEngine
     public sealed class TextAreaAttribute : PropertyAttribute
     {
         public TextAreaAttribute() { }
-        public TextAreaAttribute(int minLines, int maxLines) { }
     }
 
     public sealed class MultilineAttribute : PropertyAttribute
     {
         public MultilineAttribute() { }
-        public MultilineAttribute(int lines) { }
     }
 
     public class InspectorNameAttribute : PropertyAttribute
@@ -79,7 +77,6 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -88,7 +85,6 @@ namespace UnityEngine
         public Type m_Type0;
         public Type m_Type1;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -24,8 +24,6 @@ namespace UnityEngine.UnityConsent
     {
         private static ConsentState _state = new ConsentState();
 
-        public static ConsentState GetConsentState() => _state;
-
         public static void SetConsentState(ConsentState consentState)
         {
             _state = consentState;

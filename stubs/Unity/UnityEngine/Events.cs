@@ -7,9 +7,6 @@ using System.Reflection;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     /// <summary>A call set in the inspector: target.method(), target.method(event arguments) or target.method(argument); a GameObject target reaches its components' methods.</summary>
     [Serializable]
@@ -70,15 +67,6 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate call) => _listeners.Add(call);
 
-        protected void Remove(Delegate call)
-        {
-            int i = _listeners.LastIndexOf(call);
-            if (i >= 0)
-            {
-                _listeners.RemoveAt(i);
-            }
-        }
-
         protected void Raise(params object[] args)
         {
             foreach (var call in calls.ToArray())
@@ -94,43 +82,24 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => _listeners.Clear();
 
         public int GetPersistentEventCount() => calls.Count;
-
-        public Object GetPersistentTarget(int index) => calls[index].target;
-
-        public string GetPersistentMethodName(int index) => calls[index].method;
-
-        internal int ListenerCount => _listeners.Count + calls.Count;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() => Raise();
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) => Raise(arg0);
     }
 
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1) => Raise(arg0, arg1);
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Raise(arg0, arg1, arg2);
     }
 }

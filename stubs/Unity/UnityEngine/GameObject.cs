@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.GameObject: components, hierarchy activity, scene membership.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -41,12 +40,9 @@ namespace UnityEngine
         }
 
         public Transform transform => _transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => _activeSelf;
-        public bool isStatic { get; set; }
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public bool activeInHierarchy
         {
@@ -159,20 +155,12 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             Collect(list, false, true, false);
             return list.ToArray();
         }
-
-        public Component[] GetComponents(Type type) => ToArray<Component>(GetComponents<Component>(), type);
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
@@ -253,35 +241,6 @@ namespace UnityEngine
                 }
             }
             return list.ToArray();
-        }
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
-
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (var c in Components.ToArray())
-            {
-                if (c is MonoBehaviour)
-                {
-                    var method = c.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (method != null)
-                    {
-                        Messages.Invoke(method, c, method.GetParameters().Length == 0 ? null : new[] { value });
-                    }
-                }
-            }
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in Registry.Objects)
-            {
-                if (go.name == name && go.activeInHierarchy)
-                {
-                    return go;
-                }
-            }
-            return null;
         }
     }
 }

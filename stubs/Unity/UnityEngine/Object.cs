@@ -21,8 +21,6 @@ namespace UnityEngine
         internal virtual string GetName() => _name;
         internal virtual void SetName(string value) => _name = value ?? "";
 
-        public int GetInstanceID() => _instanceId;
-
         private static bool IsAlive(Object o) => !ReferenceEquals(o, null) && !o._destroyed;
 
         public static implicit operator bool(Object exists) => IsAlive(exists);
@@ -47,12 +45,9 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
         DontSaveInEditor = 4,
         NotEditable = 8,
         DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
         DontSave = 52,
         HideAndDontSave = 61,
     }

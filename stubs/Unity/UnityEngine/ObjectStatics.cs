@@ -5,18 +5,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode
-    {
-        None = 0,
-        InstanceID = 1,
-    }
-
-    public enum FindObjectsInactive
-    {
-        Exclude = 0,
-        Include = 1,
-    }
-
     public partial class Object
     {
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
@@ -29,18 +17,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Cloner.Instantiate(original, null, true, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Cloner.Instantiate(original, parent, true, position, rotation);
-
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-
         public static void Destroy(Object obj) => Registry.Destroy(obj);
 
-        public static void Destroy(Object obj, float t) => Registry.Destroy(obj);
-
         public static void DestroyImmediate(Object obj) => Registry.DestroyNow(obj);
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Registry.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -53,20 +32,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsByType<T>() where T : Object => Find<T>(false);
 
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Find<T>(false);
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-            => Find<T>(findObjectsInactive == FindObjectsInactive.Include);
-
         public static T FindAnyObjectByType<T>() where T : Object => First<T>(false);
-
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => First<T>(findObjectsInactive == FindObjectsInactive.Include);
-
-        public static T FindFirstObjectByType<T>() where T : Object => First<T>(false);
-
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => First<T>(findObjectsInactive == FindObjectsInactive.Include);
 
         private static T First<T>(bool includeInactive) where T : Object
         {

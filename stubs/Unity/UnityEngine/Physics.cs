@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum SimulationMode
     {
         FixedUpdate = 0,
-        Update = 1,
         Script = 2,
     }
 
@@ -21,8 +20,6 @@ namespace UnityEngine
             get => _enabled;
             set => _enabled = value;
         }
-
-        public bool isTrigger { get; set; }
 
         public Bounds bounds => Shape.Of(this, transform.position, transform.rotation).Bounds;
 
@@ -68,38 +65,22 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        public bool convex { get; set; }
 
         internal override Shape LocalShape => Shape.Box(center, size * 0.5f);
     }
 
     public class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-
         public static SimulationMode simulationMode { get; set; } = SimulationMode.FixedUpdate;
         public static int SimulateCount { get; private set; }
 
         public static void Simulate(float step) => SimulateCount++;
 
-        public static void SyncTransforms()
-        {
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => OverlapBox(center, halfExtents, Quaternion.identity, AllLayers);
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation) => OverlapBox(center, halfExtents, orientation, AllLayers);
-
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
             => Overlap(Shape.Box(Vector3.zero, halfExtents).Moved(center, orientation), layerMask);
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
             => Overlap(Shape.Capsule(position, position, radius), layerMask);
-
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius) => OverlapCapsule(point0, point1, radius, AllLayers);
 
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask)
             => Overlap(Shape.Capsule(point0, point1, radius), layerMask);

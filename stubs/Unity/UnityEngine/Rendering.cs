@@ -15,27 +15,11 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            _colorIds.AddRange(source._colorIds);
-            _colors.AddRange(source._colors);
-            name = source.name;
-        }
-
         private Material()
         {
         }
 
         public Shader shader { get; set; }
-
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 
         public void SetColor(int nameID, Color value)
         {
@@ -49,14 +33,6 @@ namespace UnityEngine
             {
                 _colors[i] = value;
             }
-        }
-
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-
-        public Color GetColor(int nameID)
-        {
-            int i = _colorIds.IndexOf(nameID);
-            return i < 0 ? Color.white : _colors[i];
         }
     }
 
@@ -73,18 +49,13 @@ namespace UnityEngine
             }
             return id;
         }
-
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Renderer : Component
     {
         [SerializeField] private Material[] _sharedMaterials = new Material[0];
 
-        public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public Material sharedMaterial
         {
@@ -104,52 +75,10 @@ namespace UnityEngine
             get => (Material[])_sharedMaterials.Clone();
             set => _sharedMaterials = (Material[])value.Clone();
         }
-
-        public Material material
-        {
-            get => materials.Length > 0 ? _sharedMaterials[0] : null;
-            set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < _sharedMaterials.Length; i++)
-                {
-                    if (_sharedMaterials[i] != null && !_sharedMaterials[i].name.EndsWith(" (Instance)"))
-                    {
-                        _sharedMaterials[i] = new Material(_sharedMaterials[i]) { name = _sharedMaterials[i].name + " (Instance)" };
-                    }
-                }
-                return (Material[])_sharedMaterials.Clone();
-            }
-            set => sharedMaterials = value;
-        }
     }
 
     public class MeshRenderer : Renderer
     {
-    }
-
-    public class Mesh : Object
-    {
-        public Bounds bounds { get; set; }
-    }
-
-    public class MeshFilter : Component
-    {
-        public Mesh sharedMesh { get; set; }
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
-    }
-
-    public sealed class Sprite : Object
-    {
-        public Rect rect { get; set; }
     }
 
     public class TextAsset : Object
@@ -168,28 +97,15 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2,
-    }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public bool overrideSorting { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public sealed class Camera : Behaviour
@@ -210,14 +126,6 @@ namespace UnityEngine
                 return any;
             }
         }
-
-        public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = Color.black;
     }
 
     public sealed class ParticleSystem : Component
@@ -229,7 +137,6 @@ namespace UnityEngine
 
         public bool isPlaying => _playing || (!_started && _playOnAwake && gameObject.activeInHierarchy);
         public bool isStopped => !isPlaying;
-        public bool isPaused => false;
         public MainModule main => new MainModule(this);
 
         public void Play()
@@ -238,18 +145,10 @@ namespace UnityEngine
             _playing = true;
         }
 
-        public void Play(bool withChildren) => Play();
-
         public void Stop()
         {
             _started = true;
             _playing = false;
-        }
-
-        public void Stop(bool withChildren) => Stop();
-
-        public void Clear()
-        {
         }
 
         public struct MainModule
@@ -265,12 +164,6 @@ namespace UnityEngine
             {
                 get => _system._startColor;
                 set => _system._startColor = value.color;
-            }
-
-            public bool playOnAwake
-            {
-                get => _system._playOnAwake;
-                set => _system._playOnAwake = value;
             }
         }
 
@@ -296,18 +189,6 @@ namespace UnityEngine
         }
 
         public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawCube(Vector3 center, Vector3 size)
-        {
-        }
-
-        public static void DrawWireCube(Vector3 center, Vector3 size)
         {
         }
     }
@@ -343,12 +224,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
 
         public Color Evaluate(float time)
         {
@@ -402,8 +277,6 @@ namespace UnityEngine
             this.keys = keys ?? new Keyframe[0];
         }
 
-        public int length => keys.Length;
-
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
             => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 
@@ -417,14 +290,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 }
 
@@ -434,8 +299,6 @@ namespace UnityEngine.Rendering
     {
         Off = 0,
         On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3,
     }
 }
 

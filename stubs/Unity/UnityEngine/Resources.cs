@@ -10,8 +10,6 @@ namespace UnityEngine
     {
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-        public static Object Load(string path) => Load(path, typeof(Object));
-
         public static Object Load(string path, Type systemTypeInstance) => Assets.Load(path, systemTypeInstance);
 
         public static T[] LoadAll<T>(string path) where T : Object
@@ -50,10 +48,6 @@ namespace UnityEngine
                 }
             }
             return list.ToArray();
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
     }
 }
