@@ -3,19 +3,9 @@ using System;
 
 namespace Unity.Burst
 {
-    public enum OptimizeFor
-    {
-        Default = 0,
-        Performance = 1,
-        Size = 2,
-        FastCompilation = 3,
-        Balanced = 4,
-    }
-
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method)]
     public class BurstCompileAttribute : Attribute
     {
-        public OptimizeFor OptimizeFor { get; set; }
     }
 }
 

@@ -12,7 +12,6 @@ namespace Unity.Collections
 
         public int Capacity => 126 / sizeof(T);
         public int Length => _length;
-        public bool IsEmpty => _length == 0;
 
         public T this[int index]
         {
@@ -43,8 +42,6 @@ namespace Unity.Collections
             _length++;
             this[_length - 1] = item;
         }
-
-        public void Clear() => _length = 0;
 
         private void Check(int index)
         {

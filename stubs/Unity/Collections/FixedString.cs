@@ -42,8 +42,6 @@ namespace Unity.Collections
 
         public static implicit operator FixedString32Bytes(string s) => new FixedString32Bytes(s);
 
-        public int Length => _length;
-
         public override string ToString()
         {
             fixed (byte* p = _bytes)
@@ -104,9 +102,7 @@ namespace Unity.Collections
 
         public static implicit operator FixedString128Bytes(string s) => new FixedString128Bytes(s);
 
-        public int Capacity => 125;
         public int Length => _length;
-        public bool IsEmpty => _length == 0;
 
         public byte this[int index]
         {
@@ -162,7 +158,5 @@ namespace Unity.Collections
 
         public override bool Equals(object obj) => obj is FixedString128Bytes other && Equals(other);
         public override int GetHashCode() => ToString().GetHashCode();
-        public static bool operator ==(FixedString128Bytes a, FixedString128Bytes b) => a.Equals(b);
-        public static bool operator !=(FixedString128Bytes a, FixedString128Bytes b) => !a.Equals(b);
     }
 }

@@ -28,7 +28,6 @@ namespace Unity.Collections
             _length = length;
         }
 
-        public bool IsCreated => _store != null;
         public int Length => _length;
 
         public T this[int index]

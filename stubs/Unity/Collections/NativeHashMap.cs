@@ -35,9 +35,6 @@ namespace Unity.Collections
 
         public NativeHashMap(int initialCapacity, AllocatorManager.AllocatorHandle allocator) => _map = new MapStore<TKey, TValue>(initialCapacity);
 
-        public bool IsCreated => _map != null;
-        public int Count => _map.Count;
-
         public TValue this[TKey key]
         {
             get => _map[key];
@@ -45,13 +42,7 @@ namespace Unity.Collections
         }
 
         public void Add(TKey key, TValue item) => _map.Add(key, item);
-        public bool TryAdd(TKey key, TValue item) => _map.TryAdd(key, item);
-        public bool Remove(TKey key) => _map.Remove(key);
-        public bool ContainsKey(TKey key) => _map.ContainsKey(key);
         public bool TryGetValue(TKey key, out TValue item) => _map.TryGetValue(key, out item);
-        public void Clear() => _map.Clear();
-        public NativeArray<TKey> GetKeyArray(AllocatorManager.AllocatorHandle allocator) => _map.ToNative(_map.Keys);
-        public NativeArray<TValue> GetValueArray(AllocatorManager.AllocatorHandle allocator) => _map.ToNative(_map.Values);
 
         public void Dispose()
         {
@@ -71,8 +62,6 @@ namespace Unity.Collections
 
         public NativeParallelHashMap(int capacity, AllocatorManager.AllocatorHandle allocator) => _map = new MapStore<TKey, TValue>(capacity);
 
-        public bool IsCreated => _map != null;
-
         public int Capacity
         {
             get => Math.Max(_map.Capacity, _map.Count);
@@ -87,10 +76,8 @@ namespace Unity.Collections
 
         public int Count() => _map.Count;
         public void Add(TKey key, TValue item) => _map.Add(key, item);
-        public bool TryAdd(TKey key, TValue item) => _map.TryAdd(key, item);
         public bool Remove(TKey key) => _map.Remove(key);
         public bool ContainsKey(TKey key) => _map.ContainsKey(key);
-        public bool TryGetValue(TKey key, out TValue item) => _map.TryGetValue(key, out item);
         public void Clear() => _map.Clear();
         public NativeArray<TKey> GetKeyArray(AllocatorManager.AllocatorHandle allocator) => _map.ToNative(_map.Keys);
         public NativeArray<TValue> GetValueArray(AllocatorManager.AllocatorHandle allocator) => _map.ToNative(_map.Values);
@@ -112,7 +99,6 @@ namespace Unity.Collections
 
             internal ParallelWriter(MapStore<TKey, TValue> map) => _map = map;
 
-            public int Capacity => Math.Max(_map.Capacity, _map.Count);
             public bool TryAdd(TKey key, TValue item) => _map.TryAdd(key, item);
         }
     }
@@ -123,12 +109,9 @@ namespace Unity.Collections
 
         public NativeHashSet(int initialCapacity, AllocatorManager.AllocatorHandle allocator) => _set = new HashSet<T>(initialCapacity);
 
-        public bool IsCreated => _set != null;
         public int Count => _set.Count;
         public bool Add(T item) => _set.Add(item);
-        public bool Remove(T item) => _set.Remove(item);
         public bool Contains(T item) => _set.Contains(item);
-        public void Clear() => _set.Clear();
 
         public void Dispose()
         {

@@ -19,8 +19,6 @@ namespace Unity.Collections
             _store = new NativeStore<T>(initialCapacity);
         }
 
-        public bool IsCreated => _store != null;
-        public bool IsEmpty => _store.Count == 0;
         public int Length => _store.Count;
 
         public T this[int index]
@@ -43,7 +41,6 @@ namespace Unity.Collections
         public void RemoveAt(int index) => _store.RemoveAt(index);
         public void Clear() => _store.Clear();
         public NativeArray<T> AsArray() => new NativeArray<T>(_store, _store.Count);
-        public T[] ToArray() => _store.ToArray();
 
         public void Dispose()
         {

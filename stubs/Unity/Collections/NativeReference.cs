@@ -13,11 +13,7 @@ namespace Unity.Collections
 
         private readonly Box _box;
 
-        public NativeReference(AllocatorManager.AllocatorHandle allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) => _box = new Box();
-
         public NativeReference(T value, AllocatorManager.AllocatorHandle allocator) => _box = new Box { Value = value };
-
-        public bool IsCreated => _box != null;
 
         public T Value
         {

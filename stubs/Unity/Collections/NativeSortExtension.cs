@@ -14,8 +14,5 @@ namespace Unity.Collections
 
         public static void Sort<T>(this NativeList<T> list) where T : unmanaged, IComparable<T> =>
             list.AsArray().Sort();
-
-        public static void Sort<T, U>(this NativeList<T> list, U comp) where T : unmanaged where U : IComparer<T> =>
-            list.AsArray().Sort(comp);
     }
 }

@@ -15,14 +15,11 @@ namespace Unity.Jobs
 
     public struct JobHandle : IEquatable<JobHandle>
     {
-        public bool IsCompleted => true;
-
         public void Complete()
         {
         }
 
         public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1) => default;
-        public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1, JobHandle job2) => default;
 
         public bool Equals(JobHandle other) => true;
         public override bool Equals(object obj) => obj is JobHandle;
@@ -36,18 +33,10 @@ namespace Unity.Jobs
             jobData.Execute();
             return default;
         }
-
-        public static void Run<T>(this T jobData) where T : struct, IJob => jobData.Execute();
     }
 
     public static class IJobForExtensions
     {
-        public static JobHandle Schedule<T>(this T jobData, int arrayLength, JobHandle dependency) where T : struct, IJobFor
-        {
-            Run(jobData, arrayLength);
-            return default;
-        }
-
         public static JobHandle ScheduleParallel<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependency) where T : struct, IJobFor
         {
             Run(jobData, arrayLength);

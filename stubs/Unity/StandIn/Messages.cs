@@ -33,8 +33,6 @@ namespace UnityEngine.StandIn
             return method;
         }
 
-        public static bool Has(object target, string name) => Find(target.GetType(), name) != null;
-
         public static void Send(object target, string name)
         {
             var method = Find(target.GetType(), name);

@@ -34,24 +34,6 @@ namespace UnityEngine.StandIn
         /// <summary>Reads one serialized value of the given type.</summary>
         public static object Read(JsonElement value, Type type) => Read(value, type, null);
 
-        /// <summary>Creates a GameObject hierarchy in the scene from prefab-shaped JSON (Awake/OnEnable run on it); "$ref": "/Root/Child" reaches the scene.</summary>
-        public static GameObject CreateGameObject(JsonElement data, Transform parent = null)
-        {
-            var context = new Context();
-            var go = BuildGameObject(data, context, null);
-            context.FillAll();
-            if (parent != null)
-            {
-                go.transform.SetParent(parent, false);
-            }
-            if (parent == null || parent.gameObject._inScene)
-            {
-                Registry.Register(go);
-                Registry.RefreshHierarchy(go);
-            }
-            return go;
-        }
-
         public static Type FindType(string name, Type baseType)
         {
             if (_types.TryGetValue(name, out var found) && baseType.IsAssignableFrom(found))
