@@ -1,4 +1,3 @@
-// Links a new module's StationModuleBufferElement slots with its neighbours' from its connecting entries, then drops them.
 using Dorredor.SimSpaceStation.Presentation.Data;
 using Dorredor.SimSpaceStation.Simulation.Data;
 using Unity.Burst;

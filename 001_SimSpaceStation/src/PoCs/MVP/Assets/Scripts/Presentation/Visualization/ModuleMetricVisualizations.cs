@@ -1,12 +1,12 @@
 namespace Dorredor.SimSpaceStation.Presentation.Visualization
 {
-    public enum ModuleMetricVisualizations
-    {
-        Unknown,
-        AtmospherePressure,
-        ContainedHeat,
-        EnergyGeneration,
-        HeatGeneration,
-        Powered,
-    }
+	public enum ModuleMetricVisualizations
+	{
+		Unknown,
+		AtmospherePressure,
+		ContainedHeat,
+		EnergyGeneration,
+		HeatGeneration,
+		Powered,
+	}
 }

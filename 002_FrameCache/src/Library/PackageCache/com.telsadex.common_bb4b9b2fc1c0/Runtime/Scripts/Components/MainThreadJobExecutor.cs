@@ -1,4 +1,3 @@
-// Runs actions queued from any thread on the main thread, in the Update of a pump object; the across-scenes pump survives scene loads.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-// Unity's mouse messages, passed on only while the pointer is not over the UI.
 using UnityEngine;
 using UnityEngine.EventSystems;
 

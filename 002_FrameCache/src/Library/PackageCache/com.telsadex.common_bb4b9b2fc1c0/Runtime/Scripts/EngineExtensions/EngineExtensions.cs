@@ -1,4 +1,3 @@
-// Extension methods on Unity's objects used across the maker's projects.
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// ForEach over any sequence or dictionary, visible wherever System.Collections.Generic is imported.
 namespace System.Collections.Generic
 {
     public static class Collections

@@ -1,4 +1,3 @@
-// Shader property ids shared by the maker's materials code.
 using UnityEngine;
 
 namespace Dorredor.Utils

@@ -1,4 +1,3 @@
-// A UI controller working on the Canvas that holds it (on its own object or above).
 using UnityEngine;
 
 namespace Dorredor.Components.UI

@@ -1,4 +1,3 @@
-// The world transform that a screen-space UI element is anchored over.
 using UnityEngine;
 
 namespace Dorredor.Components.UI

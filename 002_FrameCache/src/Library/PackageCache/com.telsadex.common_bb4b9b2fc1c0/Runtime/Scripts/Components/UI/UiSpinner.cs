@@ -1,4 +1,3 @@
-// A busy indicator turning at a steady rate while active.
 using UnityEngine;
 
 namespace Dorredor.Components.UI

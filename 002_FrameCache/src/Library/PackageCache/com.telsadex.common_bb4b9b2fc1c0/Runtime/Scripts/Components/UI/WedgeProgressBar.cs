@@ -1,4 +1,3 @@
-// A radial progress bar: a filled image showing the fraction done.
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-// An asset producing the archetype of an entity kind and naming the prefab presenting it.
 using Dorredor.DOTS.Presentation;
 using Unity.Entities;
 using UnityEngine;

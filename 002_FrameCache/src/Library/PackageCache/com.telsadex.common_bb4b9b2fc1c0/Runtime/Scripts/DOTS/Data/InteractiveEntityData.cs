@@ -1,4 +1,3 @@
-// Links an entity created by WorldBehaviour.Create to the behaviour instantiated for it.
 using Unity.Entities;
 
 namespace Dorredor.DOTS.Data

@@ -1,4 +1,3 @@
-// A managed system created by WorldBehaviour from its SystemTypeReference asset.
 using Unity.Entities;
 using UnityEngine.Scripting;
 

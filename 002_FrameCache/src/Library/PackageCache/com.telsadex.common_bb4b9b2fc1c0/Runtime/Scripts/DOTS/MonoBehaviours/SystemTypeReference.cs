@@ -1,4 +1,3 @@
-// Assets naming the systems a WorldBehaviour creates, in the order of its list.
 using System;
 using Unity.Entities;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The GameObject side of an entity created by a WorldBehaviour, clickable in the scene.
 using Dorredor.Components;
 using Dorredor.DOTS.Utils;
 using Unity.Entities;

@@ -1,4 +1,3 @@
-// Lets systems finish their jobs before the InteractiveEntityBehaviours read the entities they wrote.
 using Dorredor.DOTS.Data;
 using Unity.Entities;
 using Unity.Jobs;

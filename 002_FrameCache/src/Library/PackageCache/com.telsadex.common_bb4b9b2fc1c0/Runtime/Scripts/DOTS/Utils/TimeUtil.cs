@@ -1,4 +1,3 @@
-// The simulation clock: fixed steps of FixedDeltaTime kept behind the presentation time, all shifted by TimeOffset.
 namespace Dorredor.DOTS.Utils
 {
     public static class TimeUtil

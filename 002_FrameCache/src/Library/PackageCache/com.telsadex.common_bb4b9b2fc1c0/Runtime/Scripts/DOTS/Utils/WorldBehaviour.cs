@@ -1,5 +1,3 @@
-// Owns an ECS World: creates the referenced systems, steps the simulation ones at a fixed rate and the presentation ones
-// once a frame, and links created entities to their behaviours.
 using System;
 using System.Collections.Generic;
 using Dorredor.DOTS.Archetypes;

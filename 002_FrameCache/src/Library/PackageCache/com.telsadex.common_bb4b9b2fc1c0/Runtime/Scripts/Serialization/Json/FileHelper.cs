@@ -1,4 +1,3 @@
-// Reads and writes JSON payloads on a worker thread; each file ends with a line holding the SHA-256 of the payload and a salt.
 using System;
 using System.IO;
 using System.Security.Cryptography;

@@ -1,4 +1,3 @@
-// A JSON object: string keys to bool, number (read back as double), string, JsonDictionary, JsonList or null.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;

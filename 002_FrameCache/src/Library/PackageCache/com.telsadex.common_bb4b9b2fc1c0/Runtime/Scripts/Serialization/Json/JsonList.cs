@@ -1,4 +1,3 @@
-// A JSON array of the values a JsonDictionary holds.
 using System.Collections.Generic;
 
 namespace Dorredor.Serialization.Json

@@ -1,4 +1,3 @@
-// Vectors stored in JSON as objects with x, y (and z) numbers.
 using UnityEngine;
 
 namespace Dorredor.Serialization.Json

@@ -1,4 +1,3 @@
-// Command-buffer systems that WorldBehaviour plays back: after each fixed step, and after the MonoBehaviour updates.
 using System.Collections.Generic;
 using Unity.Entities;
 

@@ -1,4 +1,3 @@
-// Remembers a renderer's original material so it can be restored.
 using UnityEngine;
 
 namespace Dorredor.DOTS.Presentation.Components.Rendering
