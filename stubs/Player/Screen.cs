@@ -45,10 +45,10 @@ namespace SimSpaceStation.Player
         /// <summary>A module status icon's state where it shows: its progress wedge image's fill, its warning icon's colour.</summary>
         private static string StatusIcon(Canvas canvas)
         {
-            var fill = canvas.GetComponentInChildren<WedgeProgressBar>()?.GetComponentInChildren<Image>();
+            var fill = canvas.gameObject.GetComponentInChildren<WedgeProgressBar>()?.gameObject.GetComponentInChildren<Image>();
             var warning = canvas.GetComponentsInChildren<SVGImage>().FirstOrDefault(i => i.name == "Warning Icon");
             var colour = warning == null ? "" : " colour " + (new[] { ("green", Color.green), ("cyan", Color.cyan), ("yellow", Color.yellow), ("red", Color.red), ("magenta", Color.magenta) }
-                .FirstOrDefault(c => c.Item2 == warning.color).Item1 ?? warning.color.ToString());
+                .FirstOrDefault(c => c.Item2.Equals(warning.color)).Item1 ?? warning.color.ToString());
             return (fill != null ? FormattableString($" progress {fill.fillAmount:0.##}") : "") + colour;
         }
 
