@@ -7,7 +7,6 @@ namespace Unity.Services.Core
     public enum ServicesInitializationState
     {
         Uninitialized = 0,
-        Initializing = 1,
         Initialized = 2,
     }
 
@@ -26,8 +25,6 @@ namespace Unity.Services.Core
     {
         public static ServicesInitializationState State { get; private set; }
         public static InitializationOptions Options { get; private set; }
-
-        public static Task InitializeAsync() => InitializeAsync(new InitializationOptions());
 
         public static Task InitializeAsync(InitializationOptions options)
         {
