@@ -28,12 +28,6 @@ namespace Unity.Entities
         public Type[] Types { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Struct, AllowMultiple = true)]
-    public sealed class WithAnyAttribute : Attribute
-    {
-        public Type[] Types { get; }
-    }
-
     [AttributeUsage(AttributeTargets.Struct)]
     public sealed class WithOptionsAttribute : Attribute
     {
@@ -113,7 +107,6 @@ namespace Unity.Entities
                 Query = new QueryDesc
                 {
                     All = all.Distinct().ToArray(),
-                    Any = job.GetCustomAttributes<WithAnyAttribute>().SelectMany(a => a.Types).Distinct().ToArray(),
                     None = job.GetCustomAttributes<WithNoneAttribute>().SelectMany(a => a.Types).Distinct().ToArray(),
                     Options = job.GetCustomAttribute<WithOptionsAttribute>()?.Options ?? EntityQueryOptions.Default,
                 },

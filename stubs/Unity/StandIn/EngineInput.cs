@@ -50,14 +50,13 @@ namespace UnityEngine.StandIn
         /// <summary>Scroll delta seen during the next frame only.</summary>
         public static void Scroll(Vector2 delta) => Mouse.current.scroll.Value = delta;
 
-        /// <summary>Sets the value that live InputActions named "Map/Action" or "Action" return (bool, float, Vector2); null returns them to their bindings.</summary>
+        /// <summary>Sets the value that live InputActions named "Action" return (bool, float, Vector2); null returns them to their bindings.</summary>
         public static int SetAction(string name, object value)
         {
             int count = 0;
             foreach (var action in LiveActions())
             {
-                var full = action.actionMap?.name + "/" + action.name;
-                if (string.Equals(action.name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(full, name, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(action.name, name, StringComparison.OrdinalIgnoreCase))
                 {
                     action.SetValue = value;
                     count++;

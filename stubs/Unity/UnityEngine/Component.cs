@@ -108,17 +108,11 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float Seconds;
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         private readonly MonoBehaviour _owner;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private Coroutine _waitFor;
-        private float _waitUntil = float.NegativeInfinity;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -136,7 +130,7 @@ namespace UnityEngine
 
         internal void Tick()
         {
-            if (Done || (_waitFor != null && !_waitFor.Done) || Time.time < _waitUntil)
+            if (Done || (_waitFor != null && !_waitFor.Done))
             {
                 return;
             }
@@ -146,7 +140,6 @@ namespace UnityEngine
         internal void Step()
         {
             _waitFor = null;
-            _waitUntil = float.NegativeInfinity;
             while (!Done && _stack.Count > 0)
             {
                 bool moved;
@@ -175,9 +168,6 @@ namespace UnityEngine
                         continue;
                     case Coroutine other:
                         _waitFor = other;
-                        return;
-                    case WaitForSeconds wait:
-                        _waitUntil = Time.time + wait.Seconds;
                         return;
                     default:
                         return;

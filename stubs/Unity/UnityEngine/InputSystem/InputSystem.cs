@@ -138,7 +138,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
-        public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
 
         public void Enable() => enabled = true;
@@ -217,11 +216,6 @@ namespace UnityEngine.InputSystem
         {
             SetValue = null;
         }
-    }
-
-    public sealed class InputActionMap
-    {
-        public string name { get; }
     }
 }
 
