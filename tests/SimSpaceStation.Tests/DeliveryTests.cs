@@ -128,6 +128,13 @@ namespace SimSpaceStation.Tests
                 r.AutoRefillMaxFraction = 0.8f;
             });
             Order(w, tank, 1, 5f);
+            var floored = Tank(w, 100f);
+            w.SetReceptacle(floored, (ref ResourceReceptacleElement r) =>
+            {
+                r.Amount = 10.3f;
+                r.AutoRefillThresholdFraction = 0.8f;
+                r.AutoRefillMaxFraction = 0.8f;
+            });
             w.Set((ref FundsSingleton f) => f.Value = 1000);
             w.Set((ref ResourceDeliveryConfigurationSingleton c) =>
             {
@@ -140,7 +147,9 @@ namespace SimSpaceStation.Tests
             var promise = w.Em.GetBuffer<ResourceDeliveryPromiseElement>(tank)[1];
             Assert.Equal(ResourceDeliveryPromiseIdType.AutoRefill, promise.Id.IdType);
             Assert.Equal(65f, promise.Amount);
-            Assert.Equal(870UL, w.Get<FundsSingleton>().Value);
+            // 69.7 costs 139.4, floored to 139 for 69.5: the 0.2 still missing costs 0 and is not ordered
+            Assert.Equal(69.5f, Assert.Single(w.Buffer<ResourceDeliveryPromiseElement>(floored)).Amount);
+            Assert.Equal(731UL, w.Get<FundsSingleton>().Value);
 
             w.Tick(28);
 

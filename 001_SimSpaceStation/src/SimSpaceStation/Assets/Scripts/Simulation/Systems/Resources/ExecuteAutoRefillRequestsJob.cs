@@ -28,6 +28,9 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources {
             foreach (ResourceAutoRefillSystem.AutoRefillRequest request in AutoRefillRequests) {
                 float price = ResourcePrices[request.Resource.ToNumber()];
                 ulong cost = (ulong) (request.Amount * price);
+                if (cost == 0) {
+                    continue;
+                }
                 if (!FundsSingleton.TrySpendFunds(cost, FundsSingletonEntity, FundsSingletonLookup)) {
                     DynamicBuffer<RecipeProblemElement> problemBuffer = RecipeProblemBufferLookup[request.Entity];
                     problemBuffer.Add(new RecipeProblemElement {
