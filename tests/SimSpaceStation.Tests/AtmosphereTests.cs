@@ -95,13 +95,16 @@ namespace SimSpaceStation.Tests
             w.Tick();
 
             Assert.Equal(10f, Air(w, full).Total + Air(w, empty).Total, 3);
-            Assert.True(Air(w, empty).N2 > 0.08f);
+            Assert.Equal(1f / 60f * 0.5f * 1f, Air(w, empty).N2, 5); // a tick moves Dt x area x pressure difference of gas
 
             w.Tick(1200);
 
-            Assert.Equal(Air(w, full).Total, Air(w, empty).Total, 1);
             Assert.Equal(Air(w, sealedRoom).O2, Air(w, oxygen).O2, 4);
             Assert.True(Air(w, oxygen).O2 > 9.8f);
+
+            w.Tick(3600);
+
+            Assert.Equal(Air(w, full).Total, Air(w, empty).Total, 1);
         }
 
         [Fact]

@@ -92,6 +92,15 @@ namespace SimSpaceStation.Tests
 
             Assert.False(Building(w, second));
             Assert.True(TimeUtil.PresentationTime >= firstEnd + 0.501f);
+
+            // A module placed with no neighbour at all starts at once and is built in its time.
+            var lone = Place(w, 1f);
+            w.Mode(StationMode.Build);
+            w.Tick();
+            w.Mode(StationMode.Play);
+            w.Tick(70);
+
+            Assert.False(Building(w, lone));
         }
 
         [Fact]
@@ -117,6 +126,12 @@ namespace SimSpaceStation.Tests
             var alone = w.Module(type);
             w.Chain(ring);
             w.Connect(ring[3], 1, ring[0], 0);
+            // A hub whose four neighbours are two pairs, each pair linked only to each other: its removal splits them.
+            var hub = w.Module(type);
+            var pairs = Enumerable.Range(0, 4).Select(_ => w.Module(type)).ToArray();
+            Enumerable.Range(0, 4).ToList().ForEach(i => w.Connect(hub, i, pairs[i], 0));
+            w.Connect(pairs[0], 1, pairs[1], 1);
+            w.Connect(pairs[2], 1, pairs[3], 1);
             w.Mode(StationMode.Build);
             ModuleRemovableEvaluationSystem.ScheduleRemovalStateEvaluation();
 
@@ -124,6 +139,7 @@ namespace SimSpaceStation.Tests
 
             Assert.All(ring, m => Assert.True(w.Data<ModuleCanBeRemovedData>(m)));
             Assert.False(w.Data<ModuleCanBeRemovedData>(alone));
+            Assert.False(w.Data<ModuleCanBeRemovedData>(hub));
         }
     }
 }

@@ -6,6 +6,7 @@ using Dorredor.SimSpaceStation.Simulation.Data.Recipes;
 using Dorredor.SimSpaceStation.Simulation.Data.Resources;
 using Unity.Collections;
 using Unity.Entities;
+using UnityEngine.StandIn;
 using Xunit;
 using ProblemTypes = Dorredor.SimSpaceStation.Simulation.Data.Recipes.ProblemTypes;
 using static SimSpaceStation.Tests.TestWorld;
@@ -80,6 +81,15 @@ namespace SimSpaceStation.Tests
             Assert.Equal(9.5f, w.Receptacle(splitter, 0).Amount, 4);
             Assert.Equal(0f, w.Receptacle(splitter, 1).Amount, 4);
             Assert.Equal(0.025f, Air(w, splitter).O2, 4);
+
+            // A splitter that needs no water works at its energy's pace instead of turning its amounts to NaN.
+            var dry = w.Module(ModuleType(Recipe<ElectrolysisRecipeDefinition>(EnergyAndWater,
+                ("_energyUsedPerSecond", 60f), ("_maxWaterUsedPerSecond", 0f), ("_maxO2ProducedPerSecond", 3f)), atmosphereCapacity: 10f));
+            Fill(w, dry, 10f, 0f);
+            w.Tick();
+
+            Assert.Equal(9f, w.Receptacle(dry, 0).Amount, 4);
+            Assert.Equal(0.05f, Air(w, dry).O2, 4);
         }
 
         [Fact]
@@ -157,6 +167,17 @@ namespace SimSpaceStation.Tests
             w.Tick();
 
             Assert.Equal(-1f, Air(w, debug).N2, 3);
+
+            // A command short of its words, or a value with other characters, changes no more than its digits say.
+            foreach (var command in new[] { "atmo", "atmo add o2", "atmo add o2 1.5x7", "atmo add o2 " })
+            {
+                w.SetData(debug, new DebugCommandData { Value = new FixedString128Bytes(command) });
+                w.Tick();
+                Assert.Equal(0, w.Data<DebugCommandData>(debug).Value.Length);
+            }
+
+            Assert.Equal(4f, Air(w, debug).O2, 3);
+            Assert.Empty(Engine.Exceptions);
         }
     }
 }

@@ -61,6 +61,25 @@ namespace SimSpaceStation.Tests
         }
 
         [Fact]
+        public void TwoModulesOfOneOrderTakeTurnsAtRandom()
+        {
+            using var w = new TestWorld();
+            var drains = new[] { w.Module(Store(Resource.Energy, ResourceDirection.Out, 30f)), w.Module(Store(Resource.Energy, ResourceDirection.Out, 30f)) };
+            w.Module(Store(Resource.Energy, ResourceDirection.In, 100f, rate: 60f));
+            var source = w.Module(Store(Resource.LiquidWater, ResourceDirection.Out, 100f, rate: 60f));
+            var fills = new[] { w.Module(Store(Resource.LiquidWater, ResourceDirection.In, 30f)), w.Module(Store(Resource.LiquidWater, ResourceDirection.In, 30f)) };
+            foreach (var output in new[] { drains[0], drains[1], source })
+            {
+                w.SetReceptacle(output, (ref ResourceReceptacleElement r) => r.Amount = output == source ? 100f : 30f);
+            }
+
+            w.Tick(20);
+
+            Assert.All(drains, m => Assert.InRange(w.Receptacle(m).Amount, 10f, 29.5f));
+            Assert.All(fills, m => Assert.InRange(w.Receptacle(m).Amount, 0.5f, 20f));
+        }
+
+        [Fact]
         public void FlowKeepsWithinConfiguredCapacityAndRates()
         {
             using var w = new TestWorld();

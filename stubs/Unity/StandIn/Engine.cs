@@ -173,6 +173,10 @@ namespace UnityEngine.StandIn
             ResetInput();
             ((Unity.Services.Analytics.RecordingAnalyticsService)Unity.Services.Analytics.AnalyticsService.Instance).Reset();
             UnityConsent.EndUserConsent.SetConsentState(new UnityConsent.ConsentState());
+            foreach (var method in Serialized.StaticMethodsWith(typeof(RuntimeInitializeOnLoadMethodAttribute)))
+            {
+                method.Invoke(null, null);
+            }
         }
     }
 }

@@ -66,6 +66,30 @@ namespace UnityEngine.StandIn
             return found;
         }
 
+        public static IEnumerable<MethodInfo> StaticMethodsWith(Type attribute)
+        {
+            foreach (var reference in Assembly.GetEntryAssembly()?.GetReferencedAssemblies() ?? Array.Empty<AssemblyName>())
+            {
+                Assembly.Load(reference);
+            }
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly == attribute.Assembly || Array.Exists(assembly.GetReferencedAssemblies(), a => a.Name == attribute.Assembly.GetName().Name))
+                {
+                    foreach (var t in assembly.GetTypes())
+                    {
+                        foreach (var method in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        {
+                            if (method.IsDefined(attribute, false))
+                            {
+                                yield return method;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
         private static Type Search(string name, Type baseType)
         {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())

@@ -23,6 +23,12 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>Marks a static method that the player calls on its main thread when it starts (Engine.Reset).</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+    }
+
     public class HeaderAttribute : PropertyAttribute
     {
         public readonly string header;

@@ -118,12 +118,13 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
 
 			_inputStarted = true;
 
-			if (!float.TryParse(stringValue, out var rotationValue))
+			if (!float.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var rotationValue))
 			{
 				rotationValue = 0.0f;
 			}
 
 			var unwrappedRotationValue = rotationValue;
+			rotationValue %= 360.0f;
 
 			while (rotationValue < 0)
 			{

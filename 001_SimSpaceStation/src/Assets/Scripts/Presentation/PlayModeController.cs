@@ -497,7 +497,7 @@ namespace Dorredor.SimSpaceStation.Presentation
             for (var i = 0; i < receptacles.Length; i++)
             {
                 var receptacle = receptacles[i];
-                if (receptacle.Resource != resourceType) continue;
+                if (receptacle.Resource != resourceType || !receptacle.IsInput) continue;
                 receptacleResourceCapacity += receptacle.Capacity;
                 receptacleResourceAmount += receptacle.Amount;
             }

@@ -218,7 +218,7 @@ namespace Dorredor.SimSpaceStation.Presentation {
 				for (int i = 0; i < recipeProblems.Length; i++)
 				{
 					RecipeProblemElement.RecipeProblem recipeProblem = recipeProblems[i].Contents;
-					if (recipeProblem.Resource == Resource.Energy || recipeProblem.Reason == RecipeProblemTypes.NotEnoughResourcesInInputBuffer)
+					if (recipeProblem.Resource == Resource.Energy && recipeProblem.Reason == RecipeProblemTypes.NotEnoughResourcesInInputBuffer)
 						return false;
 				}
 				

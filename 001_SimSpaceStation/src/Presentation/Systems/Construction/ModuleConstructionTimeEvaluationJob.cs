@@ -170,7 +170,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
 				
 				//Cases
 				var isUnderConstruction = constructionData.ConstructionStartTime < now;
-				var completesBeforeDependents = constructionData.ConstructionEndTime < earliestDependentConstructionTime;
+				var completesBeforeDependents = constructionData.ConstructionEndTime < earliestDependentConstructionTime && earliestDependentConstructionTime < float.PositiveInfinity;
 				var shouldConstructionEarly = constructionData.ConstructionStartTime > now;
 
 				if (isUnderConstruction && completesBeforeDependents)
@@ -193,7 +193,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
 					//overlap with dependent construction nodes.
 					float validConstructionStartTime;
 					
-					if (now + constructionData.ConstructionDuration < earliestDependentConstructionTime + MinTimeBetweenNeighborModuleConstruction)
+					if (earliestDependentConstructionTime < float.PositiveInfinity && now + constructionData.ConstructionDuration < earliestDependentConstructionTime + MinTimeBetweenNeighborModuleConstruction)
 					{	//Construction time needs to be shifted to back to avoid overlap
 						validConstructionStartTime = earliestDependentConstructionTime + MinTimeBetweenNeighborModuleConstruction + ConstructionStartTimeOffset - constructionData.ConstructionDuration;
 					}

@@ -250,7 +250,7 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
                 }
 
                 PromiseEntry promiseEntry = _promises[promiseIndex];
-                _clickableSegments[promiseIndex].color = promiseIndex % 2 == 0 ? promiseEntry.PrimaryColor : promiseEntry.SecondaryColor;
+                childRTrans.GetComponent<Image>().color = promiseIndex % 2 == 0 ? promiseEntry.PrimaryColor : promiseEntry.SecondaryColor;
                 childRTrans.anchorMin = new Vector2(lastPosition, childRTrans.anchorMin.y);
                 float amountFortion = _capacity > 0.0f ? promiseEntry.Amount / _capacity : 0.0f;
                 lastPosition += amountFortion;

@@ -69,7 +69,7 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
         {
             _dirty = false;
 
-            float totalValue = _segmentInfos.Sum(segmentInfo => segmentInfo.Value);
+            float totalValue = _segmentInfos.Sum(segmentInfo => Mathf.Max(0.0f, segmentInfo.Value));
             float consumed = 0.0f;
 
             for (int i = 0; i < _segmentInfos.Count; ++i)
@@ -96,8 +96,8 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
                 RectTransform barRTrans = (RectTransform)segment.Bar.transform;
                 barRTrans.localPosition = Vector3.zero;
                 barRTrans.localRotation = Quaternion.identity;
-                barRTrans.anchorMin = new Vector2(consumed / totalValue, 0.0f);
-                barRTrans.anchorMax = new Vector2((consumed + segmentInfo.Value) / totalValue, 1.0f);
+                barRTrans.anchorMin = new Vector2(totalValue > 0.0f ? consumed / totalValue : 0.0f, 0.0f);
+                barRTrans.anchorMax = new Vector2(totalValue > 0.0f ? (consumed + segmentInfo.Value) / totalValue : 0.0f, 1.0f);
                 barRTrans.offsetMin = Vector2.zero;
                 barRTrans.offsetMax = Vector2.zero;
 

@@ -347,6 +347,13 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 
         if (pressurePreUpdate > 0.000001f || atmosphereGeneratedThisTick.Total > 0.000001f)
         {
+          float totalCapacity = 0f;
+          for (int i = 0; i < atmosphereContainerEntities.Length; i++)
+          {
+            Entity atmosphereContainer = atmosphereContainerEntities[i];
+            totalCapacity += math.max(0f, finalPressureGoal * atmosphereCapacityLookup[atmosphereContainer].Value - atmosphereContentsLookup[atmosphereContainer].Value.Total);
+          }
+
           for (int i = 0; i < atmosphereContainerEntities.Length; i++)
           {
             Entity atmosphereContainer = atmosphereContainerEntities[i];
@@ -367,7 +374,6 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
             else if (atmosphereGeneratedThisTick.Total > 0f)
             {
               AtmosphereCapacityData capacity = atmosphereCapacityLookup[atmosphereContainer];
-              float totalCapacity = math.max(0f, finalPressureGoal * totalAtmosphereCapacity - totalAtmosphereContents);
               atmosphereDiff = math.max(0, finalPressureGoal * capacity.Value - atmosphere.Total) / totalCapacity * atmosphereGeneratedThisTick;
 
               if (float.IsNaN(atmosphereDiff.Total))

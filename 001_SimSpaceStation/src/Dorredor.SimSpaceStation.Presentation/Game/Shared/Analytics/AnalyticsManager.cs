@@ -16,7 +16,7 @@ namespace Dorredor.SimSpaceStation.Common {
 
         private bool _consentGiven;
 
-        private void Start()
+        private async void Start()
         {
             if (_instance)
             {
@@ -27,7 +27,7 @@ namespace Dorredor.SimSpaceStation.Common {
             DontDestroyOnLoad(gameObject);
             InitializationOptions options = new InitializationOptions();
             options.SetOption("com.unity.services.core.environment-name", Application.isEditor ? "editor" : "player");
-            UnityServices.InitializeAsync(options).Wait();
+            await UnityServices.InitializeAsync(options);
 
             if (!PlayerPrefs.HasKey(AnalyticsConsentPrefKey))
             {

@@ -56,6 +56,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
         
         public void OnUpdate(ref SystemState state)
         {
+            state.Dependency.Complete();
             var dependOn = state.Dependency;
 
             _incomingReceptaclesWithCapacity.Clear();

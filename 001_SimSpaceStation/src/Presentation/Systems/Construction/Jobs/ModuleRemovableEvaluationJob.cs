@@ -103,11 +103,10 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
 
                             if (neighborEntities.ContainsKey(current))
                             {
-                                // We found a neighbor from an alternate path! No need to search this
-                                // path any longer; we know that it leads to other neighbors.
+                                // We found a neighbor from an alternate path! Keep searching from it;
+                                // every neighbor must be reached from the first one.
                                 neighborEntities[neighbor] = true;
                                 neighborEntities[current] = true;
-                                break;
                             }
                             
                             DynamicBuffer<StationModuleBufferElement> currentNeighbors = neighborsForEachEntity[current];
@@ -116,7 +115,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                             {
                                 Entity n = currentNeighbors[j];
                                 
-                                if (n == Entity.Null || visitedEntities.ContainsKey(n))
+                                if (n == Entity.Null || n == originalEntity || visitedEntities.ContainsKey(n))
                                 {
                                     continue;
                                 }
@@ -130,6 +129,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                         
                         remainingUnvisitedEntities.Clear();
                         visitedEntities.Clear();
+                        break;
                     }
 
                     remainingUnvisitedEntities.Dispose();

@@ -43,6 +43,7 @@ public partial struct AtmospherePressurizationSystem : ISystem
     public void OnUpdate(ref SystemState state)
     {
         // 0. Clear island data
+        state.Dependency.Complete();
         _currentIslandIdSingleton.Value = -1;
         _islandEntities.Clear();
         _islandEntityIndices.Clear();

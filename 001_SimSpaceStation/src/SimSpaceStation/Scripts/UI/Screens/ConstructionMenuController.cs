@@ -148,12 +148,13 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
             }
 
             _inputStarted = true;
-            if (!float.TryParse(stringValue, out float value))
+            if (!float.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
             {
                 value = 0f;
             }
 
             float desired = value;
+            value %= 360f;
 
             for (; value < 0f; value += 360f)
             {

@@ -135,6 +135,7 @@ namespace Dorredor.SimSpaceStation.Presentation.BuildStates
                     existingConnection: _selectedOriginConnection,
                     connection,
                     _constructionMenuController.ModuleRotation);
+                CheckIfPendingModuleFits();
                 return;
             }
 
@@ -276,10 +277,31 @@ namespace Dorredor.SimSpaceStation.Presentation.BuildStates
                 return;
             }
 
+            StationModuleConnection pendingConnection = _selectedOriginConnection.OtherConnection;
+            ModuleUtils.DisconnectPendingConnection(_selectedOriginConnection);
             ModuleUtils.ConnectModules(
                 existingConnection: _selectedOriginConnection,
-                newConnection: _selectedOriginConnection.OtherConnection,
+                newConnection: pendingConnection,
                 newRotation);
+            CheckIfPendingModuleFits();
+        }
+
+        private void CheckIfPendingModuleFits()
+        {
+            bool fits = ModuleUtils.CheckIfModuleFits(_pendingModule);
+            _constructionMenuController.ConfirmButtonEnabled = fits && _stationController.AreFundsAvailable(_selectedArchetypeProducer.Price);
+            if (fits)
+            {
+                _constructionMenuController.RemoveMessage(_obstructedMessage);
+            }
+            else
+            {
+                _constructionMenuController.AddMessage(_obstructedMessage);
+            }
+
+            _pendingModule.SetExteriorMaterial(
+                _constructionMenuController.ConfirmButtonEnabled ? _pendingMaterial : _obstructedMaterial,
+                ShadowCastingMode.Off);
         }
     }
 }

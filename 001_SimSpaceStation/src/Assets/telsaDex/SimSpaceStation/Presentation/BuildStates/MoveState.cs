@@ -192,6 +192,7 @@ namespace Dorredor.SimSpaceStation.Presentation.BuildStates
                     existingConnection: _selectedOriginConnection,
                     newConnection: connection,
                     _moveMenuController.ModuleRotation);
+                CheckIfPendingModuleFits();
                 return;
             }
 
@@ -238,10 +239,29 @@ namespace Dorredor.SimSpaceStation.Presentation.BuildStates
                 return;
             }
 
+            StationModuleConnection pendingConnection = _selectedOriginConnection.OtherConnection;
+            ModuleUtils.DisconnectPendingConnection(_selectedOriginConnection);
             ModuleUtils.ConnectModules(
                 existingConnection: _selectedOriginConnection,
-                newConnection: _selectedOriginConnection.OtherConnection,
+                newConnection: pendingConnection,
                 newRotation);
+            CheckIfPendingModuleFits();
+        }
+
+        private void CheckIfPendingModuleFits()
+        {
+            bool fits = ModuleUtils.CheckIfModuleFits(_pendingModule);
+            _moveMenuController.ConfirmButtonEnabled = fits;
+            if (fits)
+            {
+                _moveMenuController.RemoveMessage(_obstructedMessage);
+            }
+            else
+            {
+                _moveMenuController.AddMessage(_obstructedMessage);
+            }
+
+            _pendingModule.SetExteriorMaterial(fits ? _pendingMaterial : _obstructedMaterial, ShadowCastingMode.On);
         }
     }
 }

@@ -302,7 +302,7 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
                 out var h,
                 out var s,
                 out var v);
-            s = Mathf.Sin(this._heatFlashRate * Time.unscaledTime) * s;
+            s = Mathf.Abs(Mathf.Sin(this._heatFlashRate * Time.unscaledTime)) * s;
             this._heatRow.ProgressBar.BarColor = Color.HSVToRGB(h, s, v);
         }
 

@@ -57,7 +57,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 			var (energyReceptacle, energyBufferIndex) = incomingResourcesBuffer.GetInput(Resource.Energy);
 			var actualEnergyAmount = energyReceptacle.Amount;
 			var maxEnergyAmountForOperation = min(actualEnergyAmount, maxEnergyUsed);
-			var energyProductionModifierHax = maxEnergyAmountForOperation / maxEnergyUsed;
+			var energyProductionModifierHax = maxEnergyUsed > 0f ? maxEnergyAmountForOperation / maxEnergyUsed : 1f;
 
 			//Figure out how much water we want to use based on time
 			var maxWaterUsed = Dt * recipe.MaxWaterUsedPerSecond;
@@ -66,7 +66,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 			var (waterReceptacle, waterBufferIndex) = incomingResourcesBuffer.GetInput(Resource.LiquidWater);
 			var actualWaterAmount = waterReceptacle.Amount;
 			var operatingWaterAmountForOperation = min(actualWaterAmount, maxWaterUsed);
-			var waterProductionModifierHax = operatingWaterAmountForOperation / maxWaterUsed;
+			var waterProductionModifierHax = maxWaterUsed > 0f ? operatingWaterAmountForOperation / maxWaterUsed : 1f;
 
 			var operatingFraction = temperatureData.Efficiency * min(energyProductionModifierHax, waterProductionModifierHax);
 

@@ -66,7 +66,10 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
 				descriptionBuilder.AppendLine($"\t{SignedRateFormat.Format(entry.Amount, "0.000")} from {entry.Reason}");
 			}
 			SetElement(index, previousEntity, descriptionBuilder);
-			++index;
+			if (previousEntity != Entity.Null)
+			{
+				++index;
+			}
 			for (;index < _elements.Count; ++index)
 			{
 				_elements[index].gameObject.SetActive(false);

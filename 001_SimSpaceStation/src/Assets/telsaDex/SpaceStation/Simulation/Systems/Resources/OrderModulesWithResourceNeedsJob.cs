@@ -70,7 +70,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
                 int lastIndex = incomingIndexLength.Index + incomingIndexLength.Length - 1;
 
-                if ((lastIndex - rangeStartIndex) > 1)
+                if ((lastIndex - rangeStartIndex) > 0)
                 {
                     orderedIncomingReceptauclesWithCapacity.PartialShuffle(ref shuffleRandom, rangeStartIndex, lastIndex);
                 }

@@ -70,7 +70,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
                 int lastIndex = outgoingIndexLength.Index + outgoingIndexLength.Length - 1;
 
-                if ((lastIndex - rangeStartIndex) > 1)
+                if ((lastIndex - rangeStartIndex) > 0)
                 {
                     orderedOutgoingReceptaclesWithContents.PartialShuffle(ref shuffleRandom, rangeStartIndex, lastIndex);
                 }

@@ -88,6 +88,10 @@ namespace Dorredor.SimSpaceStation.Presentation.Visualization
 
 		private void GenerateMaterials()
 		{
+			Destroy(_noDataMaterial);
+			Destroy(_errorMaterial);
+			Array.ForEach(_materials, Destroy);
+
 			if (_baseMaterial == null)
 			{
 				_noDataMaterial = null;

@@ -31,7 +31,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
             
             NativeList<FixedString128Bytes> commandAndParams = Split(debugCommandData.Value, 32, Allocator.Temp);
             
-            if (commandAndParams[0].Equals(StringAtmo))
+            if (commandAndParams.Length >= 4 && commandAndParams[0].Equals(StringAtmo))
             {
                 if (commandAndParams[1].Equals(StringAdd))
                 {
@@ -164,12 +164,12 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
             float sign = 1;
             int index = 0;
             // Determine the sign
-            if (s[0] == 45) // '-'
+            if (s.Length > 0 && s[0] == 45) // '-'
             {
                 index = 1;
                 sign = -1;
             }
-            else if (s[0] == 43) // '+'
+            else if (s.Length > 0 && s[0] == 43) // '+'
             {
                 index = 1;
             }
@@ -182,6 +182,11 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
                 {
                     encounteredPeriod = true;
                     continue;
+                }
+
+                if (!IsDigitAt(s, i))
+                {
+                    break;
                 }
 
                 if (!encounteredPeriod)

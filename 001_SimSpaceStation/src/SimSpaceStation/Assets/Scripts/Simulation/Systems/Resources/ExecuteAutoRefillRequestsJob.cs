@@ -39,7 +39,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources {
                             Reason = ProblemTypes.NotEnoughFundsToAutoRefillBuffer,
                         },
                     });
-                    return;
+                    continue;
                 }
 
                 float amount = cost / price; // Reverse floor loss

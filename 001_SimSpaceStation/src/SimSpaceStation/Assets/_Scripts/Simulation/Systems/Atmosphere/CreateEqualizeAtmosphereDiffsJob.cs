@@ -65,7 +65,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
                 {
                     if (absTransferAmount <= myAtmosphere.Total)
                     {
-                        specificDiff += transferAmount * myAtmosphere;
+                        specificDiff += transferAmount * myAtmosphere.Normalized();
                     }
                     else
                     {
@@ -79,7 +79,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
                 {
                     if (absTransferAmount <= neighborAtmosphere.Total)
                     {
-                        specificDiff += transferAmount * neighborAtmosphere;
+                        specificDiff += transferAmount * neighborAtmosphere.Normalized();
                     }
                     else
                     {

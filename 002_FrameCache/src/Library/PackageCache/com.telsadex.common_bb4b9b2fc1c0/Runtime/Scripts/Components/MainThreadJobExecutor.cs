@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -13,10 +14,14 @@ namespace Dorredor.Components
         private static readonly List<Task> Workers = new List<Task>();
         private static MainThreadJobExecutor _scenePump;
         private static MainThreadJobExecutor _acrossScenesPump;
+        private static Thread _mainThread;
 
         [ThreadStatic] private static bool _onWorker;
 
         private ConcurrentQueue<Action> _queue;
+
+        [RuntimeInitializeOnLoadMethod]
+        private static void RecordMainThread() => _mainThread = Thread.CurrentThread;
 
         public static void ExecuteOnMainThread(Action action) => Enqueue(SceneQueue, action);
 
@@ -49,7 +54,7 @@ namespace Dorredor.Components
         private static void Enqueue(ConcurrentQueue<Action> queue, Action action)
         {
             queue.Enqueue(action);
-            if (!_onWorker)
+            if (!_onWorker && Thread.CurrentThread == _mainThread)
             {
                 EnsurePumps();
             }
@@ -78,11 +83,13 @@ namespace Dorredor.Components
 
         private void Update()
         {
+            Task[] workers;
             lock (Workers)
             {
-                Task.WaitAll(Workers.ToArray());
+                workers = Workers.ToArray();
                 Workers.Clear();
             }
+            Task.WaitAll(workers);
 
             for (var count = _queue.Count; count > 0 && _queue.TryDequeue(out var action); count--)
             {
