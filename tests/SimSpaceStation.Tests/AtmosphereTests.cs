@@ -206,10 +206,16 @@ namespace SimSpaceStation.Tests
             w.Connect(ring[3], 1, ring[0], 0);
             var pressuriser = Pressuriser(w, 600f);
             w.Connect(ring[0], 2, pressuriser, 0);
+            // An island whose rooms are filled unevenly, one above the desired pressure: it gets what was made, no more.
+            var over = Room(w, false, new AtmosphereData { O2 = 15f });
+            var under = Room(w, false);
+            var second = Pressuriser(w);
+            w.Chain(over, under, second);
 
             w.Tick();
 
             Assert.All(ring, room => Assert.Equal(2.5f, Air(w, room).O2, 3));
+            Assert.Equal(15.1f, Air(w, over).Total + Air(w, under).Total, 2);
         }
 
         [Theory]

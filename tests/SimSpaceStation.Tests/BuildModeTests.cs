@@ -59,10 +59,11 @@ namespace SimSpaceStation.Tests
         public void MovesAModuleToAnotherFreeConnection()
         {
             Run("click Start", "frames 10", "click Build");
-            var moving = Run("click Radiator", "click Move", "click Lab/Front");
+            var moving = Run("click Radiator", "click Move", "click Lab/Front", "type Move Menu/Rotation Input = 1e20");
             var moved = Run("click Move Menu/Confirm");
 
             Assert.Contains("Pending Module [Pending] at (4.5, 0, 1.5)", moving);
+            Assert.Contains("slider Rotation = 360", moving);
             Assert.Contains("Radiator [Operational] at (4.5, 0, 1.5) gizmos Back", moved);
             Assert.Contains("Solar Array [Operational] at (0, 0, 3.5) gizmos Front", moved);
             Assert.DoesNotContain("Move Menu", moved);
