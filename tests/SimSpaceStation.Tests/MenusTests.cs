@@ -46,6 +46,11 @@ namespace SimSpaceStation.Tests
             Assert.Matches(@"Lab \[.*look Powered - 4 of 4\n", Play("click Powered Visualization"));
             Assert.DoesNotContain(" look ", Play("click No Metric"));
             Assert.Empty(Engine.Exceptions);
+
+            // A module short of water but not of energy is still powered.
+            Engine.RegisterScene("Dry", () => SimSpaceStation.Player.SceneSetup.Build(SimSpaceStation.Player.Scenes.Canned(("DockingPort", Vector3.zero),
+                ("Corridor", new Vector3(0f, 0f, 1.5f)), ("Electrolysis", new Vector3(0f, 0f, 3.5f)), ("Solar", new Vector3(0f, 0f, 5.5f)))));
+            Assert.Matches(@"Module-\d+ \[.*Energy [1-9].*look Powered - 4 of 4\n", Play("load Dry", "seconds 2", "click Powered Visualization"));
         }
 
         [Fact]
