@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Dorredor.SimSpaceStation.Common;
@@ -148,6 +149,11 @@ namespace SimSpaceStation.Tests
             Assert.Matches($@"{debug} [^\n]* CO2 5 ", screen);
             Assert.Contains("field Input = \"\"", screen);
             Assert.Contains("DEBUG COMMAND: atmo add co2 5", _player.TakeLog());
+
+            // Gas taken below nothing shows as no share of the mix bar, whose shares fill it and no more.
+            Play("type Input = atmo add n2 -10", "click Submit Debug Command", "frames 2");
+            var bars = PlayerProgram.Find("Atmosphere Mix Bar").GetComponentsInChildren<RectTransform>().Where(t => t.name.StartsWith("Bar-")).ToList();
+            Assert.Equal(1f, bars.Max(t => t.anchorMax.x), 3);
         }
 
         private string Play(params string[] commands)
