@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Dorredor.SimSpaceStation.Common;
+using Dorredor.SimSpaceStation.Presentation.UI.Elements;
 using SimSpaceStation.Player;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -103,6 +104,10 @@ namespace SimSpaceStation.Tests
             var tenth = Play($"click {electrolysis}", $"click {Water}Refill Button10", "frames 2");
             var rest = Play($"click {Water}Refill Button100", $"click {Water}Refill Button100", "frames 2");
             var log = _player.TakeLog();
+            // A bar made from one that already shows promise segments shows them too.
+            var copy = UnityEngine.Object.Instantiate(PlayerProgram.Find(Water.TrimEnd('/')).GetComponentInChildren<SingleResourceProgressBar>());
+            copy.RefreshUi();
+            UnityEngine.Object.Destroy(copy.gameObject);
             var arrived = Play("click Auto Fill Next Delivery", "click Sim X3", "seconds 30");
             var dumped = Play($"slide {Water}Configured Capacity = 0.5", $"click {Water}Excess Amount", "frames 2");
 
