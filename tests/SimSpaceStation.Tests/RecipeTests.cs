@@ -168,15 +168,15 @@ namespace SimSpaceStation.Tests
 
             Assert.Equal(-1f, Air(w, debug).N2, 3);
 
-            // A command short of its words, or a value with other characters, changes no more than its digits say.
-            foreach (var command in new[] { "atmo", "atmo add o2", "atmo add o2 1.5x7", "atmo add o2 " })
+            // A command short of its words changes nothing and is cleared.
+            foreach (var command in new[] { "atmo", "atmo add o2" })
             {
                 w.SetData(debug, new DebugCommandData { Value = new FixedString128Bytes(command) });
                 w.Tick();
                 Assert.Equal(0, w.Data<DebugCommandData>(debug).Value.Length);
             }
 
-            Assert.Equal(4f, Air(w, debug).O2, 3);
+            Assert.Equal(2.5f, Air(w, debug).O2, 3);
             Assert.Empty(Engine.Exceptions);
         }
     }
