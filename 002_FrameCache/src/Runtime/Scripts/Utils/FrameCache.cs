@@ -43,10 +43,10 @@ namespace Dorredor.Utils
 
         public override bool Equals(object o)
         {
-            FrameCache<T> e = o as FrameCache<T>;
-            if (e == null) return false;
+            FrameCache<T> other = o as FrameCache<T>;
+            if (other == null) return false;
 
-            return Stale.Equals(e.Stale) && _generatorFunction.Equals(e._generatorFunction) && object.Equals(_value, e._value);
+            return Stale.Equals(other.Stale) && _generatorFunction.Equals(other._generatorFunction) && object.Equals(_value, other._value);
         }
 
         public override int GetHashCode()
