@@ -168,8 +168,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
         private static FixedString32Bytes GetResourceName(Resource resource, NativeHashMap<byte, ResourceDescription> descriptions)
         {
-            var byteType = ResourceTypes.ToNumber(resource);
-            return descriptions[byteType].DisplayName;
+            return descriptions[ResourceTypes.ToNumber(resource)].DisplayName;
         }
     }
 }

@@ -131,17 +131,17 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
             
             for (var i = 0; i < resourcesBuffer.Length; i++)
             {
-                var resource = resourcesBuffer[i];
+                var receptacle = resourcesBuffer[i];
                 
-                if (!resource.IsInput) continue;
-                if (resource.Amount >= resource.ConfiguredCapacity) continue;
+                if (!receptacle.IsInput) continue;
+                if (receptacle.Amount >= receptacle.ConfiguredCapacity) continue;
 
                 var incoming = new IncomingResourceReceptacleWithEntity
                 {
                     Entity = e,
                     Index = i,
-                    Resource = ResourceTypes.ToNumber(resource.Resource),
-                    FillOrder = resource.Order
+                    Resource = ResourceTypes.ToNumber(receptacle.Resource),
+                    FillOrder = receptacle.Order
                 };
                 
                 incomingNeeds.Add(ref incoming);

@@ -17,12 +17,12 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
         public void Execute()
         {
-            NativeList<IncomingResourceReceptacleWithEntity> orderedIncomingReceptauclesWithCapacity = IncomingReceptaclesWithCapacity;
+            NativeList<IncomingResourceReceptacleWithEntity> orderedIncomingReceptaclesWithCapacity = IncomingReceptaclesWithCapacity;
             NativeArray<IndexLength> orderedIncomingReceptaclesWithCapacityIndices = IncomingReceptaclesWithCapacityIndices;
             NativeReference<Random> random = IncomingShufflingRandom;
             NativeArray<byte> allResourceTypes = AllResourceTypes;
 
-            orderedIncomingReceptauclesWithCapacity.Sort();
+            orderedIncomingReceptaclesWithCapacity.Sort();
 
             var incomingReceptacleIndex = 0;
 
@@ -35,9 +35,9 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
                     Length = 0
                 };
 
-                for (; incomingReceptacleIndex < orderedIncomingReceptauclesWithCapacity.Length; incomingReceptacleIndex++)
+                for (; incomingReceptacleIndex < orderedIncomingReceptaclesWithCapacity.Length; incomingReceptacleIndex++)
                 {
-                    if (resourceType != orderedIncomingReceptauclesWithCapacity[incomingReceptacleIndex].Resource)
+                    if (resourceType != orderedIncomingReceptaclesWithCapacity[incomingReceptacleIndex].Resource)
                     {
                         break;
                     }
@@ -53,15 +53,15 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
                 Random shuffleRandom = random.Value;
                 int rangeStartIndex = incomingIndexLength.Index;
-                sbyte currentFillOrder = orderedIncomingReceptauclesWithCapacity[rangeStartIndex].FillOrder;
+                sbyte currentFillOrder = orderedIncomingReceptaclesWithCapacity[rangeStartIndex].FillOrder;
 
                 for (int i = incomingIndexLength.Index + 1; i < incomingIndexLength.Index + incomingIndexLength.Length; i++)
                 {
-                    sbyte newFillOrder = orderedIncomingReceptauclesWithCapacity[i].FillOrder;
+                    sbyte newFillOrder = orderedIncomingReceptaclesWithCapacity[i].FillOrder;
 
                     if (newFillOrder != currentFillOrder)
                     {
-                        orderedIncomingReceptauclesWithCapacity.PartialShuffle(ref shuffleRandom, rangeStartIndex, i - 1);
+                        orderedIncomingReceptaclesWithCapacity.PartialShuffle(ref shuffleRandom, rangeStartIndex, i - 1);
 
                         rangeStartIndex = i;
                         currentFillOrder = newFillOrder;
@@ -72,7 +72,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Resources
 
                 if ((lastIndex - rangeStartIndex) > 0)
                 {
-                    orderedIncomingReceptauclesWithCapacity.PartialShuffle(ref shuffleRandom, rangeStartIndex, lastIndex);
+                    orderedIncomingReceptaclesWithCapacity.PartialShuffle(ref shuffleRandom, rangeStartIndex, lastIndex);
                 }
 
                 random.Value = shuffleRandom;
