@@ -1,3 +1,4 @@
+using Dorredor.DOTS.MonoBehaviours;
 using Dorredor.DOTS.Utils;
 using Dorredor.SimSpaceStation.Simulation.Data.Recipes.Data;
 using Unity.Burst;
@@ -5,12 +6,11 @@ using Unity.Collections;
 using Unity.Entities;
 using Unity.Jobs;
 using UnityEngine;
-using _ = Dorredor.DOTS.MonoBehaviours.ISystemTypeReference<Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere.HydroponicsSystem>;
 
 namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 {
     [CreateAssetMenu(menuName = "Systems/Atmosphere/HydroponicsSystem", fileName = nameof(HydroponicsSystem))]
-    public sealed class HydroponicsSystemReference : _
+    public sealed class HydroponicsSystemReference : ISystemTypeReference<HydroponicsSystem>
     {
     }
 

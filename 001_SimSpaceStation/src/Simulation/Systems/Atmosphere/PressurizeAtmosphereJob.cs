@@ -93,45 +93,45 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 
         for (int subIndex = entityStartIndex; subIndex < entityEndIndex; subIndex++)
         {
-          Entity island = islandEntities[subIndex];
+          Entity module = islandEntities[subIndex];
 
-          if (atmosphereCapacityLookup.HasComponent(island))
+          if (atmosphereCapacityLookup.HasComponent(module))
           {
-            totalAtmosphereCapacity += atmosphereCapacityLookup[island].Value;
-            atmosphereContainerEntities.Add(island);
+            totalAtmosphereCapacity += atmosphereCapacityLookup[module].Value;
+            atmosphereContainerEntities.Add(module);
           }
 
-          if (atmosphereContentsLookup.HasComponent(island))
+          if (atmosphereContentsLookup.HasComponent(module))
           {
-            totalAtmosphereContents += atmosphereContentsLookup[island].Value.Total;
+            totalAtmosphereContents += atmosphereContentsLookup[module].Value.Total;
           }
 
-          if (desiredPressureLookup.HasComponent(island))
+          if (desiredPressureLookup.HasComponent(module))
           {
-            if (!recipeReportsLookup.HasComponent(island))
+            if (!recipeReportsLookup.HasComponent(module))
             {
-              Debug.LogError($"Pressurizing module {island} has no recipe report data!");
+              Debug.LogError($"Pressurizing module {module} has no recipe report data!");
               continue;
             }
 
-            recipeReportsLookup[island] = new RecipeReportData(0f);
+            recipeReportsLookup[module] = new RecipeReportData(0f);
 
-            if (enabledLookup.HasComponent(island) && !enabledLookup[island])
+            if (enabledLookup.HasComponent(module) && !enabledLookup[module])
             {
               continue;
             }
 
-            if (!incomingResourcesLookup.HasBuffer(island))
+            if (!incomingResourcesLookup.HasBuffer(module))
             {
-              Debug.LogError($"Pressurizing module {island} has no incoming resources data!");
+              Debug.LogError($"Pressurizing module {module} has no incoming resources data!");
               continue;
             }
 
-            Entity recipeEntity = stationModuleDataLookup[island].RecipeEntity;
+            Entity recipeEntity = stationModuleDataLookup[module].RecipeEntity;
             AtmosphericPressurizationRecipeParams recipeParams = paramsLookup[recipeEntity];
 
             float minEnergyNeeded = dt * recipeParams.MinimumEnergyNeededToOperatePerSecond;
-            DynamicBuffer<ResourceReceptacleElement> receptacles = incomingResourcesLookup[island];
+            DynamicBuffer<ResourceReceptacleElement> receptacles = incomingResourcesLookup[module];
             (ResourceReceptacleElement energyReceptacle, int energyInputIndex) =
               receptacles.GetInput(Resource.Energy);
             bool hasEnergy = false;
@@ -152,11 +152,11 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
 
             if (hasEnergy)
             {
-              modulesToPressurize.Add(new SortableEntity<float>(island, desiredPressureLookup[island].Value));
+              modulesToPressurize.Add(new SortableEntity<float>(module, desiredPressureLookup[module].Value));
             }
             else
             {
-              var problems = recipeProblemsLookup[island];
+              var problems = recipeProblemsLookup[module];
               problems.Add(new RecipeProblemElement
               {
                 Contents = new RecipeProblemElement.RecipeProblem
@@ -167,7 +167,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
               });
             }
 
-            var advertisedRates = advertisedRatesLookup[island];
+            var advertisedRates = advertisedRatesLookup[module];
             advertisedRates.Add(new AdvertisedRateElement
             {
               Resource = Resource.Energy,
@@ -175,7 +175,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Atmosphere
               Reason = ResourceChangeCause.Pressurization
             });
 
-            var resourceDiffs = resourceDiffsLookup[island];
+            var resourceDiffs = resourceDiffsLookup[module];
             resourceDiffs.Add(new ResourceDiffElement
             {
               Contents = new ResourceDiff

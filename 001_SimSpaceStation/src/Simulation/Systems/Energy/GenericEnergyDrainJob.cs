@@ -37,20 +37,20 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
             }
 
             var recipeParams = RecipeParamsLookup[stationModuleData.RecipeEntity];
-            var drainKgThisTick = Dt * recipeParams.EnergyUsedPerSecond;
+            var energyDrainThisTick = Dt * recipeParams.EnergyUsedPerSecond;
             (var bufferEntry, var bufferIndex) = incomingResourcesBuffer.GetInput(Resource.Energy);
-            var energyGenerateKgThisTick = Dt * recipeParams.HeatGeneratedPerSecond;
-            if (bufferEntry.Amount >= drainKgThisTick)
+            var heatGeneratedThisTick = Dt * recipeParams.HeatGeneratedPerSecond;
+            if (bufferEntry.Amount >= energyDrainThisTick)
             {
-                bufferEntry.Amount -= drainKgThisTick;
+                bufferEntry.Amount -= energyDrainThisTick;
                 recipeReportData.OperatingFraction = 1;
             }
             else
             {
-                var scale = bufferEntry.Amount / drainKgThisTick;
+                var scale = bufferEntry.Amount / energyDrainThisTick;
                 recipeReportData.OperatingFraction = scale;
                 bufferEntry.Amount = 0;
-                energyGenerateKgThisTick *= scale;
+                heatGeneratedThisTick *= scale;
                 recipeProblemBuffer.Add(new RecipeProblemElement
                 {
                     Contents = new RecipeProblemElement.RecipeProblem
@@ -73,7 +73,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
             {
                 Contents = new ResourceDiff
                 {
-                    Amount = -drainKgThisTick * recipeReportData.OperatingFraction,
+                    Amount = -energyDrainThisTick * recipeReportData.OperatingFraction,
                     Resource = Resource.Energy,
                     Reason = ResourceChangeCause.Operating,
                 },
@@ -83,15 +83,15 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Energy
             {
                 Contents = new ResourceDiff
                 {
-                    Amount = energyGenerateKgThisTick,
+                    Amount = heatGeneratedThisTick,
                     Resource = Resource.Heat,
                     Reason = ResourceChangeCause.Operating,
                 },
             });
 
-            if (energyGenerateKgThisTick > 0)
+            if (heatGeneratedThisTick > 0)
             {
-                heatDiffData.Add(new HeatDiffElement(energyGenerateKgThisTick));
+                heatDiffData.Add(new HeatDiffElement(heatGeneratedThisTick));
             }
         }
     }

@@ -22,12 +22,12 @@ public partial struct ApplyHeatDiffJob : IJobEntity
 {
     void Execute(ref ContainedHeatData containedHeatData,
                  in HeatCapacityData heatCapacityData,
-                 in DynamicBuffer<HeatDiffElement> headDiffData)
+                 in DynamicBuffer<HeatDiffElement> heatDiffData)
     {
         var totalHeatDiff = 0f;
-        for (int i = 0; i < headDiffData.Length; i++)
+        for (int i = 0; i < heatDiffData.Length; i++)
         {
-            totalHeatDiff += headDiffData[i].Amount;
+            totalHeatDiff += heatDiffData[i].Amount;
         }
         
         // Allow entities to potentially go 20% over their heat capacity before "melting down"

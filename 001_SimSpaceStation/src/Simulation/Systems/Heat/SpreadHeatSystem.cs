@@ -10,10 +10,7 @@ namespace Dorredor.SimSpaceStation.Simulation.Systems.Heat
     {
         public void OnUpdate(ref SystemState state)
         {
-            var system      = state.SystemHandle;
-            var entityStore = state.EntityManager;
-
-            var data = entityStore.GetComponentData<SpreadHeatConfig>(system);
+            var data = state.EntityManager.GetComponentData<SpreadHeatConfig>(state.SystemHandle);
 
             state.Dependency = new SpreadHeatJob
                 {
