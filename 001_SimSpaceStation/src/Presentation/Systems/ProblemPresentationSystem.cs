@@ -36,9 +36,9 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems
             var time = Time;
 
             var updatedPresentationProblems = new NativeList<PresentationProblemElement>(Allocator.Temp);
-            using (var item = presentationProblems.ToNativeArray(Allocator.Temp))
+            using (var presentationProblemsArray = presentationProblems.ToNativeArray(Allocator.Temp))
             {
-                updatedPresentationProblems.AddRange(item);
+                updatedPresentationProblems.AddRange(presentationProblemsArray);
             }
 
             for (int i = 0; i < simProblems.Length; i++)

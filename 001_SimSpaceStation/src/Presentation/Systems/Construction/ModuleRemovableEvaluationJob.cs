@@ -45,14 +45,14 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                 }
             }
 
-            bool originalEntityIsUnconnected = constructionDataForEachEntity.HasComponent(originalEntity);
+            bool originalEntityIsUnderConstruction = constructionDataForEachEntity.HasComponent(originalEntity);
 
             switch (neighborCount)
             {
                 case 0: 
                     return false;
                 case 1:
-                    return originalEntityIsUnconnected || !constructionDataForEachEntity.HasComponent(neighborEntity);
+                    return originalEntityIsUnderConstruction || !constructionDataForEachEntity.HasComponent(neighborEntity);
                 default: // Ensure that this entity can be removed and still leave all of its structure connected.
                     var neighborEntities = new NativeParallelHashMap<Entity, bool>(neighborCount * 2, Allocator.TempJob);
                     
@@ -76,7 +76,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                             continue;
                         }
 
-                        visitedEntities[neighbor] = (byte)0;
+                        visitedEntities[neighbor] = 0;
 
                         DynamicBuffer<StationModuleBufferElement> neighborNeighbors = neighborsForEachEntity[neighbor];
                         
@@ -88,7 +88,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                                 continue;
                             }
 
-                            if (originalEntityIsUnconnected || !constructionDataForEachEntity.HasComponent(n))
+                            if (originalEntityIsUnderConstruction || !constructionDataForEachEntity.HasComponent(n))
                             {
                                 remainingUnvisitedEntities.Add(n);
                             }
@@ -99,7 +99,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                             Entity current = remainingUnvisitedEntities[^1];
                             remainingUnvisitedEntities.RemoveAt(remainingUnvisitedEntities.Length - 1);
 
-                            visitedEntities[current] = (byte)0;
+                            visitedEntities[current] = 0;
 
                             if (neighborEntities.ContainsKey(current))
                             {
@@ -120,7 +120,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Construction
                                     continue;
                                 }
 
-                                if (originalEntityIsUnconnected || !constructionDataForEachEntity.HasComponent(n))
+                                if (originalEntityIsUnderConstruction || !constructionDataForEachEntity.HasComponent(n))
                                 {
                                     remainingUnvisitedEntities.Add(n);
                                 }

@@ -187,8 +187,8 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization {
                         };
                         var isIncoming = port.Direction != ResourceDirection.Out;
                         var resourcesPayload = isIncoming ? incomingResourcesPayload : outgoingResourcesPayload;
-                        if (resourcesPayload != null && resourcesPayload.TryGetValue(port.Resource.ToString(), out object resourcePayload2)) {
-                            var resourcePayload = (JsonDictionary)resourcePayload2;
+                        if (resourcesPayload != null && resourcesPayload.TryGetValue(port.Resource.ToString(), out object resourcePayloadRaw)) {
+                            var resourcePayload = (JsonDictionary)resourcePayloadRaw;
                             element.Amount = (float)GetValue<double>(resourcePayload, "amount");
                             if (resourcePayload.TryGetValue("configuredCapacityFraction", out double configuredCapacityFractionPayload)) {
                                 element.ConfiguredCapacityFraction = (float)configuredCapacityFractionPayload;
@@ -210,7 +210,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization {
                 }
 
                 if (modulePayload.TryGetValue("deliveryPromises", out JsonList deliveryPromisesJsonList)) {
-                    var deliveryPromisesPayload = updatedBuffer.AddBuffer<ResourceDeliveryPromiseElement>(moduleEntity);
+                    var deliveryPromises = updatedBuffer.AddBuffer<ResourceDeliveryPromiseElement>(moduleEntity);
                     foreach (JsonDictionary deliveryPromisePayload in deliveryPromisesJsonList) {
                         var id = deliveryPromisePayload.GetDictionary("id");
                         var deliveryPromise = new ResourceDeliveryPromiseElement {
@@ -223,7 +223,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Systems.Serialization {
                             OrderTime = (float)deliveryPromisePayload.GetNumber("orderTime").Value,
                             Entity = moduleEntity,
                         };
-                        deliveryPromisesPayload.Add(deliveryPromise);
+                        deliveryPromises.Add(deliveryPromise);
                     }
                 }
 
