@@ -131,7 +131,7 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
                     }
                 }
                 
-                var outputBuffers = allPorts.Where(p => p.Direction != default(Simulation.Data.Resources.ResourceDirection))
+                var outputBuffers = allPorts.Where(p => p.Direction != Simulation.Data.Resources.ResourceDirection.In)
                     .ToList();
                 if (outputBuffers.Count > 0)
                 {

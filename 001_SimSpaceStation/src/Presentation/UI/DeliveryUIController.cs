@@ -92,12 +92,12 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
 				{
 					if (resourcePromiseCollectionSingletonEntityArray.Length > 0)
 					{
-						Entity configurationSingletonEntity = resourcePromiseCollectionSingletonEntityArray[0];
+						Entity resourcePromiseCollectionSingletonEntity = resourcePromiseCollectionSingletonEntityArray[0];
 						if (resourcePromiseCollectionSingletonEntityArray.Length > 1)
 						{
 							Debug.LogWarning("More than one Resource Promise Collection Singleton entity found!");
 						}
-						resourcePromiseCollectionSingletonBuffer = _stationController.EntityManager.GetBuffer<ResourcePromiseCollectionSingletonElement>(configurationSingletonEntity);
+						resourcePromiseCollectionSingletonBuffer = _stationController.EntityManager.GetBuffer<ResourcePromiseCollectionSingletonElement>(resourcePromiseCollectionSingletonEntity);
 					}
 
 					using NativeHashMap<ResourceDeliveryPromiseId, ResourceDeliveryPromiseElement> idToPromise = new NativeHashMap<ResourceDeliveryPromiseId, ResourceDeliveryPromiseElement>(
@@ -117,12 +117,12 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
 					{
 						if (nextLaunchOrderIdCollectionSingletonEntityArray.Length > 0)
 						{
-							Entity configurationSingletonEntity = nextLaunchOrderIdCollectionSingletonEntityArray[0];
+							Entity nextLaunchOrderIdCollectionSingletonEntity = nextLaunchOrderIdCollectionSingletonEntityArray[0];
 							if (nextLaunchOrderIdCollectionSingletonEntityArray.Length > 1)
 							{
 								Debug.LogWarning("More than one Next Launch Promise IDs Collection Singleton entity found!");
 							}
-							nextLaunchOrderIdCollectionSingletonBuffer = _stationController.EntityManager.GetBuffer<NextLaunchOrderIdCollectionSingletonElement>(configurationSingletonEntity);
+							nextLaunchOrderIdCollectionSingletonBuffer = _stationController.EntityManager.GetBuffer<NextLaunchOrderIdCollectionSingletonElement>(nextLaunchOrderIdCollectionSingletonEntity);
 						}
 
 						using NativeHashSet<ResourceDeliveryPromiseId> promiseIdsReservedForNextLaunch = new NativeHashSet<ResourceDeliveryPromiseId>(
@@ -324,12 +324,12 @@ namespace Dorredor.SimSpaceStation.Presentation.UI
 			using NativeArray<Entity> nextLaunchOrderIdCollectionSingletonEntityArray = _nextLaunchOrderIdCollectionSingletonQuery.ToEntityArray(Allocator.Temp);
 			if (nextLaunchOrderIdCollectionSingletonEntityArray.Length > 0)
 			{
-				Entity configurationSingletonEntity = nextLaunchOrderIdCollectionSingletonEntityArray[0];
+				Entity nextLaunchOrderIdCollectionSingletonEntity = nextLaunchOrderIdCollectionSingletonEntityArray[0];
 				if (nextLaunchOrderIdCollectionSingletonEntityArray.Length > 1)
 				{
 					Debug.LogWarning("More than one Next Launch Promise IDs Collection Singleton entity found!");
 				}
-				DynamicBuffer<NextLaunchOrderIdCollectionSingletonElement> nextLaunchOrderIdCollectionSingletonBuffer = _stationController.EntityManager.GetBuffer<NextLaunchOrderIdCollectionSingletonElement>(configurationSingletonEntity);
+				DynamicBuffer<NextLaunchOrderIdCollectionSingletonElement> nextLaunchOrderIdCollectionSingletonBuffer = _stationController.EntityManager.GetBuffer<NextLaunchOrderIdCollectionSingletonElement>(nextLaunchOrderIdCollectionSingletonEntity);
 				nextLaunchOrderIdCollectionSingletonBuffer.Add(new NextLaunchOrderIdCollectionSingletonElement { Id = elementController.DeliveryPromise.Id });
 			}
 		}

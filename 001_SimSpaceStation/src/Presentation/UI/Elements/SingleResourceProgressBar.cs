@@ -232,8 +232,7 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
             lastPosition = _overFilledBar.anchorMax.x;
             while (_barParent.childCount < _promises.Count + 2)
             {
-                Image now = Instantiate(_promisePrefab, _barParent).GetComponent<Image>();
-                _clickableSegments.Add(now);
+                _clickableSegments.Add(Instantiate(_promisePrefab, _barParent).GetComponent<Image>());
             }
             for (int i = 2; i < _barParent.childCount; ++i)
             {
@@ -252,8 +251,8 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
                 PromiseEntry promiseEntry = _promises[promiseIndex];
                 childRTrans.GetComponent<Image>().color = promiseIndex % 2 == 0 ? promiseEntry.PrimaryColor : promiseEntry.SecondaryColor;
                 childRTrans.anchorMin = new Vector2(lastPosition, childRTrans.anchorMin.y);
-                float amountFortion = _capacity > 0.0f ? promiseEntry.Amount / _capacity : 0.0f;
-                lastPosition += amountFortion;
+                float amountFraction = _capacity > 0.0f ? promiseEntry.Amount / _capacity : 0.0f;
+                lastPosition += amountFraction;
                 childRTrans.anchorMax = new Vector2(lastPosition, childRTrans.anchorMax.y);
 
                 Clickable clickable = childRTrans.GetComponent<Clickable>();

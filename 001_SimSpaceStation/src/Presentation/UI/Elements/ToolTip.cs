@@ -31,10 +31,10 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
         {
             var canvasSize = ((RectTransform)_canvas.transform).sizeDelta;
             Vector2 halfSize = canvasSize / 2;
-            Vector2 readValue = Mouse.current?.position.ReadValue() ?? Vector2.zero;
+            Vector2 cursorPosition = Mouse.current?.position.ReadValue() ?? Vector2.zero;
             Vector2 positionProp = new Vector2(
-                readValue.x / Screen.width,
-                readValue.y / Screen.height); // [0,1]
+                cursorPosition.x / Screen.width,
+                cursorPosition.y / Screen.height); // [0,1]
             Vector2 positionPropScaled = Vector2.Scale(positionProp, canvasSize);
             Vector2 mousePosition = positionPropScaled - halfSize; // [-halfSize, +halfSize]
 

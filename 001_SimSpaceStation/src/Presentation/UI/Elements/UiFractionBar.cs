@@ -39,8 +39,8 @@ namespace Dorredor.SimSpaceStation.Presentation.UI.Elements
         {
             _segmentInfos = new List<SegmentInfo>
             {
-                new SegmentInfo{ BarColor = (Color32)Color.white, LabelColor = (Color32)Color.black, LabelText = "Label", Value = 0.5f },
-                new SegmentInfo{ BarColor = (Color32)Color.clear, LabelColor = (Color32)Color.clear, LabelText = "", Value = 0.5f },
+                new SegmentInfo{ BarColor = Color.white, LabelColor = Color.black, LabelText = "Label", Value = 0.5f },
+                new SegmentInfo{ BarColor = Color.clear, LabelColor = Color.clear, LabelText = "", Value = 0.5f },
             };
 
             _segments = new List<Segment>();
