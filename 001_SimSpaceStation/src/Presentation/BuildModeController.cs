@@ -128,7 +128,7 @@ namespace Dorredor.SimSpaceStation.Presentation
             var connected = connection.OtherConnection != null;
 
             if (module.Status == StationModuleStatus.Pending)
-                return !IsContinuingConstructionInput || connected != true;
+                return !IsContinuingConstructionInput || !connected;
 
             if (connected)
                 return false;

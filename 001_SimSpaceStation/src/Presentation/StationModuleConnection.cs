@@ -22,15 +22,15 @@ namespace Dorredor.SimSpaceStation.Presentation {
             Gizmos.DrawSphere(transform.position, 0.1f);
 
             Gizmos.color = Color.blue;
-            var transform1 = transform;
-            var in1 = transform1.position;
-            Gizmos.DrawLine(in1, in1 + 0.5f * transform1.forward);
+            var thisTransform = transform;
+            var position = thisTransform.position;
+            Gizmos.DrawLine(position, position + 0.5f * thisTransform.forward);
 
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(in1, in1 + 0.5f * transform1.right);
+            Gizmos.DrawLine(position, position + 0.5f * thisTransform.right);
 
             Gizmos.color = Color.green;
-            Gizmos.DrawLine(in1, in1 + 0.5f * transform1.up);
+            Gizmos.DrawLine(position, position + 0.5f * thisTransform.up);
 
             _meshRenderer = GetComponent<MeshRenderer>();
             if (!Application.isPlaying) {

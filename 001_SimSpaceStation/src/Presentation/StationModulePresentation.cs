@@ -284,8 +284,7 @@ namespace Dorredor.SimSpaceStation.Presentation {
 					return Array.Empty<ResourceDeliveryPromiseElement>();
 				}
 				
-				Nullable<DynamicBuffer<ResourceDeliveryPromiseElement>> backingArray = EntityManager.GetBuffer<ResourceDeliveryPromiseElement>(Entity);
-				return backingArray.Value.ToArray();
+				return EntityManager.GetBuffer<ResourceDeliveryPromiseElement>(Entity).ToArray();
 			});
 			
 			base.Awake();
@@ -533,8 +532,8 @@ namespace Dorredor.SimSpaceStation.Presentation {
 
 			if (EntityManager.HasComponent<RecipeProblemElement>(Entity)) {
 				DynamicBuffer<RecipeProblemElement> recipeProblems = EntityManager.GetBuffer<RecipeProblemElement>(Entity);
-				for (int moduleIndex = 0; moduleIndex < recipeProblems.Length; ++moduleIndex) {
-					RecipeProblemElement recipeProblem = recipeProblems[moduleIndex];
+				for (int problemIndex = 0; problemIndex < recipeProblems.Length; ++problemIndex) {
+					RecipeProblemElement recipeProblem = recipeProblems[problemIndex];
 					ProblemMessages.AppendResourceBufferMessage(GetTooltipBuilder(), recipeProblem.Contents.Reason, recipeProblem.Contents.Resource);
 					switch (recipeProblem.Contents.Reason) {
 						case RecipeProblemTypes.LowSpaceInOutputBuffer:
@@ -737,7 +736,7 @@ namespace Dorredor.SimSpaceStation.Presentation {
 				thisTransform.localPosition = transformData.Position;
 				thisTransform.localRotation = transformData.Rotation;
 
-				// Physics.Transforms.SyncTransforms is not called when simulation mode is set to Script.
+				// Physics.SyncTransforms is not called when simulation mode is set to Script.
 				if (Physics.simulationMode == SimulationMode.Script)
 				{
 					Physics.Simulate(Single.Epsilon);
@@ -755,8 +754,7 @@ namespace Dorredor.SimSpaceStation.Presentation {
 		}
 
         public void SetDebugCommand(string command) {
-            var entityManager = EntityManager;
-			entityManager.SetComponentData(Entity, new DebugCommandData {
+			EntityManager.SetComponentData(Entity, new DebugCommandData {
                 Value = new FixedString128Bytes(command)
             });
         }

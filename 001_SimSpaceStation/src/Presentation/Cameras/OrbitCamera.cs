@@ -65,9 +65,7 @@ namespace Dorredor.SimSpaceStation.Presentation.Cameras {
             FocusPoint += TranslateSensitivity * translate.x * tRight;
             FocusPoint += new Vector3(0, TranslateSensitivity * translate.y, 0);
 
-            Vector3 nPos = FocusPoint - Distance * tForward;
-
-            tr.localPosition = nPos;
+            tr.localPosition = FocusPoint - Distance * tForward;
         }
 
         public static void LockCamera(Object requester)
