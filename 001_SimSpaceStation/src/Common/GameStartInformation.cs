@@ -10,10 +10,10 @@ namespace Dorredor.SimSpaceStation.Common {
         public static GameStartInformation Create(string fileToLoad)
         {
             GameObject go = new GameObject(nameof(GameStartInformation));
-            GameStartInformation sel = go.AddComponent<GameStartInformation>();
-            sel._fileToLoad = fileToLoad;
+            GameStartInformation gameStartInfo = go.AddComponent<GameStartInformation>();
+            gameStartInfo._fileToLoad = fileToLoad;
             DontDestroyOnLoad(go);
-            return sel;
+            return gameStartInfo;
         }
 
         public static GameStartInformation Find()

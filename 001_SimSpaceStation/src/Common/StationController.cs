@@ -126,8 +126,7 @@ namespace Dorredor.SimSpaceStation.Common
             }
             private set
             {
-                var item = new FundsSingleton { Value = value };
-                EntityManager.SetComponentData(_fundsEntity, item);
+                EntityManager.SetComponentData(_fundsEntity, new FundsSingleton { Value = value });
             }
         }
 
@@ -207,9 +206,9 @@ namespace Dorredor.SimSpaceStation.Common
                 WorldBehaviour = GetComponent<WorldBehaviour>();
             }
             _renderMode = new DefaultRenderMode(this);
-            foreach (var streamModuleType in _moduleTypes)
+            foreach (var moduleType in _moduleTypes)
             {
-                _moduleTypesById[streamModuleType.Id] = streamModuleType;
+                _moduleTypesById[moduleType.Id] = moduleType;
             }
             _inputModeControllers.ForEach(modeController =>
             {
